@@ -1,0 +1,45 @@
+using System;
+using UnityEngine;
+
+using EaseType = Mitosis.EasingUtil.Type;
+
+namespace Mitosis {
+public static class BezierUtil {
+    [Serializable]
+    class BezierEnvelope {
+        public Vector3 P0;
+        public Vector3 P1;
+        public Vector3 P2;
+        public Vector3 P3;
+
+        EasingUtil.Envelope Easing;
+
+        public BezierEnvelope(EaseType type, double duration, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3) {
+            // Easing maps time in [0, duration] to t in [0, 1]. For example, a linear ease at half
+            // the duration gives the midpoint of the curve's parameter.
+            Easing = new EasingUtil.Envelope(type, 0, 1, duration);
+
+            P0 = p0;
+            P1 = p1;
+            P2 = p2;
+            P3 = p3;
+        }
+
+        public Vector3 Process(double time) {
+            float t = (float)Easing.Process(time);
+            float d = 1f - t;
+
+            float c0 = t * t, a0 = d * d;
+            float m3 = a0 * d;
+            float c3 = c0 * t;
+
+            var n0 = m3 * P0;
+            n0 += 3f * a0 * t * P1;
+            n0 += 3f * d * c0 * P2;
+            n0 += c3 * P3;
+
+            return n0;
+        }
+    }
+}
+}

@@ -1,0 +1,18 @@
+using System;
+using Newtonsoft.Json;
+using Mitosis;
+using Miderel;
+
+namespace Mitosis.Miderel
+{
+    /// <summary>
+    /// App config with no fields of its own beyond AppConfigModel.
+    /// </summary>
+    [Serializable]
+    public class MiderelAppConfigModel : AppConfigModel
+    {
+        public MiderelAppConfigModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Pause currently has an empty body.
+/// </summary>
+public class PauseComponent : MonoBehaviour {
+	public void Pause () {
+	    
+	}
+}

@@ -1,0 +1,82 @@
+using Match3;
+using Match3.Editor;
+
+namespace Quavinix.MatchThreeGame
+{
+	/// <summary>
+	/// Sends a single coin to the HUD. The coin effect is created at start but launched only on
+	/// trigger or after the delay, and the coin is credited when it lands.
+	/// </summary>
+	public class FinaleCoinEffect : BaseEffect
+	{
+		#region Construction and Init
+		
+		public FinaleCoinEffect()
+		{
+		}
+		
+		#endregion
+		
+		#region Public Methods
+
+		protected override void OnReturnToFactory()
+		{
+			_coin1 = null;
+			_hud = null;
+			
+			transform.localScale = UnityEngine.Vector3.one;
+			
+			if( Parent != null )
+			{
+				Parent.RuidUnblockedEvent -= OnRuidTriggered;
+			}
+		}
+
+		public override void StartEffect(ElementalAction action, float delay)
+		{
+			_hud = Parent.Parent.Hud;
+			_coin1 = BezierEffect.CreateCoinToHud(
+				Parent, Element.Row, Element.Col, 0, OnComplete );
+			
+			if( Element.HasTrigger )
+			{
+				Parent.RuidUnblockedEvent += OnRuidTriggered;
+			}
+			else
+			{
+				Updater.ExecuteDelayed(StartCollect, delay);
+			}
+		}
+
+		private void OnRuidTriggered(int ruid)
+		{
+			if( ruid != Element.TriggerRuid )
+			{
+				return;
+			}
+			Parent.RuidUnblockedEvent -= OnRuidTriggered;
+			StartCollect();
+		}
+
+		private void StartCollect()
+		{
+			Parent.StartVisualEffect(_coin1);
+		}
+
+		private void OnComplete(BezierEffect effect)
+		{
+			_hud.HudState.NotifyFinaleCoinCollected();
+			Parent.UnblockEffect(this);
+			Parent.FinishEffect(this);
+		}
+		
+		#endregion
+
+		#region Data Members (private)
+
+		private BezierEffect _coin1;
+		private HudView _hud;
+
+		#endregion
+	}
+}

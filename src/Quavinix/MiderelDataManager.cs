@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Quavinix
+{
+    /// <summary>
+    /// Adds nothing to DataManager.
+    /// </summary>
+    public class MiderelDataManager : DataManager
+    {
+    }
+}

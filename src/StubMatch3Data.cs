@@ -1,0 +1,17 @@
+using UnityEngine;
+using Mitosis;
+using Miderel;
+
+/// <summary>
+/// Placeholder. Initialize does nothing.
+/// </summary>
+public class StubMatch3Data
+{
+    public StubMatch3Data()
+    {
+    }
+
+    public static void Initialize(IGameGlobalModel global)
+    {
+    }
+}
