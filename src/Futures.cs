@@ -1,3 +1,4 @@
+using Mitosis;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -217,7 +218,7 @@ public class Future {
 /// FutureTask to make the rest of the Future system work.
 /// </summary>
 public class FutureTask : IFutureCompletable {
-	private Quavinix.Task _taskToRun;
+	private Mitosis.Task _taskToRun;
 	public event Action OnTaskCompletedForFuture;
 
 	public FutureTask (Task task){

@@ -4,9 +4,9 @@ using UnityEngine;
 using EaseType = Mitosis.EasingUtil.Type;
 
 namespace Mitosis {
-public static class BezierUtil {
+public static partial class EasingUtil {
     [Serializable]
-    class BezierEnvelope {
+    public class BezierEnvelope {
         public Vector3 P0;
         public Vector3 P1;
         public Vector3 P2;
