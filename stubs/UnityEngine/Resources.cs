@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public static class Resources
+    public static partial class Resources
     {
         static string Root { get { return Path.Combine(Application.dataPath, "Resources"); } }
 
@@ -56,7 +56,7 @@ namespace UnityEngine
         }
     }
 
-    public class TextAsset : Object
+    public partial class TextAsset : Object
     {
         readonly byte[] _bytes;
         public TextAsset() : this("") { }
@@ -67,7 +67,7 @@ namespace UnityEngine
         public override string ToString() { return text; }
     }
 
-    public class ScriptableObject : Object
+    public partial class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
         public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
-    public static class SystemInfo
+    public static partial class SystemInfo
     {
         public static string deviceUniqueIdentifier
         {

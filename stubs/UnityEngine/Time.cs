@@ -1,7 +1,7 @@
 // Stand-in for Unity's Time: a fixed step per frame from StandInPlayer, so runs are repeatable.
 namespace UnityEngine
 {
-    public static class Time
+    public static partial class Time
     {
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }

@@ -32,7 +32,7 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() { return handle; }
     }
 
-    public static class SceneManager
+    public static partial class SceneManager
     {
         static readonly List<SceneData> _scenes = new List<SceneData>();
         static SceneData _active;
