@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
 	[Serializable]
-	public class AnimationCurve
+	public partial class AnimationCurve
 	{
 		// Sorted by time; a field so that serialized settings and prefab descriptions fill it.
 		public Keyframe[] keys = new Keyframe[0];

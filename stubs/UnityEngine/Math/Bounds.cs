@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public struct Bounds
+	public partial struct Bounds
 	{
 		public Vector3 center;
 		public Vector3 extents;

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Keyframe: plain .NET math, written from the game's calls.
 namespace UnityEngine
 {
-	public struct Keyframe
+	public partial struct Keyframe
 	{
 		public float time;
 		public float value;

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Plane: plain .NET math, written from the game's calls.
 namespace UnityEngine
 {
-	public struct Plane
+	public partial struct Plane
 	{
 		public Vector3 normal;
 		public float distance;

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public struct Quaternion : IEquatable<Quaternion>
+	public partial struct Quaternion : IEquatable<Quaternion>
 	{
 		public float x;
 		public float y;

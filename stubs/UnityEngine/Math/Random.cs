@@ -1,7 +1,7 @@
 // Stand-in for Unity's Random: plain .NET math, written from the game's calls.
 namespace UnityEngine
 {
-	public static class Random
+	public static partial class Random
 	{
 		static System.Random _random = new System.Random();
 

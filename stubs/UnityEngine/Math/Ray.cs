@@ -1,7 +1,7 @@
 // Stand-in for Unity's Ray: plain .NET math, written from the game's calls.
 namespace UnityEngine
 {
-	public struct Ray
+	public partial struct Ray
 	{
 		public Vector3 origin;
 		public Vector3 direction;

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public struct Rect
+	public partial struct Rect
 	{
 		public float x;
 		public float y;

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public struct Vector2 : IEquatable<Vector2>
+	public partial struct Vector2 : IEquatable<Vector2>
 	{
 		public float x;
 		public float y;

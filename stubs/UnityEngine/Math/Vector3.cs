@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public struct Vector3 : IEquatable<Vector3>
+	public partial struct Vector3 : IEquatable<Vector3>
 	{
 		public float x;
 		public float y;
