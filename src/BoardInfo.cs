@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mitosis;
-using Miderel;
 
 /// <summary>
 /// Names a board and the asset bundle it loads from.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mitosis;
-using Miderel;
 using Mitosis.MatchThreeGame;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 
 using UnityEngine;
-using Miderel;
 using Newtonsoft.Json.Converters;
 
 /// <summary>

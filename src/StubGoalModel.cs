@@ -1,5 +1,4 @@
 using System;
-using Miderel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

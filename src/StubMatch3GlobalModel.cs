@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Mitosis;
-using Miderel;
 using Newtonsoft.Json;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Mitosis;
-using Miderel;
 using static Match3Constants;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 
 namespace Mitosis.MatchThreeGame
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mitosis.Util;
-using UnityModule;
 
 namespace Mitosis.MatchThreeGame
 {

@@ -1,6 +1,4 @@
-using Mitosis.Util;
 using UnityEngine;
-using UnityModule;
 
 namespace Mitosis.MatchThreeGame
 {

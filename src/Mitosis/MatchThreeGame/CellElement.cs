@@ -1,5 +1,5 @@
 using System;
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 
 namespace Mitosis.MatchThreeGame
 {
@@ -26,11 +26,11 @@ namespace Mitosis.MatchThreeGame
             Data = Match3Data.Cells[Content.Name];
 
             // Which cell types can pass gems out and which can take gems in.
-            CanSupplyGems = (CellType == Match3.CellType.Normal ||
+            CanSupplyGems = (CellType == Match3.CellType.Container ||
                              CellType == Match3.CellType.Emitter ||
                              CellType == Match3.CellType.Export);
 
-            CanAcceptGems = (CellType == Match3.CellType.Normal ||
+            CanAcceptGems = (CellType == Match3.CellType.Container ||
                              CellType == Match3.CellType.Consumer ||
                              CellType == Match3.CellType.Import);
 

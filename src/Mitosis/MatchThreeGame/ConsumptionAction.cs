@@ -1,5 +1,3 @@
-using Mitosis.Util;
-using UnityModule;
 
 namespace Mitosis.MatchThreeGame
 {

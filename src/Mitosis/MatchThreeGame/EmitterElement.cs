@@ -1,5 +1,5 @@
 using System;
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 
 namespace Mitosis.MatchThreeGame
 {

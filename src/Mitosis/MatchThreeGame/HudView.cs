@@ -201,7 +201,7 @@ namespace Mitosis.MatchThreeGame
         public void _slingshotPressed()
         {
             // Ignore if we're busy or not
-            if (!Interactive || Parent.State.PendingPhase.Value != Match3State.PlayPhase.Idle || Parent.State.AreMovesRestricted || UIDialogManager.IsDialogShowing("FTUEStepDialog"))
+            if (!Interactive || Parent.State.PendingPhase.Value != Match3State.PlayPhase.None || Parent.State.AreMovesRestricted || UIDialogManager.IsDialogShowing("FTUEStepDialog"))
             {
                 return;
             }
@@ -227,7 +227,7 @@ namespace Mitosis.MatchThreeGame
         public void _shufflePressed()
         {
             // Ignore if we're busy or not or FTUE
-            if (!Interactive || Parent.State.PendingPhase.Value != Match3State.PlayPhase.Idle || Parent.State.AreMovesRestricted || UIDialogManager.IsDialogShowing("FTUEStepDialog"))
+            if (!Interactive || Parent.State.PendingPhase.Value != Match3State.PlayPhase.None || Parent.State.AreMovesRestricted || UIDialogManager.IsDialogShowing("FTUEStepDialog"))
             {
                 return;
             }
@@ -256,7 +256,7 @@ namespace Mitosis.MatchThreeGame
         /// </summary>
         public void _boardTapped()
         {
-            if (Parent.State.PendingPhase.Value != Match3State.PlayPhase.Idle)
+            if (Parent.State.PendingPhase.Value != Match3State.PlayPhase.None)
             {
                 return;
             }
@@ -268,7 +268,7 @@ namespace Mitosis.MatchThreeGame
 
         public void _cancelPowerup()
         {
-            if (Parent.State.PendingPhase.Value != Match3State.PlayPhase.Idle)
+            if (Parent.State.PendingPhase.Value != Match3State.PlayPhase.None)
             {
                 return;
             }

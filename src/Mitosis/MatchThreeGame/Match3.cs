@@ -231,24 +231,24 @@ namespace Mitosis.MatchThreeGame
 
         /// <summary>
         /// This range test depends on the order of GemEffect: every normal bomb must lie between
-        /// Bomb_Horz and Bomb_Radial.
+        /// HorzBomb and RadialBomb.
         /// </summary>
         public static bool IsNormalBombEffect(Match3Constants.GemEffect effect)
         {
             return 
-                (effect >= Match3Constants.GemEffect.Bomb_Horz) && 
-                (effect <= Match3Constants.GemEffect.Bomb_Radial);
+                (effect >= Match3Constants.GemEffect.HorzBomb) && 
+                (effect <= Match3Constants.GemEffect.RadialBomb);
         }
 
         /// <summary>
-        /// Depends on every merge effect lying between Merge_Rainbow and Merge_Radial_Large in
+        /// Depends on every merge effect lying between LinearLinear and SuperBomb in
         /// GemEffect.
         /// </summary>
         public static bool IsMergeBombEffect(Match3Constants.GemEffect effect)
         {
             return 
-                (effect >= Match3Constants.GemEffect.Merge_Rainbow) && 
-                (effect <= Match3Constants.GemEffect.Merge_Radial_Large);
+                (effect >= Match3Constants.GemEffect.LinearLinear) && 
+                (effect <= Match3Constants.GemEffect.SuperBomb);
         }
 
         /// <summary>
@@ -258,18 +258,18 @@ namespace Mitosis.MatchThreeGame
         public static bool IsAnyBombEffect(Match3Constants.GemEffect effect)
         {
             return
-                (effect >= Match3Constants.GemEffect.Bomb_Horz) &&
-                (effect <= Match3Constants.GemEffect.Merge_Radial_Large);
+                (effect >= Match3Constants.GemEffect.HorzBomb) &&
+                (effect <= Match3Constants.GemEffect.SuperBomb);
         }
 
         /// <summary>
-        /// Depends on ExtraMove_1 to ExtraMove_8 being consecutive in GemEffect.
+        /// Depends on ExtraMove1 to ExtraMove9 being consecutive in GemEffect.
         /// </summary>
         public static bool IsExtraMoveEffect(Match3Constants.GemEffect effect)
         {
             return
-                (effect >= Match3Constants.GemEffect.ExtraMove_1) &&
-                (effect <= Match3Constants.GemEffect.ExtraMove_8);
+                (effect >= Match3Constants.GemEffect.ExtraMove1) &&
+                (effect <= Match3Constants.GemEffect.ExtraMove9);
         }
 
         public static EnumFlagListHelper<GemProperties> GemPropertiesConverter
@@ -301,22 +301,21 @@ namespace Mitosis.MatchThreeGame
         private static EnumFlagListHelper<BlockerProperties> _blockerProportiesConverter = null;
 
         /// <summary>
-        /// A bit mask with bit n set for Color value n. Colors past 31 would overflow the int
-        /// shift.
+        /// Color is already a flags enum, so the masks are its values or-ed together.
         /// </summary>
         public static readonly int BombColors = 
-            (1 << (int)Match3Constants.Color.HorzBomb) |
-            (1 << (int)Match3Constants.Color.VertBomb) |
-            (1 << (int)Match3Constants.Color.RadialBomb) |
-            (1 << (int)Match3Constants.Color.RainbowBomb);
+            (int)Match3Constants.Color.HorzBomb |
+            (int)Match3Constants.Color.VertBomb |
+            (int)Match3Constants.Color.RadialBomb |
+            (int)Match3Constants.Color.RainbowBomb;
 
         public static readonly int BasicColors = 
-            (1 << (int)Match3Constants.Color.Red) |
-            (1 << (int)Match3Constants.Color.Orange) | 
-            (1 << (int)Match3Constants.Color.Yellow) |
-            (1 << (int)Match3Constants.Color.Green) |
-            (1 << (int)Match3Constants.Color.Blue) |
-            (1 << (int)Match3Constants.Color.Purple);
+            (int)Match3Constants.Color.Red |
+            (int)Match3Constants.Color.Orange | 
+            (int)Match3Constants.Color.Yellow |
+            (int)Match3Constants.Color.Green |
+            (int)Match3Constants.Color.Blue |
+            (int)Match3Constants.Color.Purple;
 
         /// <summary>
         /// Flag values must stay distinct powers of two so they can be combined.

@@ -420,6 +420,7 @@ namespace Mitosis.MatchThreeGame
             {
                 SetMovePhase(MovePhase.WaitingForTouch);
                 CheckEnableHint();
+                return;
             }
 
             bool bSourceHasGem = State.Board.HasSwappableGem(row1, col1);

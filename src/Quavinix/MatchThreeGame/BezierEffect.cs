@@ -1,9 +1,8 @@
 using System;
-using Match3;
-using Match3.Editor;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Moves one piece, coin or bomb along a cubic Bezier path from P0 to P3, scaling as it goes,

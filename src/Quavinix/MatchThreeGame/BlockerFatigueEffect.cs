@@ -1,9 +1,8 @@
 using System;
-using Match3;
-using Match3.Editor;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Wears one blocker layer (ice, chain or box) once its trigger has fired and any covering box

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     public class BoardState : DisposableObject
     {
@@ -569,7 +569,7 @@ namespace Quavinix.MatchThreeGame
                 // stops loops through import and export links.
                 while (element != null && !IsMarked(element.Coord))
                 {
-                    element.UpstreamConnection = (int) ConnectionTypes.EMITTER | (int) ConnectionTypes.OVERHEAD;
+                    element.UpstreamConnection = (int) CellElement.UpstreamConnectionFlag.UpDirect | (int) CellElement.UpstreamConnectionFlag.Up;
                     Mark(element.Coord);
 
                     element = element.Downstream;
@@ -595,21 +595,21 @@ namespace Quavinix.MatchThreeGame
 
                     if (cell.Upstream != null && cell.Upstream.IsConnectable)
                     {
-                        cell.UpstreamConnection = (int) ConnectionTypes.OVERHEAD;
+                        cell.UpstreamConnection = (int) CellElement.UpstreamConnectionFlag.Up;
                     }
 
                     // Diagonal feeding applies only to cells not fed by an emitter, unless mixed
                     // falling is enabled globally.
-                    if (Match3Data.Global.UseMixedFalling || (cell.UpstreamConnection & (int) ConnectionTypes.EMITTER) == 0)
+                    if (Match3Data.Global.UseMixedFalling || (cell.UpstreamConnection & (int) CellElement.UpstreamConnectionFlag.UpDirect) == 0)
                     {
                         if (cell.UpstreamLeft != null && cell.UpstreamLeft.IsConnectable)
                         {
-                            cell.UpstreamConnection |= (int) ConnectionTypes.UPPER_LEFT;
+                            cell.UpstreamConnection |= (int) CellElement.UpstreamConnectionFlag.Left;
                         }
 
                         if (cell.UpstreamRight != null && cell.UpstreamRight.IsConnectable)
                         {
-                            cell.UpstreamConnection |= (int) ConnectionTypes.UPPER_RIGHT;
+                            cell.UpstreamConnection |= (int) CellElement.UpstreamConnectionFlag.Right;
                         }
                     }
                 }

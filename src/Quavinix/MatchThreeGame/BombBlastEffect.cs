@@ -1,7 +1,6 @@
-using Match3.Editor;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Highlights the bomb's cell when triggered. It unblocks at once but finishes only after

@@ -1,9 +1,8 @@
 using System;
-using Match3;
-using Match3.Editor;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// A swap-spread carpet covers immediately; any other carpet waits for its trigger ruid. Both

@@ -1,8 +1,7 @@
-using Match3;
-using Match3.Editor;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Does nothing visual: it unblocks and finishes one frame after its trigger ruid fires.

@@ -1,8 +1,8 @@
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     /// <summary>
     /// Tile view for a diggable cell; its animator state follows the dig's remaining HP, and it can

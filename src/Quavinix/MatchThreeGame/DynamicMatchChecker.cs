@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     public class DynamicMatchChecker : DisposableObject
     {

@@ -1,6 +1,5 @@
-using Match3.Editor;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Unblocks when the beams start, explodes when the view reports the rainbow sequence for this

@@ -1,6 +1,5 @@
-using Match3.Editor;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	public class ExplodeStandardBombEffect : BaseExtractableGemEffect
 	{

@@ -1,7 +1,6 @@
-using Match3;
-using Match3.Editor;
+using static Mitosis.MatchThreeGame.Match3;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Sends a single coin to the HUD. The coin effect is created at start but launched only on

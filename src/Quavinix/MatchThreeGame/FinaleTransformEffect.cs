@@ -1,8 +1,7 @@
 using System;
-using Match3;
-using Match3.Editor;
+using static Mitosis.MatchThreeGame.Match3;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Turns a board piece into a finale bomb: the bomb flies from the HUD to the cell while the

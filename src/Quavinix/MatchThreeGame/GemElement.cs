@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 /// <summary>
 /// A gem on the board with up to three covers (ice, chain, box); it walks Detached, then Static,

@@ -1,8 +1,7 @@
-using Match3;
-using Quavinix.MatchThreeGame.Match3UI;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     /// <summary>
     /// Gem view driven by its animator; spawn, swap, destroy and shuffle requests store a handler

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 /// <summary>
 /// An entry cell that passes a gem to its linked exporter. It accepts only while empty and while

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 public abstract class LinkedOnboardElement : OnboardElement
 {

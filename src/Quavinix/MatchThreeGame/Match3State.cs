@@ -1,4 +1,4 @@
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	using System;
 	using System.Collections.Generic;

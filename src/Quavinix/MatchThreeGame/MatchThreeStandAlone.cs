@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// A standalone app entry that holds one board asset; Start does nothing.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// Base for elements that have a board cell; row and col default to -1 until placed.

@@ -1,8 +1,8 @@
 using UnityEngine;
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 using System;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// A relic under a rectangle of dig tiles. It is uncovered once every dig tile has reached zero

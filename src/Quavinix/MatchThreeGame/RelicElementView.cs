@@ -1,7 +1,7 @@
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     /// <summary>
     /// View for a collectible relic; it only forwards extract and collect triggers to its animator.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 /// <summary>
 /// An emitter whose gem type comes from the cell model's Tag, cast to SpecialType.

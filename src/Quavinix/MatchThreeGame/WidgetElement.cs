@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
 	/// <summary>
 	/// A side widget with no board cell. It fires when TargetAmount gems of CollectionGem have been

@@ -1,8 +1,8 @@
-using Match3;
+using static Mitosis.MatchThreeGame.Match3;
 using TMPro;
 using UnityEngine;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     /// <summary>
     /// Speech bubble showing what a board widget needs collected and what it does, shown for

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using TMPro;
 
-namespace Quavinix.MatchThreeGame
+namespace Mitosis.MatchThreeGame
 {
     [RequireComponent(typeof(Animator))]
     public class WidgetView : BaseElementView
@@ -132,7 +132,7 @@ namespace Quavinix.MatchThreeGame
 
             // Bomb-spawning effects show the gem they spawn; all other effects show the gem they
             // target.
-            if ((this.Widget.InstanceData.Effect == Match3.WidgetEffect.SpawnBombs) || (this.Widget.InstanceData.Effect == Match3.WidgetEffect.SpawnWeightedBombs))
+            if ((this.Widget.InstanceData.Effect == Match3.WidgetEffect.SpawnGems) || (this.Widget.InstanceData.Effect == Match3.WidgetEffect.SpawnWeightedBombs))
             {
                 if ((this.Widget.InstanceData.SpawnGemName != String.Empty) && Match3Data.Gems.ContainsKey(this.Widget.InstanceData.SpawnGemName))
                 {

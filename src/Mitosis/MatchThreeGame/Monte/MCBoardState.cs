@@ -92,7 +92,7 @@ namespace Mitosis.MatchThreeGame.Monte
             // Removes the remaining handlers so disposed states are not held by the relics.
             if (Model.ContainsRelics)
             {
-                for (int i = 0; i < Relics.Count; ++i)
+                for (int i = 0; i < Relics.Length; ++i)
                 {
                     if (!Relics[i].UncoveredEventIsNull())
                     {
@@ -121,7 +121,7 @@ namespace Mitosis.MatchThreeGame.Monte
                 Logger.Inst.Write(i + ":\t", logFileHandle);
                 for (int j = 0; j < Columns; ++j)
                 {
-                    if (Cells[i, j].CellType != Match3Constants.CellType.normal)
+                    if (Cells[i, j].CellType != Match3.CellType.Container)
                     {
                         string tempType = Cells[i, j].CellType.ToString() + string.Empty;
                         Logger.Inst.Write(tempType.Substring(0, 1) + "X\t", logFileHandle);
