@@ -1,0 +1,88 @@
+// Stand-in for the Facebook SDK for Unity (sign-in, Graph API, app requests): no Facebook service
+// here. Init completes at once; no user is signed in unless a test signs one in with
+// FB.StandInLogIn; a login attempt with none ends logged out; the Graph API and app requests
+// answer with an error.
+using System;
+using System.Collections.Generic;
+
+namespace Facebook.Unity
+{
+    public enum HttpMethod { GET, POST, DELETE }
+    public enum OGActionType { SEND }
+
+    public interface ILoginResult { }
+    public interface IAppRequestResult { }
+    public interface IAccessTokenRefreshResult { }
+    public interface IGraphResult
+    {
+        string Error { get; }
+        IDictionary<string, object> ResultDictionary { get; }
+    }
+
+    class StandInResult : ILoginResult, IAppRequestResult, IAccessTokenRefreshResult, IGraphResult
+    {
+        public string Error { get; set; }
+        public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
+    }
+
+    public class AccessToken
+    {
+        public static AccessToken CurrentAccessToken { get; internal set; }
+        public string TokenString { get; internal set; }
+        public string UserId { get; internal set; }
+    }
+
+    public static class FB
+    {
+        const string NoService = "The Facebook stand-in has no Graph API or app requests.";
+
+        public static bool IsInitialized { get; private set; }
+        public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
+
+        // Test-only: signs a user in, as a Facebook session kept on the device would.
+        public static void StandInLogIn(string userId, string token)
+        {
+            AccessToken.CurrentAccessToken = new AccessToken { UserId = userId, TokenString = token };
+        }
+
+        public static void Init(Action onInitComplete)
+        {
+            IsInitialized = true;
+            onInitComplete?.Invoke();
+        }
+
+        public static void ActivateApp() { }
+
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, Action<ILoginResult> callback)
+        {
+            callback?.Invoke(new StandInResult());
+        }
+
+        public static void LogOut() { AccessToken.CurrentAccessToken = null; }
+
+        public static void API(string query, HttpMethod method, Action<IGraphResult> callback)
+        {
+            callback?.Invoke(new StandInResult { Error = NoService });
+        }
+
+        public static void AppRequest(string message, IEnumerable<object> filters = null, int? maxRecipients = null,
+            string data = "", string title = "", Action<IAppRequestResult> callback = null)
+        {
+            callback?.Invoke(new StandInResult { Error = NoService });
+        }
+
+        public static void AppRequest(string message, OGActionType actionType, string objectId, IEnumerable<string> to,
+            string data, string title, Action<IAppRequestResult> callback)
+        {
+            callback?.Invoke(new StandInResult { Error = NoService });
+        }
+
+        public static class Mobile
+        {
+            public static void RefreshCurrentAccessToken(Action<IAccessTokenRefreshResult> callback)
+            {
+                callback?.Invoke(new StandInResult());
+            }
+        }
+    }
+}
