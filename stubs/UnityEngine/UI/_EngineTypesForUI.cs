@@ -1,0 +1,5 @@
+// TEMPORARY: until the engine track lands; delete then
+namespace UnityEngine
+{
+    public class Sprite : Object { }
+}
