@@ -48,6 +48,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in live)
                 if (!b.Started && b.isActiveAndEnabled) { b.Started = true; Messages.Send(b, "Start"); }
             foreach (MonoBehaviour b in live) if (b.isActiveAndEnabled) Messages.Send(b, "Update");
+            EngineComponents.Step();
             RunInvokes();
             StepCoroutines(Coroutine.Phase.Update);
             foreach (MonoBehaviour b in live) if (b.isActiveAndEnabled) Messages.Send(b, "LateUpdate");

@@ -1,5 +1,0 @@
-// TEMPORARY: until the engine track lands; delete then
-namespace UnityEngine
-{
-    public class Sprite : Object { }
-}
