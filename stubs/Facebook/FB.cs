@@ -17,12 +17,14 @@ namespace Facebook.Unity
     {
         string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
+        UnityEngine.Texture2D Texture { get; }
     }
 
     class StandInResult : ILoginResult, IAppRequestResult, IAccessTokenRefreshResult, IGraphResult
     {
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
+        public UnityEngine.Texture2D Texture { get { return null; } }
     }
 
     public class AccessToken

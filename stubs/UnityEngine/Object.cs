@@ -39,6 +39,8 @@ namespace UnityEngine
             if (!IsAlive(obj)) return;
             StandInPlayer.QueueDestroy(obj, t);
         }
+        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
+        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {

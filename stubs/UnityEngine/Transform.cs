@@ -88,6 +88,7 @@ namespace UnityEngine
             get { return _parent != null ? _parent.TransformPoint(localPosition) : localPosition; }
             set { localPosition = _parent != null ? _parent.InverseTransformPoint(value) : value; }
         }
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
