@@ -62,12 +62,12 @@ public class EventSender
 
     public void Dispose()
     {
-        // Trims only when the count exceeds the limit; with 1005 entries, 4 are removed, leaving
-        // 1001.
+        // Trims only when the count exceeds the limit; with 1005 entries, 5 are removed, leaving
+        // 1000.
         if (EventBackBuffer.Count > BACK_BUFFER_MAX_SIZE)
         {
             //This protects against growing the saved JSON without bound
-            EventBackBuffer.RemoveRange(0, EventBackBuffer.Count - 1 - BACK_BUFFER_MAX_SIZE);
+            EventBackBuffer.RemoveRange(0, EventBackBuffer.Count - BACK_BUFFER_MAX_SIZE);
         }
 
         string filePath = DataManager.GetFullDevicePath(BUFFERED_STATS_FILE_NAME);
@@ -98,9 +98,9 @@ public class EventSender
 		newLogEntry.Add(EVENT_DATA_KEY, eventData);
 
 		//Maintain a size on the Back Buffer, and remove the oldest entries
-		if (EventBackBuffer.Count > BACK_BUFFER_MAX_SIZE)
+		if (EventBackBuffer.Count >= BACK_BUFFER_MAX_SIZE)
 		{
-			EventBackBuffer.RemoveRange(0, EventBackBuffer.Count - 1 - BACK_BUFFER_MAX_SIZE);
+			EventBackBuffer.RemoveRange(0, EventBackBuffer.Count + 1 - BACK_BUFFER_MAX_SIZE);
 		}
 
 		EventBackBuffer.Add(newLogEntry);

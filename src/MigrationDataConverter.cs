@@ -12,7 +12,6 @@ public class TaskSubtaskConverter : Newtonsoft.Json.JsonConverter
 	/// Unused at run time; holding a concrete wrapper type keeps it available on ahead-of-time
 	/// compiled platforms.
 	/// </summary>
-	public Newtonsoft.Json.Utilities.ListWrapper<String> aotGenerator = new Newtonsoft.Json.Utilities.ListWrapper<String>(new List<String>());
 	public TaskSubtaskConverter()
 	{
 	}
@@ -75,7 +74,6 @@ public class TaskSubtaskConverter : Newtonsoft.Json.JsonConverter
 /// <summary>
 public class PendingCompletedTaskUIModelConverter : Newtonsoft.Json.JsonConverter
 {
-	public Newtonsoft.Json.Utilities.ListWrapper<String> aotGenerator = new Newtonsoft.Json.Utilities.ListWrapper<String>(new List<String>());
 	public PendingCompletedTaskUIModelConverter()
 	{
 	}
@@ -131,7 +129,6 @@ public class PendingCompletedTaskUIModelConverter : Newtonsoft.Json.JsonConverte
 /// <summary>
 public class TaskModelConverter : Newtonsoft.Json.JsonConverter
 {
-	public Newtonsoft.Json.Utilities.ListWrapper<String> aotGenerator = new Newtonsoft.Json.Utilities.ListWrapper<String>(new List<String>());
 	public TaskModelConverter()
 	{
 	}
@@ -186,7 +183,6 @@ public class TaskModelConverter : Newtonsoft.Json.JsonConverter
 /// <summary>
 public class TaskCompleteModelConverter : Newtonsoft.Json.JsonConverter
 {
-	public Newtonsoft.Json.Utilities.DictionaryWrapper<string, int> aotGenerator = new Newtonsoft.Json.Utilities.DictionaryWrapper<string, int>(new Dictionary<string, int>());
 	public TaskCompleteModelConverter()
 	{
 	}

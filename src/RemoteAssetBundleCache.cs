@@ -4,7 +4,7 @@ using UnityEngine;
 using System.IO;
 using Mitosis;
 using UnityEngine.Networking;
-using Mitosis.Core;
+using static Mitosis.Core;
 
 /// <summary>
 /// Tracks which remote bundles are still missing per download stage, drives their downloaders, and
@@ -29,7 +29,7 @@ public class RemoteAssetBundleCache
     public const string FOLDER_NAME_ASSET_BUNDLE_CACHE = "AssetBundleCache"; 
 
     private ServerBundleConfigModel ServerBundleData = null;
-    private EditorBundleConfig bundleConfig = null;
+    private EditorBundleConfig bundleConfig;
     private BundleConfigModel bundleConfigModel = null;
     private DeviceManifestModel deviceManifestToUpdate = null; //Automatically the last DeviceManifestModel that was downloaded to the device
     
@@ -179,7 +179,7 @@ public class RemoteAssetBundleCache
                         manifests[iBundle].id,
                         manifests[iBundle].isRequiredForAppStart,
                         manifests[iBundle].bundleId,
-                        "https://cdn.studio.example" + manifests[iBundle].remotePath,
+                        DataManager.AppConfigModel.CdnBaseUrl + manifests[iBundle].remotePath,
                         manifests[iBundle].hash,
                         manifests[iBundle].stackPriority, 
                         manifests[iBundle].downloadStage,

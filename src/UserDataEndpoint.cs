@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mitosis;
-using Zenject;
 
 public class UserDataEndpoint
 {
@@ -39,7 +38,7 @@ public class UserDataEndpoint
             // either case nothing is reloaded.
             if (postSaveResponse != null && postSaveResponse.data != null)
             {
-                _playerDataManager.LoadJsonData<MiderelPlayerModel>(postSaveResponse.data.ToString());
+                _playerDataManager.LoadJsonData<MiderelPlayerModel>(Newtonsoft.Json.JsonConvert.SerializeObject(postSaveResponse.data));
                 _playerDataManager.SaveToLocal();
 
                 // Read after the reload and save, so Helpshift gets the fields from the server

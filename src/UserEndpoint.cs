@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Zenject;
 using Mitosis;
 
 public class UserEndpoint

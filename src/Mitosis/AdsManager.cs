@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Heyzap;
-using RewardType = RewardManager.Rewards;
 using UnityEngine;
-using Service;
 
 namespace Mitosis
 {

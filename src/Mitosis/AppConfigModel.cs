@@ -15,6 +15,9 @@ namespace Mitosis {
     public string       DefaultBackendUrl = string.Empty;
     public string       BackupBackendUrl = string.Empty;
 
+    // Base of the CDN the remote asset bundles are downloaded from (a manifest's remotePath is appended).
+    public string       CdnBaseUrl = string.Empty;
+
     public Dictionary<string, string> DefaultEndpointMapping = new Dictionary<string, string>();
 
     public string       ServerAuthToken = string.Empty;

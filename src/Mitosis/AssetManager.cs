@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Service;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.U2D;

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using SimpleJSON;
 
 namespace Mitosis {
   /// <summary>

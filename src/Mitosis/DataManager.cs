@@ -8,7 +8,7 @@ namespace Mitosis
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
 	using Newtonsoft.Json;
-	using Core;
+	using static Core;
 
     public class DataManager : BaseManager<DataManager>
     {

@@ -2,7 +2,6 @@ namespace Mitosis
 {
 	using System.Collections.Generic;
 	using Facebook.Unity;
-	using Facebook.MiniJSON;
 	using UnityEngine;
 
 

@@ -5,6 +5,7 @@ using System;
 using Newtonsoft.Json;
 using System.Diagnostics;
 using UnityEngine.SceneManagement;
+using Quavinix;
 
 using Debug = UnityEngine.Debug;
 

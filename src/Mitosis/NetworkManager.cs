@@ -222,6 +222,7 @@ namespace Mitosis
 
         public virtual void SendErrorLog(string logString)
         {
+            POST<GenericResponse>(NetworkEndpoints.Events(), APITokenType.Session_Token, logString, 0);
         }
 
 		

@@ -5,7 +5,6 @@ namespace Mitosis {
     using UnityEngine.Purchasing;
     using UnityEngine.UI;
 
-using SimpleJSON;
 
     public abstract class StoreManager : BaseManager<StoreManager> {
     protected StoreManager() { }

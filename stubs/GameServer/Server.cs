@@ -6,7 +6,7 @@
 //   UsersEndpoint    -> /users      POST                   no token             kind auth.user
 //   UsersMeEndpoint  -> /users/me   PUT                    user token           kind auth.user
 //   SessionEndpoint  -> /session    POST                   user token           kind auth.session
-//   EventsEndpoint   -> /events     POST                   session token        kind match.events
+//   EventsEndpoint   -> /events     POST                   session token        kind match.events (a batch, or one crash report)
 //   UserDataEndpoint -> /userdata   PUT                    session token        kind match.player_data
 //   PurchaseEndpoint -> /purchases  POST                   session token        kind match.purchaseData
 //   GiftsEndpoint    -> /gifts      GET, POST, DELETE /gifts/<id>     session   kind match.giftList / match.gift
@@ -294,10 +294,14 @@ namespace GameServer
             };
         }
 
-        // Body: EventSender's batch, a JSON array of {name, timestamp, data}.
+        // Body: EventSender's batch, a JSON array of {name, timestamp, data}; or one object, the crash
+        // report NetworkManager.SendErrorLog posts ({userId, crashStack, device, ...}), kept as an "error" event.
         private JObject PostEvents(UserRecord user, string body)
         {
-            JArray batch = ParseJson(body) as JArray;
+            JToken parsed = ParseJson(body);
+            JArray batch = parsed as JArray;
+            if (parsed is JObject report)
+                batch = new JArray(new JObject { ["name"] = (string)report["name"] ?? "error", ["timestamp"] = Stamp(DateTime.UtcNow), ["data"] = report });
             if (batch == null) throw new ApiError(400, "BAD_REQUEST", "Expected a JSON array of events");
             foreach (JToken e in batch)
                 _events.Add(new EventRecord { UserId = user.Id, Name = (string)e["name"], Timestamp = (string)e["timestamp"], Data = e["data"] });

@@ -43,6 +43,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance(FrameTime);
+            Networking.UnityWebRequest.PollAll();
             _behaviours.RemoveAll(b => b._destroyed);
             var live = _behaviours.Where(b => b.isActiveAndEnabled).ToArray();
             foreach (MonoBehaviour b in live)
@@ -77,6 +78,9 @@ namespace UnityEngine
             }
             return condition();
         }
+
+        /// <summary>Waits (wall time) until every web request in flight has its response; the next frame completes them.</summary>
+        public static bool WaitForNetwork(int millisecondsTimeout = 10000) { return Networking.UnityWebRequest.WaitAll(millisecondsTimeout); }
 
         /// <summary>The player closing: OnApplicationQuit to every live behaviour.</summary>
         public static void Quit()

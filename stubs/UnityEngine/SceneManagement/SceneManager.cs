@@ -20,6 +20,7 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData Data;
         internal Scene(SceneData data) { Data = data; }
         public string name { get { return Data?.Name; } }
+        public string path { get { return Data == null ? string.Empty : "Assets/Scenes/" + Data.Name + ".unity"; } }
         public int handle { get { return Data?.Handle ?? 0; } }
         public int buildIndex { get { return -1; } }
         public bool isLoaded { get { return Data != null && SceneManager.AllScenes().Contains(Data); } }

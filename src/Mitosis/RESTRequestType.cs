@@ -1,0 +1,11 @@
+namespace Mitosis
+{
+    // The HTTP method of a RESTTask.
+    public enum RESTRequestType
+    {
+        GET,
+        POST,
+        PUT,
+        DELETE
+    }
+}
