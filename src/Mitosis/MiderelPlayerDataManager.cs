@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using Quavinix;
 
 namespace Mitosis
 {
@@ -50,8 +51,8 @@ public class MiderelPlayerDataManager : PlayerDataManager
 
         // The configured duration is a float; FloorToInt drops fractions, so 7199.9 becomes 7199
         // seconds.
-        infiniteLivesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost.ToString(), -1, Mathf.FloorToInt(infiniteLivesDurationSeconds), 1);
-        livesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Lives.ToString(), 1, livesDurationSeconds, 5);
+        infiniteLivesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost.ToString(), -1, Mathf.FloorToInt(infiniteLivesDurationSeconds), 1, 0);
+        livesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Lives.ToString(), 1, livesDurationSeconds, 5, 0);
     }
 
     public void SubtractLives(ulong numLives) {
