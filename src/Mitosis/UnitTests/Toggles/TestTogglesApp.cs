@@ -14,11 +14,15 @@ namespace Mitosis.UnitTests.Toggles
         }
         
         /// <summary>
-        /// Override hook from MitosisApp. This test app only logs its name.
+        /// Override hook from MitosisApp. Logs first and then runs the toggle checks, so their
+        /// output follows this header.
         /// </summary>
         protected override void CustomRun()
         {
             Debug.Log("Running Toggles Test");
+
+            BasicToggleTest.Run();
+            ActionToggleTest.Run();
         }
     }
 }
