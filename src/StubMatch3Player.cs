@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Mitosis;
+using Color = Match3Constants.Color;
 using static Match3Constants;
 
 /// <summary>

@@ -95,11 +95,12 @@ namespace Mitosis.MatchThreeGame
         {
             if (HitPoints > 0)
             {
-                // A Box or Chain on a gem that still has a Box waits for that Box to be destroyed
-                // before losing strength, and the hit is applied one frame later.
+                // A Chain on a gem that still has a Box waits for that Box to be destroyed before
+                // losing strength, and the hit is applied one frame later; the Box itself is hit
+                // at once.
                 if (Type == BlockerType.Box || Type == BlockerType.Chain)
                 {
-                    if (Gem.Box != null)
+                    if (Gem.Box != null && Gem.Box != this)
                     {
                         Gem.Box.DestroyedEvent += Box_DestroyedEvent;
                         return; // early return

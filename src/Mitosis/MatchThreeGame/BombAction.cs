@@ -1,3 +1,4 @@
+using Quavinix;
 using System;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+using Quavinix;
 using UnityEngine;
 
 namespace Mitosis.MatchThreeGame

@@ -1,3 +1,4 @@
+using Quavinix;
 
 namespace Mitosis.MatchThreeGame
 {

@@ -132,8 +132,11 @@ namespace Mitosis.MatchThreeGame
             GoalList = new List<Match3Constants.GoalType>(TypeToGoalIndex.Keys);
 
             PlayerDataManager playerDataManager = BaseManager<PlayerDataManager>.Instance;
-            SlingshotBoosts.Value = Convert.ToInt32(playerDataManager.GetConcretePlayerModelInstance<MiderelPlayerModel>().Amount(MiderelInventoryConstants.InventoryItemType.Slingshot_Boost));
-            ShuffleBoosts.Value = Convert.ToInt32(playerDataManager.GetConcretePlayerModelInstance<MiderelPlayerModel>().Amount(MiderelInventoryConstants.InventoryItemType.Shuffle_Boost));
+            if (playerDataManager != null)
+            {
+                SlingshotBoosts.Value = Convert.ToInt32(playerDataManager.GetConcretePlayerModelInstance<MiderelPlayerModel>().Amount(MiderelInventoryConstants.InventoryItemType.Slingshot_Boost));
+                ShuffleBoosts.Value = Convert.ToInt32(playerDataManager.GetConcretePlayerModelInstance<MiderelPlayerModel>().Amount(MiderelInventoryConstants.InventoryItemType.Shuffle_Boost));
+            }
             // The handler stays registered until dispose, so boost counts update after a store
             // purchase.
             MiderelStoreManager.OnAnyPurchaseFinalized += MiderelStoreManager_OnAnyPurchaseFinalized;

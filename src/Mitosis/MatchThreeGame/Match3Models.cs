@@ -7,19 +7,6 @@ using UnityEngine;
 
 namespace Mitosis.MatchThreeGame
 {
-    [Serializable]
-    public class BoardCompleteModel
-    {
-        public int Stars;
-        public int Score;
-
-        public BoardCompleteModel(int stars, int score)
-        {
-            Stars = stars;
-            Score = score;
-        }
-    }
-
     /// <summary>
     /// A special class just to contain blocker info that is stored in the cell.
     /// </summary>

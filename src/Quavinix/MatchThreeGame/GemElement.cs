@@ -446,9 +446,10 @@ public class GemElement : OnboardElement
 				if (MovedEvent != null)
 					MovedEvent(this);
 
-				if (GemState == GemStateType.Static && MoveCompleteEvent != null)
+				if (GemState == GemStateType.Static)
 				{
-					MoveCompleteEvent(this);
+					if (MoveCompleteEvent != null)
+						MoveCompleteEvent(this);
 					State.NotifyGemSettled(this);
 				}
 				break;

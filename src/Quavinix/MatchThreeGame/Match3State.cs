@@ -96,8 +96,8 @@ namespace Mitosis.MatchThreeGame
 		public int CoinsFromBombs { get; private set; }
 
 		/// <summary>
-		/// Must be assigned before SimulationUpdate runs, because it is called whenever the board
-		/// is static.
+		/// Set by the view that plays the board. Left null when nothing plays it, as when the
+		/// board runs headless: visuals are then complete at once.
 		/// </summary>
 		public CheckVisualsCompleteHandler CheckVisualsComplete { get; set; }
 		
@@ -249,7 +249,7 @@ namespace Mitosis.MatchThreeGame
 
 			// Check for sustained settling of the board .....
 			//
-			if ( Board.Phase == BoardState.StatePhase.Static && CheckVisualsComplete() )
+			if ( Board.Phase == BoardState.StatePhase.Static && ( CheckVisualsComplete == null || CheckVisualsComplete() ) )
 			{
 				_boardSettleCount += 1;
 			}
@@ -393,6 +393,7 @@ namespace Mitosis.MatchThreeGame
 				case PlayPhase.Startup:
 					// This should go straight to PregamePowerups
 					//
+					if ( CheckVisualsComplete == null ) OnGameStartComplete();
 					break;
 
 				case PlayPhase.PregamePowerups:
@@ -448,6 +449,7 @@ namespace Mitosis.MatchThreeGame
 				case PlayPhase.ProcessingShuffle:
 					// This is the wait period for the BoardState to do its thing
 					//
+					if ( CheckVisualsComplete == null ) OnShuffleComplete();
 					break;
 
 				case PlayPhase.EndOfShuffle:
@@ -490,6 +492,7 @@ namespace Mitosis.MatchThreeGame
 				case PlayPhase.ProcessingWidget:
 					// This is the wait period for the visual elements to complete processing
 					//
+					if ( CheckVisualsComplete == null ) _widgetInProcess.NotifyProcessComplete();
 					break;
 
 				case PlayPhase.EndOfWidget:
@@ -530,6 +533,7 @@ namespace Mitosis.MatchThreeGame
 				case PlayPhase.ShowOutroBanner:
 					{
 						Board.Hud.CheckForWin();
+						if ( CheckVisualsComplete == null ) OnPostGameVisualsComplete();
 					}
 					break;
 
@@ -621,7 +625,9 @@ namespace Mitosis.MatchThreeGame
 
 		protected void ProcessActions( bool isStaticMove )
 		{
+			// With no view to play them, the actions are applied to the board at once.
 			if ( ProcessActionsEvent != null ) ProcessActionsEvent( Actions, isStaticMove );
+			else Actions.Apply();
 		}
 
 		//----- PLAYER MOVES -------------------------------

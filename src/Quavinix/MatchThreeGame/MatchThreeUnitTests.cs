@@ -2,6 +2,7 @@ using System;
 
 using UnityEngine;
 using UnityEngine.UI;
+using QuavinixApp = Mitosis.MitosisApp;
 
 namespace Mitosis.MatchThreeGame
 {
