@@ -96,5 +96,43 @@ namespace Game.Tests.MatchThree
             Assert.Equal(4, gems.Split('R').Length - 1);
             Assert.True(state.Board.Cells[0, 0].Gem.WasShuffled);
         }
+        [Fact]
+        public void AWidgetFilledByMatchedGemsTurnsGemsIntoItsGem()
+        {
+            Match3State state = M3.Start(M3.Board(new[]
+            {
+                "Y B O P",
+                "R G P B",
+                "G R B O",
+                "R Y Y G",
+            }, extra: @"{ Widgets: [ { Name: 'Cannon', Effect: 'TransformGems', Amount: 2, SpawnGemName: 'RadialBomb',
+                Goal: { Type: 'CollectGems', Name: 'Red', Amount: 3 } } ] }"));
+            WidgetElement widget = state.Board.Widgets[0];
+
+            Assert.True(M3.Swap(state, 2, 0, 2, 1));
+            M3.Settle(state);
+
+            Assert.True(widget.HasBeenTriggered);
+            Assert.False(widget.IsInProcess);
+            Assert.Equal(2, string.Join(" ", M3.Gems(state.Board)).Split('X').Length - 1);
+            Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, state.Phase.Value);
+        }
+
+        [Fact]
+        public void ADropperReachingTheConsumerCountsTowardTheDropGoal()
+        {
+            Match3State state = M3.Start(M3.Board(new[]
+            {
+                "D R",
+                ". G",
+                "U B",
+            }, goals: new[] { "DropGems:Dropper:1" }));
+
+            Assert.Null(state.Board.Cells[2, 0].Gem);
+            Assert.Equal(0, state.Board.Hud.GoalAmounts[0].Value);
+            Assert.Equal(HudState.PlayState.Winner, state.Board.Hud.State);
+            Assert.Equal(Match3State.PlayPhase.EndWin, state.Phase.Value);
+        }
+
     }
 }

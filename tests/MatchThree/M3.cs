@@ -32,7 +32,8 @@ namespace Game.Tests.MatchThree
         }
 
         // goals: "CollectGems:Red:3", "Carpet:Carpet:0", ...
-        public static BoardModel Board(string[] rows, int moves = 10, string[] goals = null, bool carpet = false)
+        // extra: more BoardModel JSON fields, e.g. the board's widgets.
+        public static BoardModel Board(string[] rows, int moves = 10, string[] goals = null, bool carpet = false, string extra = null)
         {
             var cells = new JArray();
             foreach (string row in rows)
@@ -71,6 +72,7 @@ namespace Game.Tests.MatchThree
                 ["MinMatchShuffle"] = new JArray(1, 1, 1),
                 ["MaxMatchShuffle"] = new JArray(99, 99, 99),
             };
+            if (extra != null) board.Merge(JObject.Parse(extra));
             return JsonConvert.DeserializeObject<BoardModel>(board.ToString());
         }
 
@@ -111,7 +113,8 @@ namespace Game.Tests.MatchThree
             return state;
         }
 
-        // Runs frames, as Match3Player.Update does, until the state waits for the next move.
+        // Runs frames, as Match3Player.Update does, until the state waits for the next move or
+        // the game has ended.
         public static void Settle(Match3State state, int maxFrames = 600)
         {
             for (int i = 0; i < maxFrames; ++i)
@@ -119,7 +122,7 @@ namespace Game.Tests.MatchThree
                 state.SimulationUpdate(Step);
                 StandInPlayer.Frame();
                 if (state.Phase.Value == Match3State.PlayPhase.WaitingForStaticMove && state.PendingPhase.Value == Match3State.PlayPhase.None
-                    && state.Board.Phase == BoardState.StatePhase.Static)
+                    && state.Board.Phase == BoardState.StatePhase.Static && !state.Board.Hud.IsEndOfGame)
                 {
                     return;
                 }

@@ -470,11 +470,6 @@ namespace Mitosis.MatchThreeGame
 
 				case ActionType.ImportGem:
 					State.Cells[Row, Col].UnlockForMatching();
-					// The gem stops moving here, so the cell it came from is told it has gone.
-					if (_cellGem.PrevCell != null)
-					{
-						_cellGem.PrevCell.NotifyExited(_cellGem);
-					}
 					RemoveCellGem();
 					break;
 			}
@@ -504,12 +499,20 @@ namespace Mitosis.MatchThreeGame
 			}
 		}
 
+		/// <summary>
+		/// A gem taken while still falling out of its last cell also frees that cell, which would
+		/// otherwise wait for it to leave (an emitter stops emitting meanwhile).
+		/// </summary>
 		void RemoveCellGem()
 		{
 			CellElement cell = State.Cells[Row, Col];
 			if (cell.Gem == _cellGem)
 			{
 				cell.NotifyDestroyed(_cellGem);
+			}
+			if (_cellGem.PrevCell != null && _cellGem.PrevCell.OutgoingGem == _cellGem)
+			{
+				_cellGem.PrevCell.NotifyExited(_cellGem);
 			}
 		}
 
