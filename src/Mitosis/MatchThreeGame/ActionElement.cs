@@ -170,7 +170,9 @@ namespace Mitosis.MatchThreeGame
 		/// </summary>
 		public static ActionElement CreateExplodeStandard(BoardState state, int row, int col, int points, int gemRuid)
 		{
-			return CreateRemoval(state, ActionType.ExplodeStandard, row, col, points, Match3.DestroyVisualEffect.Bomb, 0f, NO_RUID);
+			ActionElement element = CreateRemoval(state, ActionType.ExplodeStandard, row, col, points, Match3.DestroyVisualEffect.Bomb, 0f, NO_RUID);
+			element.TargetRuid = gemRuid;
+			return element;
 		}
 
 		/// <summary>
@@ -183,7 +185,9 @@ namespace Mitosis.MatchThreeGame
 
 		public static ActionElement CreateExplodeRainbow(BoardState state, int row, int col, int points, int gemRuid)
 		{
-			return CreateRemoval(state, ActionType.ExplodeRainbow, row, col, points, Match3.DestroyVisualEffect.Rainbow, 0f, NO_RUID);
+			ActionElement element = CreateRemoval(state, ActionType.ExplodeRainbow, row, col, points, Match3.DestroyVisualEffect.Rainbow, 0f, NO_RUID);
+			element.TargetRuid = gemRuid;
+			return element;
 		}
 
 		public static ActionElement CreateFatigueBlocker(BoardState state, BlockerElement blocker, int row, int col, float delay, int triggerRuid)
