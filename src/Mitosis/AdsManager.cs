@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Heyzap;
+using Quavinix;
 using UnityEngine;
 
 namespace Mitosis

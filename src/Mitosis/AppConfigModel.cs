@@ -18,6 +18,9 @@ namespace Mitosis {
     // Base of the CDN the remote asset bundles are downloaded from (a manifest's remotePath is appended).
     public string       CdnBaseUrl = string.Empty;
 
+    // Base of the SignalFox analytics service (SignalFoxManager appends the table path).
+    public string       SignalFoxBaseUrl = string.Empty;
+
     public Dictionary<string, string> DefaultEndpointMapping = new Dictionary<string, string>();
 
     public string       ServerAuthToken = string.Empty;

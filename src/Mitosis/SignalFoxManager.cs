@@ -283,7 +283,10 @@ public class SignalFoxManager : MonoBehaviour
     private const string _apiToken = "YOUR_SIGNALFOX_API_TOKEN";
     private bool active = true;
 
-    private string _baseUrl = "https://api.signalfox.com/api/";
+    /// <summary>
+    /// Null until SetBaseUrl: the AppConfig setting SignalFoxBaseUrl is used.
+    /// </summary>
+    private string _baseUrl = null;
     public static SignalFoxManager Instance = null;
 
     public bool SKU2Flag = false;
@@ -327,7 +330,7 @@ public class SignalFoxManager : MonoBehaviour
     /// </summary>
     public void LogEvent<T>(T SFEvent, Endpoint ep) where T: Mitosis.LogEventPayload
     {
-        string url = _baseUrl + EndpointEnumToString(ep);
+        string url = (_baseUrl ?? Mitosis.DataManager.AppConfigModel.SignalFoxBaseUrl) + EndpointEnumToString(ep);
         string jsonStr = "[" + JsonConvert.SerializeObject(SFEvent.GetEventData(), Formatting.Indented) + "]";
 
         Debug.Log("Starting Coroutine");
@@ -337,7 +340,7 @@ public class SignalFoxManager : MonoBehaviour
 
     public void LogEvent(Dictionary<string, object> dict, Endpoint ep)
     {
-        string url = _baseUrl + EndpointEnumToString(ep);
+        string url = (_baseUrl ?? Mitosis.DataManager.AppConfigModel.SignalFoxBaseUrl) + EndpointEnumToString(ep);
         string jsonStr = "[" + JsonConvert.SerializeObject(dict, Formatting.Indented) + "]";
 
         Debug.Log("Starting Coroutine");

@@ -1,4 +1,4 @@
-using AppsFlyerSDK;
+using Mitosis;
 using UnityEngine;
 
 namespace Quavinix

@@ -1,3 +1,4 @@
+using Mitosis;
 using UnityEngine;
 using UnityEngine.UI;
 
