@@ -37,15 +37,14 @@ public class PushNotificationScheduler
     }
 
     /// <summary>
-    /// Keeps today's minutes and seconds and only moves the hour to 10; e.g. 15:42 now with 1 day
-    /// gives 10:42 tomorrow, and 0 days at 15:42 gives 10:42 today, which is in the past.
+    /// 10:00 local time, numDaysInFuture days from today; e.g. 15:42 now with 1 day gives 10:00
+    /// tomorrow, and 0 days at 15:42 gives 10:00 today, which is in the past.
     /// </summary>
     private static DateTime Get10AmDateTimeInFuture(int numDaysInFuture)
     {
         DateTime futureDate = DateTime.Now + TimeSpan.FromDays(numDaysInFuture);
-        int hoursTillTenAm = 10 - futureDate.Hour;
 
-        DateTime spawnedLimitDateTime = futureDate.AddHours(hoursTillTenAm);
+        DateTime spawnedLimitDateTime = futureDate.Date.AddHours(10);
 
         return spawnedLimitDateTime;
     }
