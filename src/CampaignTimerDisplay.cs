@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Quavinix;
+using Mitosis;
 
 
 public class CampaignTimerDisplay : MonoBehaviour

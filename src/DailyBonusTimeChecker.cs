@@ -105,15 +105,14 @@ public class DailyBonusTimeChecker
     }
 
     /// <summary>
-    /// Keeps the date, minutes and seconds, and sets the hour to 1. For example, 17:45:10 becomes
-    /// 01:45:10 on the same day, so minutes and seconds are not cleared.
+    /// Keeps the date and sets the time to 01:00:00. For example, 17:45:10 becomes 01:00:00 on
+    /// the same day.
     /// </summary>
     private DateTime GetTimestampAt1AM(DateTime otherTimestamp)
     {
-        DateTime timestamp = otherTimestamp;
+        DateTime timestamp = otherTimestamp.Date;
 
-        int hoursToForward = 1 - timestamp.Hour;
-        timestamp = timestamp.AddHours(hoursToForward);
+        timestamp = timestamp.AddHours(1);
 
         return timestamp;
     }

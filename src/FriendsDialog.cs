@@ -1,9 +1,11 @@
 using Mitosis;
+using Quavinix;
 using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Toggle = UnityEngine.UI.Toggle;
 
 /// <summary>
 /// Lists friends to send lives to or ask lives from, depending on the type passed in data[0].
@@ -129,12 +131,13 @@ public class FriendsDialog : OverlayUIDialog
 
   protected override void InternalShowDialog()
   {
-    // Each show adds OnSendSuccess to SendGiftCallback again, and nothing here removes it.
     GiftingManager.Instance.SendGiftCallback += OnSendSuccess;
   }
 
   protected override void InternalCloseDialog()
   {
+    GiftingManager.Instance.SendGiftCallback -= OnSendSuccess;
+
     foreach (FriendChunk chunk in _friends)
     {
       MonoBehaviour.Destroy(chunk.gameObject);

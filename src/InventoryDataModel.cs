@@ -56,8 +56,8 @@ public class InventoryDataModel
 
     public void IncreaseAmount(ulong amount)
     {
-        ulong total = _amount + amount;
-        _amount = Math.Min(total, _maxCounterAmount);
+        ulong room = _maxCounterAmount > TotalAmount() ? _maxCounterAmount - TotalAmount() : 0;
+        _amount += Math.Min(amount, room);
     }
 
     public void IncreasePaidAmount(ulong amount)

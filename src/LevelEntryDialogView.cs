@@ -8,8 +8,6 @@ using TMPro;
 using Mitosis;
 using Mitosis.DecoratorMetaGame;
 using Mitosis.MatchThreeGame;
-using MitosisLib;
-using MitosisLib.Utils;
 
 /// <summary>
 /// Pre-level dialog: shows the level number and goals, lets the player toggle or buy boosters, and

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using TMPro;
 
 using Mitosis;
-using MitosisLib;
 
 /// <summary>
 /// One booster slot: toggles selection when the player owns some and opens the store when none are

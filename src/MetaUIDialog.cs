@@ -5,8 +5,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using SampleClassLibrary;
 using Mitosis;
+using Quavinix;
 /// <summary>
 /// Map overlay that builds its top and bottom panels once, keeps lives, coins and crystals text in
 /// step with the player model each frame, and locks its buttons while the entry animation plays.
@@ -85,9 +85,7 @@ public class MetaUIDialog : OverlayUIDialog
     private bool _isMetaInputLocked;
     public void Update()
     {
-        // Seconds is only the seconds component of the difference, not the total, so this check
-        // also passes whenever the remainder sits on a whole minute.
-        if (_endTime.Subtract(DateTime.Now).Seconds <= 0)
+        if (_endTime.Subtract(DateTime.Now).TotalSeconds <= 0)
         {
             _endTime = DateTime.Now.AddMinutes(_interval);
         }

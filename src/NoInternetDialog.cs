@@ -1,5 +1,4 @@
 using Mitosis;
-using System.Net.NetworkInformation;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using TMPro;
 using Quavinix;
+using Mitosis;
 
 /// <summary>
 /// Offers a coin-priced lives refill while no life is available, and closes itself once a
@@ -118,7 +119,7 @@ public class OutOfLivesDialog : OverlayUIDialog
     {
         // The handler fires for any product, so it checks the lives total rather than which
         // product was bought.
-        if (argResult == MiderelStoreManager.StorePurchasedFinalizedResult.Success)
+        if (argResult == MiderelStoreManager.StorePurchasedFinalizedResult.SUCCESS)
         {
             ulong lives = PlayerDataManager.BasePlayerModel.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives.ToString());
             if (lives > 0)

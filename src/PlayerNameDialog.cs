@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Quavinix;
+using Mitosis;
 
 /// <summary>
 /// Edits the player name, limited to MaxNameLength characters, and saves it on Okay.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Quavinix;
+using Mitosis;
 
 /// <summary>
 /// Weekend cake promo info; Play opens level entry for the current active board.

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Quavinix;
+using Mitosis;
 using Quavinix.MatchThreeGame;
 
 /// <summary>

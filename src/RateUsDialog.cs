@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using MiderelGameCore;
 
 /// <summary>
 /// Five-star rating prompt: more than three stars opens the store page, fewer opens a support

@@ -23,7 +23,7 @@ public class ReplayDialog : OverlayUIDialog
 	public override void Construct()
 	{
 		// One chunk per playable board, so chunk index i matches board index i.
-		string[] playableBoards = GlobalGameDataManager.M3GlobalData.GetPlayableBoards();
+		List<string> playableBoards = GlobalGameDataManager.M3GlobalData.GetPlayableBoards();
 		foreach (string item in playableBoards)
 		{
 			GameObject obj = Object.Instantiate(LevelChunkPrefab, LevelContainer.transform);

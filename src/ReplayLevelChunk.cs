@@ -1,4 +1,5 @@
 using Mitosis;
+using Mitosis.MatchThreeGame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

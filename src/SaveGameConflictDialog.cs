@@ -1,5 +1,6 @@
 using System;
 using Mitosis;
+using Quavinix;
 using TMPro;
 using UnityEngine.Events;
 using UnityEngine.UI;

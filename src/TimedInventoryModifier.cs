@@ -145,8 +145,7 @@ public class TimedInventoryModifier
     {
         get
         {
-            // Falls back to local time here, while writers and callers use UTC.
-            DateTime result = DateTime.Now;
+            DateTime result = DateTime.UtcNow;
                 
             if (PlayerDataManager.BasePlayerModel != null)
             {

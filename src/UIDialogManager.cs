@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mitosis;
+using Quavinix;
 using UnityEngine;
 
 /// <summary>
@@ -229,6 +230,11 @@ public class UIDialogManager : BaseManager<UIDialogManager>
         }
 
         return null;
+    }
+
+    public static OverlayUIDialog GetLoadedDialog(string dialogKey)
+    {
+        return GetLoadedDialog<OverlayUIDialog>(dialogKey);
     }
 
     public static T GetLoadedDialog<T>(string dialogKey) where T : OverlayUIDialog

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mitosis;
+using Quavinix;
 using UnityEngine;
 
 /// <summary>
