@@ -72,6 +72,9 @@ public class ActionHandler : MonoBehaviour
             case Mitosis.DecoratorMetaGame.DecoratorMetaSceneSequenceBaseActionModel.ActionTypes.Inventory:
                 action = new InventoryAction(actionModel as Mitosis.DecoratorMetaGame.DecoratorMetaSceneSequenceInventoryActionModel);
                 break;
+            case Mitosis.DecoratorMetaGame.DecoratorMetaSceneSequenceBaseActionModel.ActionTypes.DialogBubble:
+                action = new DialogBubbleAction(actionModel as Mitosis.DecoratorMetaGame.DecoratorMetaSceneSequenceDialogBubbleActionModel);
+                break;
         }
 
         return action;

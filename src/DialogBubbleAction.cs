@@ -14,12 +14,17 @@ public class DialogBubbleAction : BaseAction
     public override void Internal_PlayAction()
     {
         GetToggle().SetValue(false);
-        // The action completes only when no bubble asset was found; otherwise it stays pending
-        // until something else completes it.
-        if (_bubble == null)
+        // A found bubble shows the action's text; the action completes either way.
+        if (_bubble != null)
         {
-            OnActionComplete();
+            _bubble.SetActive(true);
+            TMPro.TMP_Text label = _bubble.GetComponentInChildren<TMPro.TMP_Text>();
+            if (label != null)
+            {
+                label.text = (_data as DecoratorMetaSceneSequenceDialogBubbleActionModel).TextInfo;
+            }
         }
+        OnActionComplete();
 
     }
 

@@ -332,7 +332,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
 			string bundleToUnloadKey = string.Empty;
 			if(parsedZoneName.Length > 1)
 			{
-				string.Format("{0}_{1}", parsedZoneName[0], (System.Convert.ToInt32(parsedZoneName[1]) - 1));
+				bundleToUnloadKey = string.Format("{0}_{1}", parsedZoneName[0], (System.Convert.ToInt32(parsedZoneName[1]) - 1));
 			}
 
             //Unload the current zones and meta player before load

@@ -40,7 +40,7 @@ public class MoveScaleRotateAction : BaseAction
         base.Internal_PlayAction();
         DecoratorMetaSceneSequenceMoveScaleRotateActionModel moveScaleRotateData = _data as DecoratorMetaSceneSequenceMoveScaleRotateActionModel;
 
-        if (endTargetGameObject == null && targetObject == null)
+        if (endTargetGameObject == null || targetObject == null)
         {
             OnActionComplete();
             return;
@@ -134,7 +134,7 @@ public class MoveScaleRotateAction : BaseAction
     private void SetToFinalPosition()
     {
         DecoratorMetaSceneSequenceMoveScaleRotateActionModel moveScaleRotateData = _data as DecoratorMetaSceneSequenceMoveScaleRotateActionModel;
-        if (endTargetGameObject != null || targetObject != null)
+        if (endTargetGameObject != null && targetObject != null)
         {
             Vector3 position = (moveScaleRotateData.ShouldMove) ? endTargetGameObject.transform.position : targetObject.transform.position;
             Vector3 scale = (moveScaleRotateData.ShouldScale) ? endTargetGameObject.transform.localScale : targetObject.transform.localScale;

@@ -1,4 +1,5 @@
 using Quavinix;
+using Mitosis;
 
 using UnityEngine;
 using UnityEngine.UI;

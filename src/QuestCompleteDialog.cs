@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using TMPro;
 using Quavinix;
-using Quavinix.DecoratorMetaGame;
+using Mitosis;
+using Mitosis.DecoratorMetaGame;
 
 /// <summary>
 /// Shows a finished quest's rewards; a click grants them, advances the quest and moves on.

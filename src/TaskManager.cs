@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mitosis;
 using Mitosis.DecoratorMetaGame;
+using Quavinix;
 
 // Task/FTUE Rewrite
 public class TaskManager : BaseManager<TaskManager>
@@ -341,9 +342,10 @@ public class TaskManager : BaseManager<TaskManager>
             GlobalGameDataManager.CampaignData.TryToShowDialogForTouchpoint("meta_entry_any", basePlayerModel);
         }
 
-        // The flag is never cleared here, so each final completion shows the coin dialog again.
+        // The coin dialog shows once, after the first final completion.
         if (_showAwardCoinDialog)
         {
+            _showAwardCoinDialog = false;
             UIDialogManager.ShowDialog("UpdateRewardDialog", basePlayerModel.OnUpdateCoinReward);
         }
     }
@@ -575,7 +577,7 @@ public class TaskManager : BaseManager<TaskManager>
         {
             // Only the Quest type uses the quest dialog; every other type shows the chapter
             // dialog.
-            if (completedQuest.Type == Quest.QuestType.Quest)
+            if (completedQuest.Type == QuestModel.QuestType.Quest)
             {
                 UIDialogManager.ShowDialog("QuestCompleteDialog", completedQuest, zoneLoadId);
             }

@@ -12,12 +12,13 @@ namespace Mitosis.DecoratorMetaGame
     public class DecoratorMetaSceneSequenceInventoryActionModel : DecoratorMetaSceneSequenceBaseActionModel
     {
         /// <summary>
-        /// Private but marked SerializeField so Unity still serializes it.
+        /// Private but marked SerializeField so Unity still serializes it, and JsonProperty so
+        /// Json.NET fills it from the sequence data.
         /// </summary>
-        [SerializeField]
+        [SerializeField, JsonProperty]
         int Quantity;
 
-        [SerializeField]
+        [SerializeField, JsonProperty]
         MiderelInventoryConstants.InventoryItemType InventoryItem;
 
         /// <summary>

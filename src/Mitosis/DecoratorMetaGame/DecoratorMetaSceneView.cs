@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Quavinix;
 
 namespace Mitosis.DecoratorMetaGame
 {
