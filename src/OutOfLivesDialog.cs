@@ -118,7 +118,7 @@ public class OutOfLivesDialog : OverlayUIDialog
     {
         // The handler fires for any product, so it checks the lives total rather than which
         // product was bought.
-        if (argResult == MiderelStoreManager.StorePurchasedFinalizedResult.Success)
+        if (argResult == MiderelStoreManager.StorePurchasedFinalizedResult.SUCCESS)
         {
             ulong lives = PlayerDataManager.BasePlayerModel.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives.ToString());
             if (lives > 0)

@@ -1,3 +1,4 @@
+using Mitosis;
 using Quavinix;
 using TMPro;
 using UnityEngine;

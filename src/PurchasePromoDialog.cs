@@ -1,4 +1,5 @@
 using System;
+using Mitosis;
 using Quavinix;
 using TMPro;
 using UnityEngine;
@@ -84,7 +85,7 @@ public class PurchasePromoDialog : OverlayUIDialog
         // its result, removes this handler.
         MiderelStoreManager.OnAnyPurchaseFinalized -= MiderelStoreManager_OnAnyPurchaseFinalized;
 
-		if(arg2 == MiderelStoreManager.StorePurchasedFinalizedResult.PASS)
+		if(arg2 == MiderelStoreManager.StorePurchasedFinalizedResult.SUCCESS)
 		{
 			if(dialogAnimator != null && !String.IsNullOrEmpty(PurchaseAnimTriggerName))
 			{

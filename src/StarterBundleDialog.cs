@@ -1,3 +1,4 @@
+using MiderelGameCore;
 using Mitosis;
 using UnityEngine;
 
@@ -48,7 +49,7 @@ public class StarterBundleDialog : OverlayUIDialog
 	{
 		// Reference comparison, so only the exact product instance fetched in Construct closes the
 		// dialog.
-		if (argResult == MiderelStoreManager.StorePurchasedFinalizedResult.Success && (object)argProduct == _bundleProduct)
+		if (argResult == MiderelStoreManager.StorePurchasedFinalizedResult.SUCCESS && (object)argProduct == _bundleProduct)
 		{
 			UIDialogManager.CloseDialog(DialogKey);
 		}

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Extension;
-using UnityEngine.Purchasing.Security;
 
 public class MitosisIAPPayoutDefinition
 {
@@ -353,7 +351,7 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
 
         if (args.purchasedProduct.definition.type == ProductType.Consumable)
         {    
-            OnPurchaseSuccess();            
+            OnPurchaseSuccess(args.purchasedProduct);            
             Debug.Log("UnityeIAPStoreBridge - Consumable");
 
             PurchaseEndpoint.Request requestdata = new PurchaseEndpoint.Request();
@@ -366,16 +364,16 @@ public class UnityIAPStoreBridge : MonoBehaviour, IStoreListener, IStorePlatform
         else
         {
             Debug.Log("UnityeIAPStoreBridge - Non Consumable");
+            OnPurchaseSuccess(args.purchasedProduct);
         }
 
         return PurchaseProcessingResult.Complete;         
     }
 
-    private void OnPurchaseSuccess()
+    private void OnPurchaseSuccess(Product lProduct)
     {
         Debug.Log("UnityeIAPStoreBridge - OnPurchaseSuccess");
 
-        Product lProduct = m_StoreController.products.WithID(cachedOriginalIAPPurchaseId);
         MitosisIAPProduct lMitosisIapProduct = new MitosisIAPProduct(lProduct);
         lMitosisIapProduct.definition.originalPurchaseProductId = cachedOriginalIAPPurchaseId;
         FunnelAnalyticsManager.FirePurchaseFunnelEvent("00400_iap_native_confirm", "package", lMitosisIapProduct.definition.id);

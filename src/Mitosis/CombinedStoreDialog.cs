@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Mitosis;
+using Quavinix;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -433,9 +433,8 @@ namespace Mitosis
 	                UIDialogManager.CloseDialog("WaitingScrim");
 					
 					MiderelPlayerModel lPlayer = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
-					if (lPlayer != null)
+					if (lPlayer != null && argResult == StorePurchasedFinalizedResult.SUCCESS)
 					{
-						// Set on every finalized cash outcome, including failures.
 						lPlayer.Paid = true;
 					}
 	            }
