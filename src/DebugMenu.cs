@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Mitosis;
 using Quavinix;
 
 public class DebugMenu : MonoBehaviour
@@ -14,8 +15,40 @@ public class DebugMenu : MonoBehaviour
 	private bool _showing = false;
 	private int _selectedTabIndex = 0;
 
+	/// <summary>
+	/// Gives each tab its index, the menu toggle and its Init, builds one tab button for it from
+	/// TabButtonPrefab under TabContainer (TabButtons share the tabs' indices), and wires DebugButton
+	/// to open and close the menu. Buttons from an earlier call are replaced.
+	/// </summary>
 	public void Initialize()
 	{
+		if(TabButtons != null)
+		{
+			foreach(Button oldButton in TabButtons)
+			{
+				Destroy(oldButton.gameObject);
+			}
+		}
+		TabButtons = new Button[MenuTabs.Length];
+
+		for(int i = 0; i < MenuTabs.Length; i++)
+		{
+			DebugMenuTab tab = MenuTabs[i];
+			tab.TabIndex = i;
+			tab.ToggleDebugMenu = ToggleDebugMenu;
+			tab.Init();
+			tab.HideTab();
+
+			Button tabButton = Instantiate(TabButtonPrefab, TabContainer.transform).GetComponent<Button>();
+			tabButton.GetComponentInChildren<Text>().text = tab.Name;
+			tabButton.onClick.AddListener(() => ShowTab(tab));
+			TabButtons[i] = tabButton;
+		}
+
+		DebugButton.onClick.RemoveListener(ToggleDebugMenu);
+		DebugButton.onClick.AddListener(ToggleDebugMenu);
+		TabContainer.SetActive(false);
+		_showing = false;
 	}
 	private void Update()
 	{

@@ -3,8 +3,9 @@ using UnityEngine.UI;
 using TMPro;
 using Mitosis;
 using System.Collections.Generic;
-using Match3Constants;
 using Mitosis.DecoratorMetaGame;
+using Toggle = UnityEngine.UI.Toggle;
+using ToggleGroup = UnityEngine.UI.ToggleGroup;
 
 public class GeneralDebugTab : DebugMenuTab
 {

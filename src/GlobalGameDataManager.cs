@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using Mitosis;
 using Mitosis.DecoratorMetaGame;
+using Quavinix;
 
 public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
 {

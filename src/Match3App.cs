@@ -1,5 +1,6 @@
 using Mitosis;
 using Mitosis.MatchThreeGame;
+using Quavinix;
 
 /// <summary>
 /// Startup for the match-three skin.

@@ -1,3 +1,4 @@
+global using QuavinixApp = Mitosis.MitosisApp;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

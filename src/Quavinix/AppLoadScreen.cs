@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Mitosis;
 using Quavinix;
 using TMPro;
 using UnityEngine;

@@ -1,3 +1,5 @@
+using Mitosis;
+
 namespace Quavinix
 {
     /// <summary>

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Facebook.Unity;
 using Firebase;
 using Firebase.Messaging;
+using Mitosis;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -275,9 +276,8 @@ namespace Quavinix
             TryAddComponent<MiderelNetworkManager>();
             TryAddComponent<FacebookManager>();
             TryAddComponent<MiderelStoreManager>();
-            // The bridge is null when the component already exists, so StoreManager then gets
-            // null.
-            IStorePlatformBridge storeBridge = TryAddComponent<UnityIAPStoreBridge>();
+            // On a relaunch the bridge already exists, and StoreManager gets that one.
+            IStorePlatformBridge storeBridge = TryAddComponent<UnityIAPStoreBridge>() ?? GetComponent<UnityIAPStoreBridge>();
             TryAddComponent<UIDialogManager>();
             TryAddComponent<MiderelHelpshiftManager>();
             TryAddComponent<MiderelAppsFlyerManager>();
@@ -304,7 +304,7 @@ namespace Quavinix
             if (SignalFoxManager.Instance != null)
             {
                 SignalFoxManager.Instance.TurnOnSignalFoxEvents();
-                SignalFoxManager.Instance.SetBaseUrl("https://api.signalfox.com/api/v2/");
+                SignalFoxManager.Instance.SetBaseUrl(DataManager.AppConfigModel.SignalFoxBaseUrl);
                 SignalFoxManager.Instance.SetSKU2Flag(false);
             }
 
@@ -489,8 +489,7 @@ namespace Quavinix
         private void ReloadMatchBoard(ITask task)
         {
             GlobalGameDataManager.UnloadPendingMetaScene();
-            // Unsubscribes the other handler, so this one stays attached to the finished task.
-            task.FinishedEvent -= PlayMatchBoardClicked;
+            task.FinishedEvent -= ReloadMatchBoard;
 
             var screen = GetLoadScreen(task);
 
@@ -586,8 +585,7 @@ namespace Quavinix
         {
             GlobalGameDataManager.UnloadPendingMetaScene();
             GlobalGameDataManager.UnloadPendingMatch3Scene();
-	        // Unsubscribes the other handler, so this one stays attached to the finished task.
-	        task.FinishedEvent -= PlayMetaClicked;
+	        task.FinishedEvent -= ReloadMeta;
             var screen = GetLoadScreen(task);
 
             AssetManager.UnloadBundle("match3scene");
@@ -703,8 +701,36 @@ namespace Quavinix
             Log.Show(Log.MIDEREL_APP_CHANNEL, ">>>>>>>>>>>>>>>>>>>> LOADED");
         }
 
+        /// <summary>
+        /// Releases what the launch set up: the game players, the open dialogs, the saved player
+        /// data and network session (Dispose), and every scene loaded over the bootstrap scene.
+        /// The managers stay on this object; the reload initializes them again.
+        /// </summary>
         protected override void CustomPrepForReload()
         {
+            GlobalGameDataManager.Instance.DeleteMatchPlayer();
+            GlobalGameDataManager.Instance.DeleteMetaPlayer();
+            UIDialogManager.CloseAllOpenDialogs();
+            Dispose();
+
+            for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
+            {
+                var scene = SceneManager.GetSceneAt(i);
+                if (scene.name != BootstrapSceneName)
+                {
+                    AssetManager.UnloadSceneAsync(scene.name);
+                }
+            }
+
+            PrepForReloadComplete();
+        }
+
+        /// <summary>
+        /// The relaunch loads again from the app load scene.
+        /// </summary>
+        protected override void CustomReloading()
+        {
+            CustomStartLoading();
         }
 
         protected override void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Mitosis;
-using Miderel;
 
 namespace Mitosis.Miderel
 {

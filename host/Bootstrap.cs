@@ -1,0 +1,32 @@
+// The bootstrap scene's content, as the scene holds it: the app object with its serialized settings
+// and, for the full game, the scene objects its launch expects on that object: ManifestManager,
+// AssetManager, SignalFoxManager, GlobalGameDataManager with its DebugMenu, and the debug menu canvas
+// (Assets/Resources/Bootstrap/DebugMenuCanvas.prefab.json). Host and tests build it the same way.
+using System;
+using System.IO;
+using Mitosis;
+using Quavinix;
+using UnityEngine;
+
+public static class Bootstrap
+{
+    public static MitosisApp CreateApp(Type appType)
+    {
+        var go = new GameObject(appType.Name);
+        go.SetActive(false);
+        var app = (MitosisApp)go.AddComponent(appType);
+        app.ServerConfig = Core.EditorServerConfig.Local;
+        app.BundleConfig = Core.EditorBundleConfig.Local;
+        app.BundleConfigFile = new TextAsset(File.ReadAllText(Path.Combine(Application.dataPath, "BundleConfig.json"))) { name = "BundleConfig" };
+        if (app is MiderelApp game)
+        {
+            go.AddComponent<ManifestManager>();
+            go.AddComponent<AssetManager>();
+            go.AddComponent<SignalFoxManager>();
+            game.DebugMenuCanvas = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Bootstrap/DebugMenuCanvas"), go.transform);
+            go.AddComponent<GlobalGameDataManager>().Debug = game.DebugMenuCanvas.GetComponent<DebugMenu>();
+        }
+        go.SetActive(true);
+        return app;
+    }
+}
