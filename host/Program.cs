@@ -1,7 +1,8 @@
 // The start: does the Unity player's part and no more. It points Application's paths at this repo,
 // builds the bootstrap scene's object (a MitosisApp subclass, Match3App by default; see Bootstrap)
 // and runs frames, one per fixed step of wall time, until Application.Quit or -frames N. Lines typed
-// on standard input are run between frames by the CUDLR console, as the CUDLR server would run them.
+// on standard input are run between frames by the CUDLR console, as the CUDLR server would run them;
+// "tap <name>" is the player's touch instead: it presses the active button of that name.
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
@@ -11,6 +12,7 @@ using System.Reflection;
 using System.Threading;
 using Mitosis;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -49,10 +51,21 @@ public static class Program
             int ahead = (int)(frame * StandInPlayer.FrameTime * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) Thread.Sleep(ahead);
             StandInPlayer.Frame();
-            while (typed.TryDequeue(out string line)) CUDLR.Console.Run(line);
+            while (typed.TryDequeue(out string line))
+            {
+                if (line.StartsWith("tap ")) Tap(line.Substring(4).Trim());
+                else CUDLR.Console.Run(line);
+            }
         }
         if (!StandInPlayer.QuitRequested) StandInPlayer.Quit();
         return 0;
+    }
+
+    static void Tap(string name)
+    {
+        Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.interactable);
+        if (button == null) System.Console.WriteLine("nothing to tap: " + name);
+        else button.onClick.Invoke();
     }
 
     static string FindRepoRoot()
