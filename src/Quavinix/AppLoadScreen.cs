@@ -125,13 +125,22 @@ namespace Quavinix
 			}
 
 			// This increment is unconditional and covers the task run. With a callback there are
-			// two pending processes; without one there is only one.
+			// two pending processes; without one the intro is over at once.
 			_pendingProcesses ++;
+
+			if(_animCallback == null)
+			{
+				_pendingProcesses ++;
+				OnMaskIntroComplete();
+			}
 		}
 
 		private void OnMaskIntroComplete()
 		{
-			_animCallback.OnAnimationComplete -= OnMaskIntroComplete;
+			if(_animCallback != null)
+			{
+				_animCallback.OnAnimationComplete -= OnMaskIntroComplete;
+			}
 
 			if(_taskList != null)
 			{

@@ -227,12 +227,12 @@ namespace Quavinix
 				}
 				else
 				{
-					UnloadScene();
+					OnOutroAnimationComplete();
 				}
 			}
 			else
 			{
-				UnloadScene();
+				OnOutroAnimationComplete();
 			}
 		}
 
