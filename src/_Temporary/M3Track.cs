@@ -1,6 +1,8 @@
 // Placeholders the match-three model needs before the tracks that own these types have landed:
 // compile shapes only, in src because their signatures use the game's own types. Each block says
 // which track replaces it; the real file's type then collides with the block, which is deleted.
+// TEMPORARY: until the data track lands (src/Mitosis/MitosisApp.cs holds this alias); delete then
+global using QuavinixApp = Mitosis.MitosisApp;
 using System;
 using UnityEngine;
 

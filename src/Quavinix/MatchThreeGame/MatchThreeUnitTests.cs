@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 using UnityEngine.UI;
-using QuavinixApp = Mitosis.MitosisApp;
 
 namespace Mitosis.MatchThreeGame
 {
