@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Quavinix;
 using Mitosis;
-using Quavinix.MatchThreeGame;
+using Mitosis.MatchThreeGame;
 
 /// <summary>
 /// Confirms quitting a match, checking for a weekend-promo loss first.
