@@ -64,7 +64,6 @@ namespace Mitosis.MatchThreeGame
 
 		private void OnComplete(BezierEffect effect)
 		{
-			_hud.HudState.NotifyFinaleCoinCollected();
 			Parent.UnblockEffect(this);
 			Parent.FinishEffect(this);
 		}

@@ -74,10 +74,9 @@ namespace Mitosis.MatchThreeGame
 				_target.TriggerDestroyViaMatch( OnTargetDestroyed );
 				Parent.Parent.Hud.NotifyFinaleBombAwarded();
 			
-				// Here, also decrement moves for a finale transformation only, not for picking bomb already on the board after consuming all moves
+				// The move a finale transformation takes is taken when its element is applied
 				if( Element.Action == ActionElement.ActionType.FinaleTransform )
 				{
-					State.Board.Hud.Moves.Value--;
 					GenericAudioPlayer.PlaySFX( "SFX_extra_moves_to_bombs" );
 				}
 			}
@@ -99,6 +98,8 @@ namespace Mitosis.MatchThreeGame
 		{
 			// Taken from _bezier, not the argument; both are the same effect.
 			_bomb = _bezier.Gem;
+			// The bomb is put on the board first, so it joins the gem layer at its cell.
+			Parent.SyncronizeEffect(this);
 			_bomb.AssignToGemLayer( GemView.CreationMethod.Snap );
 			GemLayer.AddGemView( _bomb );
 			Parent.UnblockEffect(this);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Quavinix;
 
 namespace Mitosis.MatchThreeGame
 {

@@ -4,7 +4,9 @@ namespace UnityEngine
 {
     public enum PrimitiveType
     {
-        Quad
+        Quad,
+        Cube,
+        Sphere
     }
 
     public sealed partial class GameObject
