@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Test helper: a fresh engine (empty scene, clock at zero, its own persistentDataPath) and the
-    // framework's Updater object, as the app object would carry it.
+    // Test helper: a fresh engine (empty scene, clock at zero, its own persistentDataPath) and a
+    // utility app built as host/ builds the bootstrap object (it carries the framework's Updater).
     public static class Engine
     {
         public static string RepoRoot
@@ -27,7 +27,8 @@ namespace Game.Tests
             StandInPlayer.Reset();
             string persistent = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             StandInPlayer.SetPaths(Path.Combine(RepoRoot, "Assets"), persistent);
-            new GameObject("Updater").AddComponent<Updater>().Initialize(Updater.ChronoStyle.Unlimited, 0.01666666666f);
+            MitosisApp.Status = MitosisApp.AppStatus.Launched;
+            Bootstrap.CreateApp(typeof(Mitosis.UnitTests.TEMPLATE.TestTemplateApp));
         }
 
         public static void Frames(int count) { StandInPlayer.RunFrames(count); }

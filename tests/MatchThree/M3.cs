@@ -26,6 +26,7 @@ namespace Game.Tests.MatchThree
         public static void Fresh()
         {
             Engine.Fresh();
+            MitosisApp.Instance.gameObject.AddComponent<UIDialogManager>();
             RandomService.Inst.Initialize(null, 7);
             string json = File.ReadAllText(Path.Combine(Engine.RepoRoot, "Assets", "Bundles", "m3global", "M3Global.json"));
             Match3Data.Initialize(JsonConvert.DeserializeObject<Match3GlobalModel>(json));
