@@ -116,9 +116,12 @@ public class EventSender
     /// </summary>
     public void OnLogEventStreamComplete(ITask task)
     {
+        isWaitingForResponse = false;
         if (task.FinishingState == TaskUtil.FinishingState.Successful)
         {
             EventFrontBuffer.Clear();
+            // Events logged while the batch was in flight go out next.
+            PostLogEventStream();
         }
         else
         {
@@ -135,7 +138,7 @@ public class EventSender
         // Both branches give the same minimum, so force currently has no effect; any single
         // buffered event can trigger a send.
         int requiredBufferSize = (force) ? BACK_BUFFER_MIN_SIZE : BACK_BUFFER_MIN_SIZE;
-        if (NetworkManager.InternetConnected && NetworkManager.SessionValid && EventBackBuffer.Count >= requiredBufferSize)
+        if (!isWaitingForResponse && NetworkManager.InternetConnected && NetworkManager.SessionValid && EventBackBuffer.Count >= requiredBufferSize)
         {
             // Moves the newest events first, so the batch lists events from newest to oldest.
             while (EventBackBuffer.Count > 0 && EventFrontBuffer.Count < FRONT_BUFFER_MAX_SIZE)
@@ -147,8 +150,8 @@ public class EventSender
             // Timestamps are sent as "yyyy-MM-dd HH:mm:ss" without a zone, such as 2000-01-31
             // 13:05:00.
             var data = JsonConvert.SerializeObject(EventFrontBuffer, new IsoDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" });
-            // No flag blocks a second POST while one is pending, so calls before the callback may
-            // resend front buffer events.
+            // One batch at a time: the front buffer is in flight until its answer comes back.
+            isWaitingForResponse = true;
             NetworkManager.POST<GenericResponse>(NetworkManager.NetworkEndpoints.Events(), NetworkManager.APITokenType.Session_Token, data, 3, OnLogEventStreamComplete);
         }
     }

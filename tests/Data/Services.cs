@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using Mitosis;
+using UnityEngine;
+
+namespace Game.Tests.Data
+{
+    // Test helper: the data and service managers on the app object, set up in the order the full
+    // app does (MitosisApp.LoadFullApplication, then MiderelApp.InitializeManagers), with the shipped
+    // AppConfig pointed at a GameServer stand-in (or at a closed port when there is none).
+    public static class Services
+    {
+        public static void Start(GameServer.Server server, bool encrypt = true) { Start(server.Url, encrypt); }
+
+        public static void Start(string backendUrl, bool encrypt = true)
+        {
+            Engine.Fresh();
+            NetworkManager.InternetConnected.SetValue(false);
+            NetworkManager.ValidUser.SetValue(false);
+            NetworkManager.SessionValid.SetValue(false);
+            NetworkManager.Session = NetworkManager.SessionType.None;
+
+            GameObject app = MitosisApp.Instance.gameObject;
+            app.AddComponent<DataManager>();
+            app.AddComponent<ManifestManager>();
+            app.AddComponent<AssetManager>();
+            app.AddComponent<SignalFoxManager>();
+            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
+            DataManager.AppConfigModel.DefaultBackendUrl = backendUrl;
+            DataManager.AppConfigModel.CdnBaseUrl = DataManager.AppConfigModel.DefaultBackendUrl + "/cdn";
+            DataManager.AppConfigModel.EncryptJsonOnDevice = encrypt;
+            ManifestManager.Initialize();
+            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+
+            app.AddComponent<MiderelSaveDataMigrationManager>();
+            app.AddComponent<MiderelPlayerDataManager>();
+            app.AddComponent<MiderelNetworkManager>();
+            app.AddComponent<UIDialogManager>();
+            app.AddComponent<MiderelHelpshiftManager>();
+            app.AddComponent<Quavinix.MiderelGiftingManager>();
+            MiderelSaveDataMigrationManager.Initialize();
+            PlayerDataManager.Initialize();
+            NetworkManager.Initialize();
+        }
+
+        // The managers live as long as the app; a test ends the app's life as quitting would.
+        public static void Stop()
+        {
+            if (NetworkManager.Instance) NetworkManager.Instance.Dispose();
+            if (DataManager.Instance) DataManager.Instance.Dispose();
+        }
+
+        // Frames until the condition holds; between frames, the web requests in flight get their answers.
+        public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                StandInPlayer.WaitForNetwork();
+                StandInPlayer.Frame();
+            }
+            return condition();
+        }
+
+        public static StartSessionTask StartSession()
+        {
+            var task = new StartSessionTask("SessionTask");
+            task.Start();
+            RunUntil(() => task.FinishingState != TaskUtil.FinishingState.NotFinished);
+            return task;
+        }
+
+        public static int ClosedPort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
