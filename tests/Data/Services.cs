@@ -5,36 +5,42 @@ using UnityEngine;
 
 namespace Game.Tests.Data
 {
-    // Test helper: the data and service managers on the app object, set up in the order the full
-    // app does (MitosisApp.LoadFullApplication, then MiderelApp.InitializeManagers), with the shipped
-    // AppConfig pointed at a GameServer stand-in (or at a closed port when there is none).
+    // Test helper: an app that loads as the full game does (MitosisApp.LoadFullApplication: settings,
+    // manifests, asset manager, remote bundle cache) with the shipped AppConfig pointed at a GameServer
+    // stand-in, and the data and service managers set up as MiderelApp.InitializeManagers does.
     public static class Services
     {
+        public class DataApp : MitosisApp
+        {
+            public override bool IsUitilityApplication { get { return false; } }
+        }
+
         public static void Start(GameServer.Server server, bool encrypt = true) { Start(server.Url, encrypt); }
 
         public static void Start(string backendUrl, bool encrypt = true)
         {
-            Engine.Fresh();
+            StandInPlayer.Reset();
+            StandInPlayer.SetPaths(Path.Combine(Engine.RepoRoot, "Assets"), Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+            MitosisApp.Status = MitosisApp.AppStatus.Launched;
             NetworkManager.InternetConnected.SetValue(false);
             NetworkManager.ValidUser.SetValue(false);
             NetworkManager.SessionValid.SetValue(false);
             NetworkManager.Session = NetworkManager.SessionType.None;
 
-            GameObject app = MitosisApp.Instance.gameObject;
-            app.AddComponent<DataManager>();
+            GameObject app = Bootstrap.CreateApp(typeof(DataApp)).gameObject;
             app.AddComponent<ManifestManager>();
             app.AddComponent<AssetManager>();
             app.AddComponent<SignalFoxManager>();
-            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
+            StandInPlayer.Frame();
             DataManager.AppConfigModel.DefaultBackendUrl = backendUrl;
-            DataManager.AppConfigModel.CdnBaseUrl = DataManager.AppConfigModel.DefaultBackendUrl + "/cdn";
+            DataManager.AppConfigModel.CdnBaseUrl = backendUrl + "/cdn";
             DataManager.AppConfigModel.EncryptJsonOnDevice = encrypt;
-            ManifestManager.Initialize();
-            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            AssetManager.LoadBundle("commondata");
 
             app.AddComponent<MiderelSaveDataMigrationManager>();
             app.AddComponent<MiderelPlayerDataManager>();
             app.AddComponent<MiderelNetworkManager>();
+            app.AddComponent<MiderelStoreManager>();
             app.AddComponent<UIDialogManager>();
             app.AddComponent<MiderelHelpshiftManager>();
             app.AddComponent<Quavinix.MiderelGiftingManager>();
