@@ -52,8 +52,10 @@ namespace Game.Tests.Data
 
             // The next session brings the server's copy over a device copy that lost the coins.
             Player.DecreaseAmount(Coins.Coins, saved);
+            PlayerDataManager.Instance.SaveToLocal();
             NetworkManager.SessionValid.SetValue(false);
             Services.StartSession();
+            Assert.Equal(NetworkManager.SessionType.Online, NetworkManager.Session);
             Assert.Equal(2, _server.Sessions.Count);
             Assert.Equal(saved, Player.TotalAmount(Coins.Coins));
             Assert.Equal("1", Player.PlayerID);
