@@ -1,0 +1,102 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using Mitosis;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Game.Tests.Ads
+{
+    // Test helper: the service managers on the app object as MiderelApp.InitializeManagers adds them,
+    // the shipped AppConfig pointed at a GameServer stand-in, and a second player on that server.
+    public static class Social
+    {
+        public static void Start(GameServer.Server server)
+        {
+            Engine.Fresh();
+            NetworkManager.InternetConnected.SetValue(false);
+            NetworkManager.ValidUser.SetValue(false);
+            NetworkManager.SessionValid.SetValue(false);
+            NetworkManager.Session = NetworkManager.SessionType.None;
+
+            GameObject app = MitosisApp.Instance.gameObject;
+            app.AddComponent<DataManager>();
+            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
+            DataManager.AppConfigModel.DefaultBackendUrl = server.Url;
+            DataManager.AppConfigModel.SignalFoxBaseUrl = server.SignalFoxUrl;
+
+            app.AddComponent<SignalFoxManager>();
+            app.AddComponent<MiderelSaveDataMigrationManager>();
+            app.AddComponent<MiderelPlayerDataManager>();
+            app.AddComponent<MiderelNetworkManager>();
+            app.AddComponent<UIDialogManager>();
+            app.AddComponent<MiderelHelpshiftManager>();
+            app.AddComponent<Quavinix.MiderelGiftingManager>();
+            app.AddComponent<AdsManager>();
+            app.AddComponent<MiderelAnalyticsHelper>();
+            MiderelSaveDataMigrationManager.Initialize();
+            PlayerDataManager.Initialize();
+            NetworkManager.Initialize();
+            AdsManager.Initialize();
+        }
+
+        public static void Stop()
+        {
+            if (NetworkManager.Instance) NetworkManager.Instance.Dispose();
+            if (DataManager.Instance) DataManager.Instance.Dispose();
+        }
+
+        // Frames until the condition holds; between frames the web requests in flight get their answers.
+        public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                StandInPlayer.WaitForNetwork();
+                StandInPlayer.Frame();
+            }
+            return condition();
+        }
+
+        public static StartSessionTask StartSession()
+        {
+            var task = new StartSessionTask("SessionTask");
+            task.Start();
+            RunUntil(() => task.FinishingState != TaskUtil.FinishingState.NotFinished);
+            return task;
+        }
+
+        public static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
+        public static int PlayerId { get { return int.Parse(PlayerDataManager.BasePlayerModel.PlayerID); } }
+    }
+
+    // Another player on the server, talking to it directly over HTTP.
+    public class Peer
+    {
+        static readonly HttpClient Http = new HttpClient();
+        readonly GameServer.Server _server;
+        readonly string _session;
+        public readonly int Id;
+
+        public Peer(GameServer.Server server)
+        {
+            _server = server;
+            JObject user = Call("POST", "/users", null, "{}");
+            Id = (int)user["id"];
+            _session = (string)Call("POST", "/session", (string)user["token"], "{\"id\":\"peer\"}")["token"];
+        }
+
+        public JObject Send(string endpoint, int recipient, string item, int quantity = 1)
+        {
+            return Call("POST", endpoint, _session, new JObject { ["recipient"] = recipient, ["item"] = item, ["quantity"] = quantity }.ToString());
+        }
+
+        JObject Call(string method, string path, string token, string body)
+        {
+            var request = new HttpRequestMessage(new HttpMethod(method), _server.Url + path) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+            request.Headers.Add("X-API-KEY", _server.ApiKey);
+            if (token != null) request.Headers.Add("Authorization", "Bearer " + token);
+            return (JObject)JObject.Parse(Http.Send(request).Content.ReadAsStringAsync().Result)["data"];
+        }
+    }
+}
