@@ -1,0 +1,45 @@
+using System.Reflection;
+using Mitosis;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests.Dialogs
+{
+    // Test helper: the app object with the managers the dialogs' jobs use, set up as the launch
+    // does (data, manifest and assets, the common global data, the player's data, the dialog
+    // manager with the common dialog models), and a prefab button press.
+    public static class Dlg
+    {
+        public static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
+
+        public static void Fresh()
+        {
+            Engine.Fresh();
+            // Static events outlive the previous test's objects.
+            typeof(SessionEndpointModel).GetField("OnAnyUserSessionStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            MitosisApp app = MitosisApp.Instance;
+            GameObject go = app.gameObject;
+            go.AddComponent<DataManager>();
+            go.AddComponent<ManifestManager>();
+            go.AddComponent<AssetManager>();
+            go.AddComponent<SignalFoxManager>();
+            go.AddComponent<MiderelPlayerDataManager>();
+            go.AddComponent<UIDialogManager>();
+            go.AddComponent<WeekendPromoManager>();
+            DataManager.Initialize(app.ServerConfig, app.BundleConfig);
+            ManifestManager.Initialize();
+            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            GlobalGameDataManager.LoadCommonGlobalData();
+            PlayerDataManager.Initialize();
+            WeekendPromoManager.Initialize();
+            UIDialogManager.Initialize();
+            UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.GlobalCommonData.DialogModels);
+        }
+
+        // A press of the prefab's button at path under the dialog.
+        public static void Press(Component dialog, string path)
+        {
+            dialog.transform.Find(path).GetComponent<Button>().onClick.Invoke();
+        }
+    }
+}
