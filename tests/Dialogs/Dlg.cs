@@ -26,6 +26,8 @@ namespace Game.Tests.Dialogs
             go.AddComponent<MiderelPlayerDataManager>();
             go.AddComponent<UIDialogManager>();
             go.AddComponent<WeekendPromoManager>();
+            go.AddComponent<PushNotificationManager>();
+            app.localPushNotificationProvider = PushNotificationFactory.CreateBridge();
             DataManager.Initialize(app.ServerConfig, app.BundleConfig);
             ManifestManager.Initialize();
             AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
