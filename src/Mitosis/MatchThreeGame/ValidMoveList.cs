@@ -12,6 +12,7 @@ namespace Mitosis.MatchThreeGame
 
 		public bool HasMoves { get { return _moves.Count > 0; } }
 		public int Count { get { return _moves.Count; } }
+		public ValidMove this[int index] { get { return _moves[index]; } }
 
 		protected override void CustomDispose()
 		{

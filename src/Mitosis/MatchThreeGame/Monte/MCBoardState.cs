@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SimpleJSON;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Mitosis.MatchThreeGame.Monte
 {

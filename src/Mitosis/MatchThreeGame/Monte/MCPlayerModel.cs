@@ -2,7 +2,6 @@ using System.IO;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Mitosis.MatchThreeGame.Monte
 {

@@ -28,7 +28,7 @@ namespace Mitosis.MatchThreeGame.Monte
             string levelFolder = string.Empty;
             Strat.StratLevel stratLevel = Strat.StratLevel.Expert;
             string defaultStratFilePath = string.Empty;
-            string outputFileName = string.Empty;
+            string outputFileName = "FileInfo.json";
             string infoFileDir = "Simulation";
             int numSims = 0;
             bool playUntilWin = false;
@@ -43,8 +43,7 @@ namespace Mitosis.MatchThreeGame.Monte
                 try
                 {
                     // Any missing or malformed parameter is caught below and rethrown with the
-                    // usage text. In this branch outputFileName stays empty, so the FileInfo path
-                    // below ends at the Simulation folder itself.
+                    // usage text. This branch reads the default FileInfo.json.
                     boardFileName = ArgsParser.GetArgParam(args, "-boardFileName");
                     simFilePath = ArgsParser.GetArgParam(args, "-simFilePath");
                     zoneFolder = ArgsParser.GetArgParam(args, "-zoneFolder");
@@ -56,16 +55,16 @@ namespace Mitosis.MatchThreeGame.Monte
                 }
                 catch (Exception e)
                 {
-                    throw new Exception(e.Message + "\nIncorrect arguments. Usage: -boardFilePath <boardFilePath>" +
-                                       "-simFilePath <simFilePath>" +
-                                       "-zoneFolder <zoneFolder>" +
-                                       "-levelFolder <levelFolder>" +
-                                       "-stratLevel <stratLevel>" +
-                                       "-defaultStratFolder <defaultStratFolder>" +
-                                       "-stratFileName <stratFileName>" +
-                                       "-logDetailsFileName <logDetailsFileName>" +
-                                       "-numSims <numSims>" +
-                                       "[-playUntilWin]" +
+                    throw new Exception(e.Message + "\nIncorrect arguments. Usage: -boardFileName <boardFileName> " +
+                                       "-simFilePath <simFilePath> " +
+                                       "-zoneFolder <zoneFolder> " +
+                                       "-levelFolder <levelFolder> " +
+                                       "-stratLevel <stratLevel> " +
+                                       "-defaultStratFolder <defaultStratFolder> " +
+                                       "-stratFileName <stratFileName> " +
+                                       "-logDetailsFileName <logDetailsFileName> " +
+                                       "-numSims <numSims> " +
+                                       "[-playUntilWin] " +
                                        "[-UseEasyDistribution]");
                 }
             }
@@ -91,6 +90,7 @@ namespace Mitosis.MatchThreeGame.Monte
             // this has to run before the mode switch.
             JObject fileInfoObject = JObject.Parse(File.ReadAllText(UnityEngine.Application.dataPath + "/../" + infoFileDir + "/" + outputFileName));
             FileInfo.Inst.Initialize(fileInfoObject, infoFileDir);
+            InitializeGame();
 
             switch (mode)
             {
@@ -342,8 +342,7 @@ namespace Mitosis.MatchThreeGame.Monte
 
         /// <summary>
         /// Runs every enabled zone/level/strat from the listed regression files. In the
-        /// command-line branch every argument after the executable is taken as a regression file
-        /// name.
+        /// command-line branch each value of -regressionFile is a regression file name.
         /// </summary>
         public static void RegressionMain()
         {
@@ -361,8 +360,10 @@ namespace Mitosis.MatchThreeGame.Monte
                     regressionFiles.Capacity = args.Length - 1;
                     for (int i = 1; i < args.Length; ++i)
                     {
-                        regressionFiles.Add(args[i]);
+                        // The engine's own arguments (-executeMethod and the like) are not files.
+                        if (args[i] == "-regressionFile") { regressionFiles.Add(args[++i]); }
                     }
+                    if (regressionFiles.Count == 0) { throw new ArgumentException("No -regressionFile given"); }
                 }
                 catch (Exception e)
                 {
@@ -382,6 +383,7 @@ namespace Mitosis.MatchThreeGame.Monte
 
             JObject fileInfoObject = JObject.Parse(File.ReadAllText(Application.dataPath + "/../" + infoFileDir + "/" + outputFileName));
             FileInfo.Inst.Initialize(fileInfoObject, infoFileDir);
+            InitializeGame();
 
             List<RegressionInfo> regressions = new List<RegressionInfo>(regressionFiles.Count);
             // TypeNameHandling.Auto honors $type hints in the files, so polymorphic members
@@ -452,21 +454,110 @@ namespace Mitosis.MatchThreeGame.Monte
             Logger.Inst.tidyUp();
         }
 
+        /// <summary>
+        /// Sets up what the game's launch would for a board: the match-three tables from the
+        /// M3Global data that FileInfo names, and the random service the gem factories draw from.
+        /// </summary>
+        public static void InitializeGame()
+        {
+            Match3Data.Initialize(JsonConvert.DeserializeObject<Match3GlobalModel>(File.ReadAllText(Path.Combine(Application.dataPath, FileInfo.Inst.M3GlobalPath))));
+            RandomService.Inst.Initialize();
+        }
+
         //DEBUG STUFF*****************************************************************
+        // Each loads the board (boardFileName is relative to the boards path, or absolute) at
+        // Normal difficulty and logs what it did to the results log.
+
+        /// <summary>
+        /// The board as built, then after its gems have fallen and the emitters filled it (no
+        /// matches are made).
+        /// </summary>
         public static void FallDebug(string boardFileName, string stratFileName)
         {
+            MCBoardState board = new MCBoardState(LoadBoard(boardFileName), Match3Constants.Difficulty.Normal, null);
+            board.logBoard("Before fall:", FileInfo.Inst.ResultsLogHandle);
+            board.BeginSimulation();
+            int steps = 0;
+            for (; board.Phase != BoardState.StatePhase.Static && steps < 3600; ++steps)
+            {
+                board.UpdateSimulation(1f / 60f);
+            }
+            board.logBoard("After fall (" + steps + " steps):", FileInfo.Inst.ResultsLogHandle);
+            board.Dispose();
         }
 
-        public static void CheckDynamicMatchesDebug(string boardFileName, string stratFilePath, string stratFileName)
-        {
-        }
-
-        public static void PlayMoveDebug(string boardFileName, string stratFilePath, string stratFileName)
-        {
-        }
-
+        /// <summary>
+        /// The moves the evaluator finds on the settled board.
+        /// </summary>
         public static void FindMoveDebug(string boardFileName, string stratFileName)
         {
+            MCState state = new MCState(LoadBoard(boardFileName), Match3Constants.Difficulty.Normal, null);
+            state.Board.logBoard("Board:", FileInfo.Inst.ResultsLogHandle);
+            Match3Data.Evaluator.FindMoves(state.Board, state.MoveList);
+            Logger.Inst.Write("Moves found: " + state.MoveList.Count + "\n", FileInfo.Inst.ResultsLogHandle);
+            for (int i = 0; i < state.MoveList.Count; ++i)
+            {
+                Logger.Inst.Write(MoveText(state.MoveList[i]) + "\n", FileInfo.Inst.ResultsLogHandle);
+            }
+            state.Dispose();
+        }
+
+        /// <summary>
+        /// The matches each gem of the board as built would make if checked now.
+        /// </summary>
+        public static void CheckDynamicMatchesDebug(string boardFileName, string stratFilePath, string stratFileName)
+        {
+            MCBoardState board = new MCBoardState(LoadBoard(boardFileName), Match3Constants.Difficulty.Normal, null);
+            board.logBoard("Board:", FileInfo.Inst.ResultsLogHandle);
+            int matches = 0;
+            for (int row = 0; row < board.Rows; ++row)
+            {
+                for (int col = 0; col < board.Columns; ++col)
+                {
+                    if (board.TryGetGemAt(row, col) == null) { continue; }
+                    MoveResult result = Match3Data.Evaluator.CheckForDynamicMatch(board, row, col);
+                    if (result == null) { continue; }
+                    Logger.Inst.Write("(" + row + ", " + col + "): " + result.Type + ", " + result.TargetCount + " gems\n", FileInfo.Inst.ResultsLogHandle);
+                    MoveResult.ReturnToPool(result);
+                    matches++;
+                }
+            }
+            Logger.Inst.Write("Dynamic matches: " + matches + "\n", FileInfo.Inst.ResultsLogHandle);
+            board.Dispose();
+        }
+
+        /// <summary>
+        /// Plays the evaluator's hint (the move taking the most cells) on the settled board and
+        /// shows the board before and after.
+        /// </summary>
+        public static void PlayMoveDebug(string boardFileName, string stratFilePath, string stratFileName)
+        {
+            MCState state = new MCState(LoadBoard(boardFileName), Match3Constants.Difficulty.Normal, null);
+            state.Board.logBoard("Before move:", FileInfo.Inst.ResultsLogHandle);
+            if (state.FindMoves())
+            {
+                ValidMove move = state.MoveList.FindHint();
+                Logger.Inst.Write("Playing " + MoveText(move) + "\n", FileInfo.Inst.ResultsLogHandle);
+                state.PlayMove(move);
+                state.Board.logBoard("After move:", FileInfo.Inst.ResultsLogHandle);
+                Logger.Inst.Write("Score: " + state.Board.Hud.Score.Value + ", moves left: " + state.Board.Hud.Moves.Value + "\n", FileInfo.Inst.ResultsLogHandle);
+            }
+            else
+            {
+                Logger.Inst.Write("No move to play\n", FileInfo.Inst.ResultsLogHandle);
+            }
+            state.Dispose();
+        }
+
+        private static BoardModel LoadBoard(string boardFileName)
+        {
+            string path = Path.Combine(Path.Combine(Application.dataPath, FileInfo.Inst.BoardsPath), boardFileName);
+            return JsonConvert.DeserializeObject<BoardModel>(File.ReadAllText(path), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+        }
+
+        private static string MoveText(ValidMove move)
+        {
+            return "(" + move.First.Row + ", " + move.First.Col + ")" + (move.IsDoubleTap ? " tap" : " <-> (" + move.Second.Row + ", " + move.Second.Col + ")") + ": " + move.Result.Type + ", " + move.Result.TargetCount + " gems";
         }
     }
 }
