@@ -321,6 +321,8 @@ namespace Mitosis.MatchThreeGame
 			element._cellGem = state.Cells[row, col].Gem;
 			element._cellGem.MarkAsPendingDestruction();
 			element.Gem = new GemElement(state, gemName);
+			// The new gem knows its cell before it lands there, so a view can fly it in.
+			element.Gem.SetCoord(row, col);
 			element.SpawnEffect = spawnEffect;
 			state.Cells[row, col].LockForSwapping();
 			return element;

@@ -66,7 +66,7 @@ namespace Mitosis.MatchThreeGame
             {
                 for (int col = 0; col < State.Columns; col++)
                 {
-                    if (State.Digs[row, col].InitialHP > 0 || Board.UseCarpet)
+                    if (State.Digs[row, col] != null && (State.Digs[row, col].InitialHP > 0 || Board.UseCarpet))
                     {
                         DigLayerView.AddDig(row, col);
                     }

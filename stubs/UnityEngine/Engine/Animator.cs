@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator: keeps its parameters, triggers and layer weights.
-// Controllers are not described, so no state machine runs: the current state is an empty state that
+// Controllers are not described, so no state machine runs (the clips' events: ViewsTrack.cs): the current state is an empty state that
 // matches no name, and a controller holds no state machine behaviours.
 // While it has a controller it sends OnAnimatorMove to its object's scripts each frame, as Unity does.
 using System.Collections.Generic;
@@ -24,11 +24,11 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { _parameters[id] = true; }
+        public void SetTrigger(int id) { _parameters[id] = true; OnParameterSet(id, true); }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { _parameters[id] = false; }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-        public void SetBool(int id, bool value) { _parameters[id] = value; }
+        public void SetBool(int id, bool value) { _parameters[id] = value; OnParameterSet(id, value); }
         public void SetInteger(string name, int value) { _parameters[StringToHash(name)] = value; }
         public void SetFloat(string name, float value) { _parameters[StringToHash(name)] = value; }
 
@@ -44,6 +44,7 @@ namespace UnityEngine
 
         void IFrameStep.Step(float deltaTime)
         {
+            StepClipEvents(deltaTime);
             if (runtimeAnimatorController == null) return;
             foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
                 if (mb.isActiveAndEnabled) Messages.Send(mb, "OnAnimatorMove");

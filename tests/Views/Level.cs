@@ -1,0 +1,123 @@
+using System.Reflection;
+using Game.Tests.MatchThree;
+using Mitosis;
+using Mitosis.MatchThreeGame;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests.Views
+{
+    // Test helper: a level as the game plays it. The app carries the managers the level reaches
+    // (data, manifest, bundles, the player's data, dialogs, global data, weekend promo, store), the Match3 scene is
+    // loaded, CreateBoardTask builds the player on the board and the game starts; frames then run
+    // Match3Player.Update, the effects and the dialogs.
+    public static class Level
+    {
+        public static Match3Player Start(BoardModel board)
+        {
+            Engine.Fresh();
+            RandomService.Inst.Initialize(null, 7);
+            MitosisApp.Instance.gameFactory = new Match3GamePlayerFactory();
+            GameObject app = MitosisApp.Instance.gameObject;
+            app.AddComponent<DataManager>();
+            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
+            app.AddComponent<ManifestManager>();
+            ManifestManager.Initialize();
+            app.AddComponent<AssetManager>();
+            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            app.AddComponent<SignalFoxManager>();
+            app.AddComponent<MiderelPlayerDataManager>();
+            GlobalGameDataManager.LoadCommonGlobalData();
+            PlayerDataManager.Initialize();
+            app.AddComponent<UIDialogManager>();
+            AssetManager.LoadBundle("commondialogs");
+            AssetManager.LoadBundle("match3");
+            UIDialogManager.Initialize();
+            app.AddComponent<GlobalGameDataManager>();
+            GlobalGameDataManager.LoadMatch3GlobalData();
+            // The meta game's data, whose dialogs the level unloads, is not under test here.
+            typeof(GlobalGameDataManager).GetProperty("MetaGlobalData").SetValue(null, new Mitosis.DecoratorMetaGame.DecoratorMetaGlobalModel { DialogModels = new System.Collections.Generic.List<UIDialogModel>() });
+            app.AddComponent<WeekendPromoManager>();
+            WeekendPromoManager.Initialize();
+            app.AddComponent<MiderelStoreManager>();
+            // The store's products are the store's data, not under test here: the lose dialog offers
+            // no continue.
+            typeof(StoreManager).GetProperty("Products").SetValue(null, new System.Collections.Generic.Dictionary<string, StoreProductModel>());
+            app.AddComponent<SimpleTouchManager>();
+
+            var task = new CreateBoardTask("Create Board", board);
+            SceneManager.LoadScene("Match3", LoadSceneMode.Additive);
+            task.Start();
+            Assert.True(StandInPlayer.RunUntil(() => task.Status == TaskUtil.Status.Finished, 60));
+            Match3Player player = Match3Player.Instance;
+            player.StartGame(false, 0, null, false);
+            Settle(player);
+            return player;
+        }
+
+        // Runs frames until the level waits for a move with every effect finished, or shows its
+        // end.
+        public static void Settle(Match3Player player, int maxFrames = 1200)
+        {
+            bool settled = StandInPlayer.RunUntil(() =>
+            {
+                Match3State state = player.State;
+                return state.Phase.Value >= Match3State.PlayPhase.EndWin
+                    || (state.Phase.Value == Match3State.PlayPhase.WaitingForStaticMove && state.PendingPhase.Value == Match3State.PlayPhase.None
+                        && state.Board.Phase == BoardState.StatePhase.Static && player.View.Effects.CheckVisualsComplete() && !Selector(player).IsLocked && !Selector(player).IsSwapInProgress);
+            }, maxFrames);
+            Assert.True(settled, "the level did not settle: " + player.State.Phase.Value);
+        }
+
+        // A swipe from the first cell to the second, as the touch manager hands it to MoveSelector.
+        public static void Swap(Match3Player player, int row1, int col1, int row2, int col2)
+        {
+            Selector(player).ProcessMove(row1, col1, row2, col2);
+        }
+
+        public static MoveSelector Selector(Match3Player player)
+        {
+            return (MoveSelector)typeof(Match3View).GetField("_moveSelector", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.View);
+        }
+
+        public static BoardModel Board(string[] rows, int moves, string[] goals)
+        {
+            return M3.Board(rows, moves, goals, false, "{\"Visuals\": {}, \"BronzeScore\": 10, \"SilverScore\": 20, \"GoldScore\": 30}");
+        }
+
+        // Presses the active button of that name in the dialog shown under that key.
+        public static void Press(string dialogKey, string button)
+        {
+            OverlayUIDialog dialog = UIDialogManager.GetLoadedDialog(dialogKey);
+            Assert.True(dialog.IsDialogShowing(), dialogKey + " is not showing");
+            foreach (UnityEngine.UI.Button b in dialog.GetComponentsInChildren<UnityEngine.UI.Button>())
+            {
+                if (b.name == button)
+                {
+                    b.onClick.Invoke();
+                    return;
+                }
+            }
+            Assert.Fail("no button " + button);
+        }
+
+        // Every gem on the board has its view under its cell's anchor.
+        public static void AssertViewsFollowTheBoard(Match3Player player)
+        {
+            BoardState board = player.State.Board;
+            GemLayerView layer = player.View.Board.GemLayerView;
+            for (int row = 0; row < board.Rows; row++)
+            {
+                for (int col = 0; col < board.Columns; col++)
+                {
+                    GemElement gem = board.Cells[row, col].Gem;
+                    if (gem != null)
+                    {
+                        Assert.Same(layer.Anchors[row, col].transform, layer.GemsByRuid[gem.Ruid].transform.parent);
+                    }
+                }
+            }
+        }
+    }
+}
