@@ -81,9 +81,9 @@ namespace Game.Tests.Views
             return (MoveSelector)typeof(Match3View).GetField("_moveSelector", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.View);
         }
 
-        public static BoardModel Board(string[] rows, int moves, string[] goals)
+        public static BoardModel Board(string[] rows, int moves, string[] goals, bool carpet = false)
         {
-            return M3.Board(rows, moves, goals, false, "{\"Visuals\": {}, \"BronzeScore\": 10, \"SilverScore\": 20, \"GoldScore\": 30}");
+            return M3.Board(rows, moves, goals, carpet, "{\"Visuals\": {}, \"BronzeScore\": 10, \"SilverScore\": 20, \"GoldScore\": 30}");
         }
 
         // Presses the active button of that name in the dialog shown under that key.

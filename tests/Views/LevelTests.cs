@@ -1,3 +1,4 @@
+using Game.Tests.MatchThree;
 using Mitosis.MatchThreeGame;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,56 @@ namespace Game.Tests.Views
 
             Level.Press("M3LoseDialog", "CloseButton");
             Assert.Equal(Match3Constants.GameResults.ResultType.Loser, results.Value.Result);
+        }
+
+        [Fact]
+        public void MovesBoughtAfterALossLetPlayGoOn()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 1, new[] { "CollectGems:Purple:5" }));
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.Equal(Match3State.PlayPhase.EndLoseOutOfMoves, player.State.Phase.Value);
+
+            player.OnExtraMovesPurchased(5);
+            Level.Settle(player);
+            Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, player.State.Phase.Value);
+            Assert.Equal("5", player.View.Hud.MovesText.text);
+            Assert.True(player.View.UI.OptionButton.interactable);
+            Assert.True(player.State.MoveList.HasMoves);
+        }
+
+        [Fact]
+        public void ABoardWithoutMovesIsShuffledByTheGemLayer()
+        {
+            Match3Player player = Level.Start(Level.Board(new[] { "R G B R", "G B R G", "B R G B" }, 5, new[] { "CollectGems:Purple:5" }));
+
+            Assert.True(player.State.MoveList.HasMoves);
+            Assert.True(player.State.Board.Cells[0, 0].Gem.WasShuffled);
+            Level.AssertViewsFollowTheBoard(player);
+        }
+
+        [Fact]
+        public void AFilledWidgetPlaysItsTriggerAndItsGemsLandAsViews()
+        {
+            Match3Player player = Level.Start(M3.Board(new[] { "Y B O P", "R G P B", "G R B O", "R Y Y G" }, 10, null, false,
+                @"{ Visuals: {}, Widgets: [ { Name: 'Cannon', Effect: 'TransformGems', Amount: 2, SpawnGemName: 'RadialBomb',
+                Goal: { Type: 'CollectGems', Name: 'Red', Amount: 3 } } ] }"));
+            WidgetElement widget = player.State.Board.Widgets[0];
+            WidgetView view = player.View.Board.WidgetsByRuid[widget.Ruid];
+            bool finished = false;
+            view.WidgetFinishedEvent += () => finished = true;
+
+            Level.Swap(player, 2, 0, 2, 1);
+            Level.Settle(player);
+
+            Assert.True(widget.HasBeenTriggered);
+            Assert.False(widget.IsInProcess);
+            // The view played its trigger and, as the widget triggers more than once, counts down
+            // its next three.
+            Assert.True(finished);
+            Assert.Equal("3", view.CountdownText.text);
+            Assert.Equal(2, string.Join(" ", M3.Gems(player.State.Board)).Split('X').Length - 1);
+            Level.AssertViewsFollowTheBoard(player);
         }
     }
 }
