@@ -113,5 +113,32 @@ namespace Game.Tests.Views
             Assert.Equal(2, string.Join(" ", M3.Gems(player.State.Board)).Split('X').Length - 1);
             Level.AssertViewsFollowTheBoard(player);
         }
+
+        [Fact]
+        public void ARestartedLevelIsBuiltAgainAndPlaysAndAQuitEndsIt()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Purple:5" }));
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.Equal(4, player.State.Board.Hud.Moves.Value);
+            BoardView before = player.View.Board;
+
+            var task = new Mitosis.RestartMatch3Task("Restart", null);
+            task.Start();
+            Assert.True(StandInPlayer.RunUntil(() => task.Status == Mitosis.TaskUtil.Status.Finished, 10));
+            Level.Settle(player);
+            Assert.True(before == null);
+            Assert.Equal(5, player.State.Board.Hud.Moves.Value);
+            Assert.Equal("5", player.View.Hud.MovesText.text);
+            Level.AssertViewsFollowTheBoard(player);
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.Equal(4, player.State.Board.Hud.Moves.Value);
+
+            Match3Constants.GameResults? results = null;
+            player.GameOverEvent += r => results = r;
+            player.OnPlayerQuit();
+            Assert.Equal(Match3Constants.GameResults.ResultType.Quit, results.Value.Result);
+        }
     }
 }
