@@ -99,5 +99,19 @@ namespace Game.Tests.Data
                 Assert.Equal(Assert.Single(late.Users).Id.ToString(), Player.PlayerID);
             }
         }
+    
+        [Fact]
+        public void AnExpiredSessionTokenStartsANewSession()
+        {
+            Services.Start(_server);
+            Services.StartSession();
+            _server.ExpireSessions();
+
+            PlayerDataManager.Instance.SaveData(false);
+            Assert.True(Services.RunUntil(() => _server.Sessions.Count == 2 && NetworkManager.SessionValid));
+            Assert.Null(_server.PlayerData(1));
+            PlayerDataManager.Instance.SaveData(false);
+            Assert.True(Services.RunUntil(() => _server.PlayerData(1) != null));
+        }
     }
 }
