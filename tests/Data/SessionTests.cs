@@ -113,5 +113,22 @@ namespace Game.Tests.Data
             PlayerDataManager.Instance.SaveData(false);
             Assert.True(Services.RunUntil(() => _server.PlayerData(1) != null));
         }
+    
+        [Fact]
+        public void AUserTokenTheServerDoesNotKnowIsDroppedAndTheNextStartMakesANewUser()
+        {
+            Services.Start(_server);
+            Player.PlayerID = "9";
+            Player.SetMitosisAccessToken("token-of-another-server");
+
+            Assert.Equal(TaskUtil.FinishingState.Successful, Services.StartSession().FinishingState);
+            Assert.Equal(NetworkManager.SessionType.Offline, NetworkManager.Session);
+            Assert.Equal(string.Empty, Player.GetMitosisAccessToken());
+
+            NetworkManager.SessionValid.SetValue(false);
+            Services.StartSession();
+            Assert.Equal(NetworkManager.SessionType.Online, NetworkManager.Session);
+            Assert.Equal(Assert.Single(_server.Users).Token, Player.GetMitosisAccessToken());
+        }
     }
 }
