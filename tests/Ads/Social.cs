@@ -7,8 +7,9 @@ using UnityEngine;
 
 namespace Game.Tests.Ads
 {
-    // Test helper: the service managers on the app object as MiderelApp.InitializeManagers adds them,
-    // the shipped AppConfig pointed at a GameServer stand-in, and a second player on that server.
+    // Test helper: the data and asset managers with the common global data as the launch loads them,
+    // the service managers as MiderelApp.InitializeManagers adds them, the shipped AppConfig pointed
+    // at a GameServer stand-in (none: left as shipped), and a second player on that server.
     public static class Social
     {
         public static void Start(GameServer.Server server)
@@ -21,9 +22,17 @@ namespace Game.Tests.Ads
 
             GameObject app = MitosisApp.Instance.gameObject;
             app.AddComponent<DataManager>();
+            app.AddComponent<ManifestManager>();
+            app.AddComponent<AssetManager>();
             DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
-            DataManager.AppConfigModel.DefaultBackendUrl = server.Url;
-            DataManager.AppConfigModel.SignalFoxBaseUrl = server.SignalFoxUrl;
+            if (server != null)
+            {
+                DataManager.AppConfigModel.DefaultBackendUrl = server.Url;
+                DataManager.AppConfigModel.SignalFoxBaseUrl = server.SignalFoxUrl;
+            }
+            ManifestManager.Initialize();
+            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            GlobalGameDataManager.LoadCommonGlobalData();
 
             app.AddComponent<SignalFoxManager>();
             app.AddComponent<MiderelSaveDataMigrationManager>();
