@@ -47,6 +47,8 @@ namespace Game.Tests.Ads
             PlayerDataManager.Initialize();
             NetworkManager.Initialize();
             AdsManager.Initialize();
+            UIDialogManager.Initialize();
+            UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.GlobalCommonData.DialogModels);
         }
 
         public static void Stop()
