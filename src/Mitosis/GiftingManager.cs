@@ -122,12 +122,12 @@ namespace Mitosis
 
         /// <summary>
         /// Accepts one inbox entry: the game processes it (ProcessGiftAccept), it leaves the inbox
-        /// and the server deletes it. A gift whose item has no accepts left (GetGiftAcceptCount) is
-        /// refused and stays in the inbox.
+        /// and the server deletes it. Refused (the entry stays) without an online session, which the
+        /// delete needs, or for a gift whose item has no accepts left (GetGiftAcceptCount).
         /// </summary>
         public bool AcceptGift(GiftModel gift)
         {
-            if (gift.Type == GiftModel.GiftType.Object && GetGiftAcceptCount(gift.Data.item) <= 0)
+            if (!NetworkManager.Online || gift.Type == GiftModel.GiftType.Object && GetGiftAcceptCount(gift.Data.item) <= 0)
             {
                 return false;
             }

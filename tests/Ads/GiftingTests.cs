@@ -71,7 +71,14 @@ namespace Game.Tests.Ads
             Assert.True(gifting.Friends[peer.Id].CanSendGift);
 
             ulong coins = Social.Player.TotalAmount(Item.Coins);
-            Assert.True(gifting.AcceptGift(gifting.Gifts.Single(g => g.Type == GiftModel.GiftType.Object)));
+            GiftModel coinGift = gifting.Gifts.Single(g => g.Type == GiftModel.GiftType.Object);
+            // Offline the server could not take the gift back, so it is not accepted.
+            NetworkManager.InternetConnected.SetValue(false);
+            Assert.False(gifting.AcceptGift(coinGift));
+            Assert.Equal(coins, Social.Player.TotalAmount(Item.Coins));
+            NetworkManager.InternetConnected.SetValue(true);
+
+            Assert.True(gifting.AcceptGift(coinGift));
             Assert.Equal(coins + 50, Social.Player.TotalAmount(Item.Coins));
             Assert.Equal(0, (int)gifting.GiftCount);
 
