@@ -105,6 +105,11 @@ namespace MiderelGameCore
                     break;
             }
             TaskChunkAnimator.SetTrigger(animTrigger);
+            // With no controller the add or remove clip is over at once.
+            if (TaskChunkAnimator.runtimeAnimatorController == null && (state == ChunkState.Complete || state == ChunkState.Add))
+            {
+                OnAddRemoveAnimComplete();
+            }
         }
 
         //  ACTIONS
@@ -131,6 +136,11 @@ namespace MiderelGameCore
                     }
                     GlobalGameDataManager.PlayNextStepFTUEDialog(CRYSTAL_FTUE);
                     TaskChunkAnimator.SetTrigger(ButtonClickTrigger);
+                    // With no controller there is no click clip to wait for.
+                    if (TaskChunkAnimator.runtimeAnimatorController == null)
+                    {
+                        OnButtonAnimComplete();
+                    }
                 }
                 else
                 {

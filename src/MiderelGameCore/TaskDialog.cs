@@ -189,7 +189,7 @@ namespace MiderelGameCore
 
         /// <summary>
         /// Records a finished quest before the outro so it can be handled after the fade. The
-        /// dialog closes only when the outro's AnimationCallback fires.
+        /// dialog closes when the outro's AnimationCallback fires, or at once with no Animator.
         /// </summary>
         private void OnSequenceStarted()
         {
@@ -198,6 +198,12 @@ namespace MiderelGameCore
             if (currentQuest.GetQuestComplete())
             {
                 taskData.PendingCompletedQuestGUID = taskData.CurrentActiveQuestGUID;
+            }
+            // With no Animator there is no fade to wait for.
+            if (_animator == null)
+            {
+                OnFadedToBlack();
+                return;
             }
             ConnectAnimCallback();
             _animator.SetTrigger("SeqOutro");
@@ -226,7 +232,7 @@ namespace MiderelGameCore
 
         private void DisconnectAnimCallback()
         {
-            AnimationCallback callback = _animator.GetBehaviour<AnimationCallback>();
+            AnimationCallback callback = _animator != null ? _animator.GetBehaviour<AnimationCallback>() : null;
             if (callback != null)
             {
                 callback.OnAnimationComplete -= OnFadedToBlack;
