@@ -29,7 +29,8 @@ namespace UnityEngine
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == _parent) return;
+            // As in Unity, a transform is never put under itself or one of its own children.
+            if (p == _parent || (p != null && p.IsChildOf(this))) return;
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             if (_parent != null) _parent.Children.Remove(this);
