@@ -34,6 +34,8 @@ namespace Game.Tests.Meta
             go.AddComponent<MiderelPlayerDataManager>();
             go.AddComponent<UIDialogManager>();
             go.AddComponent<AdsManager>();
+            // A bootstrap scene object, as ManifestManager and AssetManager are (host/Bootstrap.cs).
+            go.AddComponent<SimpleTouchManager>();
             DataManager.Initialize(app.ServerConfig, app.BundleConfig);
             ManifestManager.Initialize();
             AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
@@ -43,6 +45,7 @@ namespace Game.Tests.Meta
             GlobalGameDataManager.LoadMetaTasksData();
             PlayerDataManager.Initialize();
             AdsManager.Initialize();
+            AdsManager.Instance.LoadData();
             UIDialogManager.Initialize();
             UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.GlobalCommonData.DialogModels);
 
@@ -70,6 +73,48 @@ namespace Game.Tests.Meta
         {
             GlobalGameDataManager.LoadMeta(zoneKey, "IntroLoadScene");
             StandInPlayer.RunUntil(() => DecoratorMetaPlayer.Instance != null && DecoratorMetaPlayer.Instance.State.Phase.Value == DecoratorMetaSceneState.PlayPhase.GameStart, 600);
+        }
+
+        // A player past the intro: task 1.0 current in quest_1, with the given crystals, and the
+        // tasks already completed (key: finished subtasks).
+        public static void ReturningPlayer(ulong crystals, string[] current, params (string key, int done)[] completed)
+        {
+            MiderelPlayerModel player = Player;
+            player.CurrentTasks.AddRange(current);
+            foreach (var task in completed)
+            {
+                player.CompletedTasks[task.key] = task.done;
+            }
+            player.CurrentActiveQuestGUID = "quest_1";
+            player.DecreaseAmount(MiderelInventoryConstants.InventoryItemType.Crystals, Crystals);
+            player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Crystals, crystals);
+        }
+
+        public static ulong Crystals { get { return Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals); } }
+
+        // Plays a sequence or action by key on the zone's handler until it completes.
+        public static void Play(string key, int maxFrames = 1200)
+        {
+            bool done = false;
+            DecoratorMetaPlayer.Instance.SequenceHandler.PlaySequence(key, () => done = true);
+            Xunit.Assert.True(StandInPlayer.RunUntil(() => done, maxFrames), key + " did not complete");
+        }
+
+        // The task dialog as the meta UI opens it, and the press of a task's button.
+        public static MiderelGameCore.TaskChunk OpenTask(string taskKey)
+        {
+            UIDialogManager.ShowDialog("TaskDialog");
+            var dialog = Dialog<MiderelGameCore.TaskDialog>("TaskDialog");
+            foreach (var chunk in dialog.TaskContainer.GetComponentsInChildren<MiderelGameCore.TaskChunk>())
+            {
+                if (chunk.TaskModel.Key == taskKey) return chunk;
+            }
+            return null;
+        }
+
+        public static void Press(Component chunk)
+        {
+            chunk.transform.Find("ActionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         }
 
         public static T Dialog<T>(string key) where T : OverlayUIDialog
