@@ -30,8 +30,11 @@ namespace Game.Tests.Meta
             conversation.OnPointerClick(null);
 
             Assert.True(StandInPlayer.RunUntil(() => Meta.Tasks.CurrentTasks.Contains("1.0"), 1200));
+            // The conversation hands back while the crystals are given, then goes on to its end.
             Assert.Equal(new[] { "Started Seq_Intro", "Started Act_Camera_Intro", "Completed Act_Camera_Intro", "Started Act_Conv_Intro",
-                "Completed Act_Conv_Intro", "Started Act_Give_Crystals", "Completed Act_Give_Crystals", "Completed Seq_Intro" }, Meta.Log);
+                "Completed Act_Conv_Intro", "Started Act_Give_Crystals", "Completed Act_Give_Crystals",
+                "Started Act_Conv_Continue", "Completed Act_Conv_Continue", "Completed Seq_Intro" }, Meta.Log);
+            Assert.Equal("Let's fix it up!", conversation.DialogueText._textField.text);
             Assert.Equal(new Vector3(2, 5, -3), DecoratorMetaPlayer.Instance.View.GameCamera.transform.position);
             Assert.Equal(crystals + 10, Meta.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals));
             Assert.Equal("quest_1", Meta.Tasks.CurrentActiveQuestGUID);
