@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace Game.Tests.Dialogs
 {
     // Test helper: the app object with the managers the dialogs' jobs use, set up as the launch
-    // does (data, manifest and assets, the common global data, the player's data, the dialog
+    // does (data, manifest and assets, the common and match-three global data, the player's data, the dialog
     // manager with the common dialog models), and a prefab button press.
     public static class Dlg
     {
@@ -31,7 +31,9 @@ namespace Game.Tests.Dialogs
             DataManager.Initialize(app.ServerConfig, app.BundleConfig);
             ManifestManager.Initialize();
             AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            app.gameFactory = new Match3GamePlayerFactory();
             GlobalGameDataManager.LoadCommonGlobalData();
+            GlobalGameDataManager.LoadMatch3GlobalData();
             PlayerDataManager.Initialize();
             WeekendPromoManager.Initialize();
             UIDialogManager.Initialize();
