@@ -40,6 +40,14 @@ namespace Game.Tests.Dialogs
             UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.GlobalCommonData.DialogModels);
         }
 
+        // The store as the launch starts it, with the IAP bridge.
+        public static void Store()
+        {
+            GameObject go = MitosisApp.Instance.gameObject;
+            go.AddComponent<MiderelStoreManager>();
+            StoreManager.Initialize(go.AddComponent<UnityIAPStoreBridge>());
+        }
+
         // A press of the prefab's button at path under the dialog.
         public static void Press(Component dialog, string path)
         {
