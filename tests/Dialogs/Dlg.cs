@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace Game.Tests.Dialogs
 {
     // Test helper: the app object with the managers the dialogs' jobs use, set up as the launch
-    // does (data, manifest and assets, the common global data, the player's data, the dialog
+    // does (data, manifest and assets, the common and match-three global data, the player's data, the dialog
     // manager with the common dialog models), and a prefab button press.
     public static class Dlg
     {
@@ -31,11 +31,21 @@ namespace Game.Tests.Dialogs
             DataManager.Initialize(app.ServerConfig, app.BundleConfig);
             ManifestManager.Initialize();
             AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            app.gameFactory = new Match3GamePlayerFactory();
             GlobalGameDataManager.LoadCommonGlobalData();
+            GlobalGameDataManager.LoadMatch3GlobalData();
             PlayerDataManager.Initialize();
             WeekendPromoManager.Initialize();
             UIDialogManager.Initialize();
             UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.GlobalCommonData.DialogModels);
+        }
+
+        // The store as the launch starts it, with the IAP bridge.
+        public static void Store()
+        {
+            GameObject go = MitosisApp.Instance.gameObject;
+            go.AddComponent<MiderelStoreManager>();
+            StoreManager.Initialize(go.AddComponent<UnityIAPStoreBridge>());
         }
 
         // A press of the prefab's button at path under the dialog.
