@@ -34,9 +34,9 @@ namespace Game.Tests.Monte
 
         // Plays the games and returns the run's results (the JSON Simulate writes for a
         // regression) and its results log.
-        (JObject results, string log) Simulate(int moves, bool playUntilWin, string row = "R R B R Y Y O Y")
+        (JObject results, string log) Simulate(int moves, bool playUntilWin, string[] rows = null, string[] goals = null)
         {
-            BoardModel board = M3.Board(new[] { row }, moves, new[] { "CollectGems:Red:3", "CollectGems:Yellow:3" });
+            BoardModel board = M3.Board(rows ?? new[] { "R R B R Y Y O Y" }, moves, goals ?? new[] { "CollectGems:Red:3", "CollectGems:Yellow:3" });
             string boardFile = Path.Combine(_dir, "board.json");
             File.WriteAllText(boardFile, JsonConvert.SerializeObject(board));
 
@@ -102,11 +102,22 @@ namespace Game.Tests.Monte
         {
             // Five colors in a row make no line however they are dealt: the shuffles run out,
             // and the game ends there even when playing until the win.
-            var (results, log) = Simulate(5, playUntilWin, "R O Y G B");
+            var (results, log) = Simulate(5, playUntilWin, new[] { "R O Y G B" });
 
             Assert.Equal(0.0, (double)results["WinProb"]);
             Assert.Equal(Games, (int)results["GoalsRemainingDist"]["0"]);
             Assert.Contains("P(Win): 0 (0/" + Games + ")", log);
+        }
+
+        [Fact]
+        public void GoalsMetByTheCascadeOfTheLastMoveWin()
+        {
+            // The reds' line lets the yellow above fall into line with the bottom row's yellows
+            // after the move count has run out; the game gets its last chance, as on a device.
+            var (results, log) = Simulate(1, false, new[] { "Y B O P", "R G P B", "G R B O", "R Y Y G" }, new[] { "CollectGems:Yellow:3" });
+
+            Assert.Equal(1.0, (double)results["WinProb"]);
+            Assert.Equal(Games, (int)results["MovesGivenWinDist"]["1"]);
         }
     }
 }

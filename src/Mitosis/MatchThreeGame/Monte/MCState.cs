@@ -86,8 +86,9 @@ namespace Mitosis.MatchThreeGame.Monte
 
         /// <summary>
         /// Plays a move found on this board (or on a copy of it) as the player's swap, merge or
-        /// double tap completes in Match3State.OnCompleteMove, then runs the board until it rests.
-        /// False when it does not come to rest.
+        /// double tap completes in Match3State.OnCompleteMove, then runs the board until it rests
+        /// and, when the HUD has ended the game, gives it Match3State's last chance: goals met by
+        /// the cascade after the last move still win. False when it does not come to rest.
         /// </summary>
         public bool PlayMove(ValidMove move)
         {
@@ -102,7 +103,12 @@ namespace Mitosis.MatchThreeGame.Monte
             MoveList.Reset();
             Actions.Apply();
             Board.SetPhase(BoardState.StatePhase.Dynamic);
-            return Settle();
+            bool settled = Settle();
+            if (Board.Hud.IsEndOfGame)
+            {
+                Board.Hud.CheckForWin();
+            }
+            return settled;
         }
 
         /// <summary>
