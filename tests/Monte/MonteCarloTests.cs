@@ -119,5 +119,32 @@ namespace Game.Tests.Monte
             Assert.Equal(1.0, (double)results["WinProb"]);
             Assert.Equal(Games, (int)results["MovesGivenWinDist"]["1"]);
         }
+
+        [Fact]
+        public void TheDebugModesLogWhatTheBoardDoes()
+        {
+            string file = Path.Combine(_dir, "debug.json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(M3.Board(new[] { "R R B R", "B G O G", "G O G O" })));
+
+            // The moves of the settled board: the reds' swap, and two swaps making greens' lines.
+            Main.FindMoveDebug(file, "");
+            // The hint, the move taking the most cells, played: a line of greens and one of
+            // oranges at once.
+            Main.PlayMoveDebug(file, "", "");
+            File.WriteAllText(file, JsonConvert.SerializeObject(M3.Board(new[] { "R R R B", ". G O G", "G O Y O" })));
+            // The board as built holds a line of reds, found from each of its three gems.
+            Main.CheckDynamicMatchesDebug(file, "", "");
+            // The red above the empty cell falls into it; nothing fills the top.
+            Main.FallDebug(file, "");
+            Logger.Inst.tidyUp();
+            string log = File.ReadAllText(Path.Combine(_dir, "results.log"));
+
+            Assert.Contains("Moves found: 3\n", log);
+            Assert.Contains("(0, 2) <-> (0, 3): Removal, 3 gems\n", log);
+            Assert.Contains("Playing (1, 2) <-> (2, 2): Removal, 6 gems\nAfter move:", log);
+            Assert.Contains("Score: 120, moves left: 9\n", log);
+            Assert.Contains("(0, 0): Removal, 3 gems\n(0, 1): Removal, 3 gems\n(0, 2): Removal, 3 gems\nDynamic matches: 3\n", log);
+            Assert.Matches(@"After fall \(\d+ steps\):\n\t0:\t1:\t2:\t3:\t\n0:\tXX\tRe\tRe\tBl\t\n1:\tRe\tGr", log);
+        }
     }
 }
