@@ -40,7 +40,7 @@ public class DebugMenu : MonoBehaviour
 			tab.HideTab();
 
 			Button tabButton = Instantiate(TabButtonPrefab, TabContainer.transform).GetComponent<Button>();
-			tabButton.GetComponentInChildren<Text>().text = tab.Name;
+			tabButton.GetComponentInChildren<Text>(true).text = tab.Name;
 			tabButton.onClick.AddListener(() => ShowTab(tab));
 			TabButtons[i] = tabButton;
 		}
