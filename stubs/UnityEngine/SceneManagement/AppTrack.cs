@@ -1,10 +1,9 @@
 // Part of the Unity stand-in for SceneManager: a scene's content. Engine scenes are not written; a
-// scene whose objects a job needs ships as a plain description in its scene bundle's folder,
-// Assets/Bundles/<bundleId>/<scene name>.scene.json: a JSON array of its root objects, each in the
-// prefab description's form (PrefabDescription.cs). Loading a scene of that name builds its roots
-// into it, awake, before the game hears sceneLoaded; with no description the scene stays empty.
+// scene whose objects a job needs ships as a plain description, Assets/Scenes/<scene name>.scene.json:
+// a JSON array of its root objects, each in the prefab description's form (PrefabDescription.cs).
+// Loading a scene of that name builds its roots into it, awake, before the game hears sceneLoaded;
+// with no description the scene stays empty.
 using System.IO;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 
@@ -17,9 +16,8 @@ namespace UnityEngine.SceneManagement
         {
             sceneLoaded += (scene, mode) =>
             {
-                string bundles = Path.Combine(Application.dataPath ?? string.Empty, "Bundles");
-                string file = Directory.Exists(bundles) ? Directory.EnumerateFiles(bundles, scene.name + ".scene.json", SearchOption.AllDirectories).FirstOrDefault() : null;
-                if (file == null) return;
+                string file = Path.Combine(Application.dataPath ?? string.Empty, "Scenes", scene.name + ".scene.json");
+                if (!File.Exists(file)) return;
                 foreach (JToken root in JArray.Parse(File.ReadAllText(file)))
                 {
                     GameObject go = PrefabDescription.Build(root.ToString(), scene.name);
