@@ -29,6 +29,8 @@ namespace Quavinix
 
         public const string KEY_CLOUD_MESSAGING_TOKEN = "cloud_messaging_token";
 
+        private readonly List<Component> _addedManagers = new List<Component>();
+
         protected override void CustomStartLoading()
         {
             LoadingScreen = null;
@@ -326,7 +328,9 @@ namespace Quavinix
         {
             if (gameObject.GetComponent<T>() == null)
             {
-                return gameObject.AddComponent(typeof(T)) as T;
+                Component added = gameObject.AddComponent(typeof(T));
+                _addedManagers.Add(added);
+                return added as T;
             }
             return null;
         }
@@ -703,8 +707,8 @@ namespace Quavinix
 
         /// <summary>
         /// Releases what the launch set up: the game players, the open dialogs, the saved player
-        /// data and network session (Dispose), and every scene loaded over the bootstrap scene.
-        /// The managers stay on this object; the reload initializes them again.
+        /// data and network session (Dispose), every scene loaded over the bootstrap scene, and the
+        /// managers InitializeManagers added, which the reload adds and initializes again.
         /// </summary>
         protected override void CustomPrepForReload()
         {
@@ -721,6 +725,12 @@ namespace Quavinix
                     AssetManager.UnloadSceneAsync(scene.name);
                 }
             }
+
+            foreach (Component manager in _addedManagers)
+            {
+                Destroy(manager);
+            }
+            _addedManagers.Clear();
 
             PrepForReloadComplete();
         }
