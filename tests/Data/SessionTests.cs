@@ -99,5 +99,36 @@ namespace Game.Tests.Data
                 Assert.Equal(Assert.Single(late.Users).Id.ToString(), Player.PlayerID);
             }
         }
+    
+        [Fact]
+        public void AnExpiredSessionTokenStartsANewSession()
+        {
+            Services.Start(_server);
+            Services.StartSession();
+            _server.ExpireSessions();
+
+            PlayerDataManager.Instance.SaveData(false);
+            Assert.True(Services.RunUntil(() => _server.Sessions.Count == 2 && NetworkManager.SessionValid));
+            Assert.Null(_server.PlayerData(1));
+            PlayerDataManager.Instance.SaveData(false);
+            Assert.True(Services.RunUntil(() => _server.PlayerData(1) != null));
+        }
+    
+        [Fact]
+        public void AUserTokenTheServerDoesNotKnowIsDroppedAndTheNextStartMakesANewUser()
+        {
+            Services.Start(_server);
+            Player.PlayerID = "9";
+            Player.SetMitosisAccessToken("token-of-another-server");
+
+            Assert.Equal(TaskUtil.FinishingState.Successful, Services.StartSession().FinishingState);
+            Assert.Equal(NetworkManager.SessionType.Offline, NetworkManager.Session);
+            Assert.Equal(string.Empty, Player.GetMitosisAccessToken());
+
+            NetworkManager.SessionValid.SetValue(false);
+            Services.StartSession();
+            Assert.Equal(NetworkManager.SessionType.Online, NetworkManager.Session);
+            Assert.Equal(Assert.Single(_server.Users).Token, Player.GetMitosisAccessToken());
+        }
     }
 }

@@ -34,9 +34,9 @@ namespace Game.Tests.Monte
 
         // Plays the games and returns the run's results (the JSON Simulate writes for a
         // regression) and its results log.
-        (JObject results, string log) Simulate(int moves, bool playUntilWin, string row = "R R B R Y Y O Y")
+        (JObject results, string log) Simulate(int moves, bool playUntilWin, string[] rows = null, string[] goals = null)
         {
-            BoardModel board = M3.Board(new[] { row }, moves, new[] { "CollectGems:Red:3", "CollectGems:Yellow:3" });
+            BoardModel board = M3.Board(rows ?? new[] { "R R B R Y Y O Y" }, moves, goals ?? new[] { "CollectGems:Red:3", "CollectGems:Yellow:3" });
             string boardFile = Path.Combine(_dir, "board.json");
             File.WriteAllText(boardFile, JsonConvert.SerializeObject(board));
 
@@ -102,11 +102,49 @@ namespace Game.Tests.Monte
         {
             // Five colors in a row make no line however they are dealt: the shuffles run out,
             // and the game ends there even when playing until the win.
-            var (results, log) = Simulate(5, playUntilWin, "R O Y G B");
+            var (results, log) = Simulate(5, playUntilWin, new[] { "R O Y G B" });
 
             Assert.Equal(0.0, (double)results["WinProb"]);
             Assert.Equal(Games, (int)results["GoalsRemainingDist"]["0"]);
             Assert.Contains("P(Win): 0 (0/" + Games + ")", log);
+        }
+
+        [Fact]
+        public void GoalsMetByTheCascadeOfTheLastMoveWin()
+        {
+            // The reds' line lets the yellow above fall into line with the bottom row's yellows
+            // after the move count has run out; the game gets its last chance, as on a device.
+            var (results, log) = Simulate(1, false, new[] { "Y B O P", "R G P B", "G R B O", "R Y Y G" }, new[] { "CollectGems:Yellow:3" });
+
+            Assert.Equal(1.0, (double)results["WinProb"]);
+            Assert.Equal(Games, (int)results["MovesGivenWinDist"]["1"]);
+        }
+
+        [Fact]
+        public void TheDebugModesLogWhatTheBoardDoes()
+        {
+            string file = Path.Combine(_dir, "debug.json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(M3.Board(new[] { "R R B R", "B G O G", "G O G O" })));
+
+            // The moves of the settled board: the reds' swap, and two swaps making greens' lines.
+            Main.FindMoveDebug(file, "");
+            // The hint, the move taking the most cells, played: a line of greens and one of
+            // oranges at once.
+            Main.PlayMoveDebug(file, "", "");
+            File.WriteAllText(file, JsonConvert.SerializeObject(M3.Board(new[] { "R R R B", ". G O G", "G O Y O" })));
+            // The board as built holds a line of reds, found from each of its three gems.
+            Main.CheckDynamicMatchesDebug(file, "", "");
+            // The red above the empty cell falls into it; nothing fills the top.
+            Main.FallDebug(file, "");
+            Logger.Inst.tidyUp();
+            string log = File.ReadAllText(Path.Combine(_dir, "results.log"));
+
+            Assert.Contains("Moves found: 3\n", log);
+            Assert.Contains("(0, 2) <-> (0, 3): Removal, 3 gems\n", log);
+            Assert.Contains("Playing (1, 2) <-> (2, 2): Removal, 6 gems\nAfter move:", log);
+            Assert.Contains("Score: 120, moves left: 9\n", log);
+            Assert.Contains("(0, 0): Removal, 3 gems\n(0, 1): Removal, 3 gems\n(0, 2): Removal, 3 gems\nDynamic matches: 3\n", log);
+            Assert.Matches(@"After fall \(\d+ steps\):\n\t0:\t1:\t2:\t3:\t\n0:\tXX\tRe\tRe\tBl\t\n1:\tRe\tGr", log);
         }
     }
 }
