@@ -12,9 +12,14 @@ public static class Bootstrap
 {
     public static MitosisApp CreateApp(Type appType)
     {
-        var go = new GameObject(appType.Name);
+        // An app whose scene holds more than the app object ships that scene's root as
+        // Resources/Bootstrap/<app type>.prefab.json.
+        GameObject scene = Resources.Load<GameObject>("Bootstrap/" + appType.Name);
+        bool described = scene != null && scene.GetComponent(appType) != null;
+        if (described) scene.SetActive(false);
+        var go = described ? UnityEngine.Object.Instantiate(scene) : new GameObject(appType.Name);
         go.SetActive(false);
-        var app = (MitosisApp)go.AddComponent(appType);
+        var app = (MitosisApp)(go.GetComponent(appType) ?? go.AddComponent(appType));
         app.ServerConfig = Core.EditorServerConfig.Local;
         app.BundleConfig = Core.EditorBundleConfig.Local;
         app.BundleConfigFile = new TextAsset(File.ReadAllText(Path.Combine(Application.dataPath, "BundleConfig.json"))) { name = "BundleConfig" };

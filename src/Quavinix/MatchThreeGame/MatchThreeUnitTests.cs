@@ -161,6 +161,17 @@ namespace Mitosis.MatchThreeGame
 			// The global settings must be deserialized and initialized before any board is used.
 			Match3GlobalModel settingsModel = Newtonsoft.Json.JsonConvert.DeserializeObject<Match3GlobalModel>(global.text);
 			Match3Data.Initialize(settingsModel);
+			// Players come from the match-three factory, as in the game. A level needs the game's
+			// data, manifests, bundles and dialogs, which a utility app leaves unloaded: they are
+			// loaded as the full game loads them.
+			gameFactory = new Match3GamePlayerFactory();
+			LoadFullApplication();
+			GlobalGameDataManager.LoadCommonGlobalData();
+			GlobalGameDataManager.LoadMatch3GlobalData();
+			AssetManager.LoadBundle("match3");
+			UIDialogManager.Initialize();
+			UIDialogManager.LoadBundlePreLoad(settingsModel.GetDialogModels());
+			WeekendPromoManager.Initialize();
 
 			Text0.text = Slot0.name;
 			Text1.text = Slot1.name;
@@ -224,6 +235,14 @@ namespace Mitosis.MatchThreeGame
 					boardText = Slot11.text;
 					break;
 			}
+
+			// The chosen board is played in place of the splash until the game is over.
+			BoardModel board = Newtonsoft.Json.JsonConvert.DeserializeObject<BoardModel>(boardText);
+			SplashRoot.SetActive(false);
+			MainCamera.enabled = false;
+			gameFactory.CreatePlayer(board, Match3Constants.Difficulty.Normal);
+			gameFactory.GamePlayerInstance.GameOverEvent += OnGameOver;
+			gameFactory.GamePlayerInstance.StartGame(false, 0, null, false);
 		}
 
 		private void OnGameOver(Match3Constants.GameResults results)

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEvent family: persistent calls (wired by a prefab description:
 // {"persistentCalls": [{"target": {"$ref": "Path", "component": "Type"}, "methodName": "OnPressed",
-// "argument": {"$ref": "Path"}}]}) then runtime listeners, invoked in order. A call with an argument
-// passes it; else a method with parameters gets the event's own arguments.
+// "argument": {"$ref": "Path"}}]}, or "intArgument": 3) then runtime listeners, invoked in order. A call
+// with an argument passes it; else a method with parameters gets the event's own arguments.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,6 +14,7 @@ namespace UnityEngine.Events
         public Object target;
         public string methodName;
         public Object argument;
+        public int? intArgument;
     }
 
     [Serializable]
@@ -37,7 +38,7 @@ namespace UnityEngine.Events
             foreach (PersistentCall call in persistentCalls.ToArray())
             {
                 if (call.target == null) continue;
-                object[] callArgs = call.argument != null ? new object[] { call.argument } : args;
+                object[] callArgs = call.argument != null ? new object[] { call.argument } : call.intArgument != null ? new object[] { call.intArgument.Value } : args;
                 MethodInfo m = null;
                 foreach (MethodInfo mi in call.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
                     if (mi.Name == call.methodName && (mi.GetParameters().Length == callArgs.Length || (m == null && mi.GetParameters().Length == 0))) m = mi;
