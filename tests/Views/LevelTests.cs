@@ -140,5 +140,34 @@ namespace Game.Tests.Views
             player.OnPlayerQuit();
             Assert.Equal(Match3Constants.GameResults.ResultType.Quit, results.Value.Result);
         }
+
+        [Fact]
+        public void BoostsShuffleTheBoardAndShootAGemUnderTheScrim()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Purple:5" }));
+            Match3State state = player.State;
+            state.Board.Hud.ShuffleBoosts.Value = 1;
+            state.Board.Hud.SlingshotBoosts.Value = 1;
+
+            state.StartShuffleBoost();
+            Assert.True(StandInPlayer.RunUntil(() => state.Phase.Value == Match3State.PlayPhase.StartShuffleBoost, 30));
+            Assert.True(player.View.Scrim.gameObject.activeSelf);
+            state.ExecuteBoostShuffle();
+            Level.Settle(player);
+            Assert.Equal(1, state.TotalShuffleBoost);
+            Assert.Equal("+", player.View.Hud.ShuffleCount.text);
+            Level.AssertViewsFollowTheBoard(player);
+
+            state.StartSlingshotBoost();
+            Assert.True(StandInPlayer.RunUntil(() => state.Phase.Value == Match3State.PlayPhase.StartSlingshotBoost, 30));
+            GemElement shot = state.Board.Cells[1, 0].Gem;
+            state.ExecuteSlingshot(shot);
+            Level.Settle(player);
+            Assert.NotSame(shot, state.Board.Cells[1, 0].Gem);
+            Assert.Equal(1, state.TotalSlingshotBoost);
+            Assert.Equal(5, state.Board.Hud.Moves.Value);
+            Assert.False(player.View.Scrim.gameObject.activeSelf);
+            Level.AssertViewsFollowTheBoard(player);
+        }
     }
 }
