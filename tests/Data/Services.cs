@@ -13,6 +13,13 @@ namespace Game.Tests.Data
         public class DataApp : MitosisApp
         {
             public override bool IsUitilityApplication { get { return false; } }
+
+            // As Match3App does.
+            protected override void CustomStartLoading()
+            {
+                gameFactory = new Match3GamePlayerFactory();
+                base.CustomStartLoading();
+            }
         }
 
         public static void Start(GameServer.Server server, bool encrypt = true) { Start(server.Url, encrypt); }

@@ -1,0 +1,50 @@
+using Mitosis;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Data
+{
+    public class MigrationTests : System.IDisposable
+    {
+        public void Dispose() { Services.Stop(); }
+
+        // A save written by version 0.4: tasks as a tree (current tasks and completed subtasks as
+        // objects, with the scores of the boards played for them), no boards of its own, and the
+        // unlock of task 1.3, since deleted, still to show.
+        const string SaveV04 = @"{
+            ""ClientSaveDataVersion"": ""0.4"", ""PlayerID"": ""12"",
+            ""PendingUnlockTaskUI"": [ { ""TaskID"": { ""Zone"": 1, ""Task"": 3, ""Key"": ""1.3"" } } ],
+            ""CurrentTasks"": [ { ""Key"": ""1.1"", ""Value"": { ""TaskID"": { ""Zone"": 1, ""Task"": 1, ""Key"": ""1.1"" } } } ],
+            ""CompletedTasks"": [
+                { ""TaskID"": { ""Key"": ""1.0"" }, ""SubTaskID"": { ""SubTask"": 0, ""Key"": ""0"" }, ""HighScore"": 500, ""Stars"": 2 },
+                { ""TaskID"": { ""Key"": ""1.1"" }, ""SubTaskID"": { ""SubTask"": 0, ""Key"": ""0"" }, ""HighScore"": 300, ""Stars"": 3 } ]
+        }";
+
+        [Fact]
+        public void AVersion04SaveMigratesThroughEveryStep()
+        {
+            Services.Start("http://127.0.0.1:" + Services.ClosedPort(), encrypt: false);
+            DataManager.SaveJsonToDevice(JObject.Parse(SaveV04), PlayerDataManager.FILENAME_PLAYER_DATA);
+            PlayerDataManager.Instance.Load();
+            GlobalGameDataManager.LoadMetaGlobalData();
+            GlobalGameDataManager.LoadMatch3GlobalData();
+            GlobalGameDataManager.LoadMetaTasksData();
+
+            var player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+            Assert.Equal(new[] { "1.1" }, player.CurrentTasks);
+            Assert.Equal(new[] { "1.3" }, player.PendingUnlockTaskUI);
+            BaseManager<MiderelSaveDataMigrationManager>.Instance.MigratePlayerData(ref player);
+
+            Assert.Equal(Application.version, player.ClientSaveDataVersion);
+            Assert.True(player.MigratedToLinear);
+            // The first board is always given (3 stars), and the score of the task mapped to it carried over.
+            BoardCompleteModel board = player.CompletedBoards["zone01-level-001"];
+            Assert.Equal((3, 500), (board.Stars, board.Score));
+            Assert.Equal("zone01-level-001", player.CurrentActiveBoardGUID);
+            Assert.Equal(new[] { "1.1" }, player.CurrentTasks);
+            Assert.Equal("quest_1", player.CurrentActiveQuestGUID);
+            Assert.Empty(player.PendingUnlockTaskUI);
+        }
+    }
+}
