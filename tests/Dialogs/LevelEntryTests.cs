@@ -1,4 +1,5 @@
 using Mitosis;
+using Mitosis.MatchThreeGame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,6 +17,7 @@ namespace Game.Tests.Dialogs
             Dlg.Fresh();
             GameObject app = MitosisApp.Instance.gameObject;
             app.AddComponent<GlobalGameDataManager>();
+            GlobalGameDataManager.LoadMetaGlobalData();
             app.AddComponent<AdsManager>();
             AdsManager.Instance.LoadData();
             AssetManager.LoadBundle("match3");
@@ -34,6 +36,8 @@ namespace Game.Tests.Dialogs
             Dlg.Press(dialog, "PlayButton");
             Assert.Equal(1UL, Dlg.Player.TotalAmount("Radial_Boost"));
             Assert.True(StandInPlayer.RunUntil(() => SceneManager.GetSceneByName("InterstitialLoadScene").isLoaded, 60));
+            Assert.True(StandInPlayer.RunUntil(() => Match3Player.Instance != null && Match3Player.Instance.State != null, 1200));
+            Assert.Equal("zone01-level-001", Match3Player.Instance.State.Model.GetGUID());
         }
     }
 }
