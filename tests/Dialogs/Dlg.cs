@@ -48,6 +48,18 @@ namespace Game.Tests.Dialogs
             StoreManager.Initialize(go.AddComponent<UnityIAPStoreBridge>());
         }
 
+        // What the level entry dialog reaches: the game data manager with the meta global data, the
+        // ads' data and the match-three bundle (goal icons).
+        public static void LevelEntry()
+        {
+            GameObject go = MitosisApp.Instance.gameObject;
+            go.AddComponent<GlobalGameDataManager>();
+            GlobalGameDataManager.LoadMetaGlobalData();
+            go.AddComponent<AdsManager>();
+            AdsManager.Instance.LoadData();
+            AssetManager.LoadBundle("match3");
+        }
+
         // A press of the prefab's button at path under the dialog.
         public static void Press(Component dialog, string path)
         {

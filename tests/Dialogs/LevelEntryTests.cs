@@ -15,12 +15,7 @@ namespace Game.Tests.Dialogs
         public void LevelEntryShowsTheBoardsGoalsAndStartsTheLevel()
         {
             Dlg.Fresh();
-            GameObject app = MitosisApp.Instance.gameObject;
-            app.AddComponent<GlobalGameDataManager>();
-            GlobalGameDataManager.LoadMetaGlobalData();
-            app.AddComponent<AdsManager>();
-            AdsManager.Instance.LoadData();
-            AssetManager.LoadBundle("match3");
+            Dlg.LevelEntry();
             Dlg.Player.IncreaseAmount("Radial_Boost", 2);
 
             var dialog = UIDialogManager.ShowDialog("LevelEntryDialog", 0, LevelEntryDialogView.Context.Meta);
