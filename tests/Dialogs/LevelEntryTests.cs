@@ -1,4 +1,5 @@
 using Mitosis;
+using Mitosis.MatchThreeGame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,11 +15,7 @@ namespace Game.Tests.Dialogs
         public void LevelEntryShowsTheBoardsGoalsAndStartsTheLevel()
         {
             Dlg.Fresh();
-            GameObject app = MitosisApp.Instance.gameObject;
-            app.AddComponent<GlobalGameDataManager>();
-            app.AddComponent<AdsManager>();
-            AdsManager.Instance.LoadData();
-            AssetManager.LoadBundle("match3");
+            Dlg.LevelEntry();
             Dlg.Player.IncreaseAmount("Radial_Boost", 2);
 
             var dialog = UIDialogManager.ShowDialog("LevelEntryDialog", 0, LevelEntryDialogView.Context.Meta);
@@ -34,6 +31,8 @@ namespace Game.Tests.Dialogs
             Dlg.Press(dialog, "PlayButton");
             Assert.Equal(1UL, Dlg.Player.TotalAmount("Radial_Boost"));
             Assert.True(StandInPlayer.RunUntil(() => SceneManager.GetSceneByName("InterstitialLoadScene").isLoaded, 60));
+            Assert.True(StandInPlayer.RunUntil(() => Match3Player.Instance != null && Match3Player.Instance.State != null, 1200));
+            Assert.Equal("zone01-level-001", Match3Player.Instance.State.Model.GetGUID());
         }
     }
 }
