@@ -1,7 +1,9 @@
 // The bootstrap scene's content, as the scene holds it: the app object with its serialized settings
 // and, for the full game, the scene objects its launch expects on that object: ManifestManager,
-// AssetManager, SignalFoxManager, GlobalGameDataManager with its DebugMenu, and the debug menu canvas
-// (Assets/Resources/Bootstrap/DebugMenuCanvas.prefab.json). Host and tests build it the same way.
+// AssetManager, SignalFoxManager, GlobalGameDataManager with its DebugMenu, the debug menu canvas
+// (Assets/Resources/Bootstrap/DebugMenuCanvas.prefab.json), and SimpleTouchManager, the input
+// manager the board and the zone reach through its instance and nothing adds. Host and tests build
+// it the same way.
 using System;
 using System.IO;
 using Mitosis;
@@ -23,6 +25,7 @@ public static class Bootstrap
             go.AddComponent<ManifestManager>();
             go.AddComponent<AssetManager>();
             go.AddComponent<SignalFoxManager>();
+            go.AddComponent<SimpleTouchManager>();
             game.DebugMenuCanvas = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Bootstrap/DebugMenuCanvas"), go.transform);
             go.AddComponent<GlobalGameDataManager>().Debug = game.DebugMenuCanvas.GetComponent<DebugMenu>();
         }
