@@ -40,11 +40,11 @@ namespace Game.Tests.Data
             Assert.Empty(ManifestManager.DeviceManifest.Entries);
             InternalManifest.BundleStack shipped = ManifestManager.Manifest.TryGetBundle("storedata");
             Assert.True(shipped.Stack[0].IsInternal);
-            Assert.Null(ManifestManager.Manifest.TryGetBundle("storesale"));
+            Assert.Null(ManifestManager.Manifest.TryGetBundle("eventsale"));
 
             // Downloaded: an extension of a shipped bundle, ranked above it, and a bundle of its own.
             ManifestManager.DeviceManifest.Entries.Add(new DeviceManifestModel.BundleEntry("storedata_easter", 5, false, "http://cdn/storedata_easter") { Hash = "a1" });
-            ManifestManager.DeviceManifest.Entries.Add(new DeviceManifestModel.BundleEntry("storesale", 0, false, "http://cdn/storesale") { Hash = "b2" });
+            ManifestManager.DeviceManifest.Entries.Add(new DeviceManifestModel.BundleEntry("eventsale", 0, false, "http://cdn/eventsale") { Hash = "b2" });
             DataManager.SaveJsonToDevice(ManifestManager.DeviceManifest, ManifestManager.DEVICE_MANIFEST);
             ManifestManager.Rebuild();
 
@@ -52,7 +52,7 @@ namespace Game.Tests.Data
             Assert.Equal(new[] { "storedata_easter", "storedata" }, stack.Stack.ConvertAll(e => e.FullBundleID));
             Assert.Equal("easter", stack.Stack[0].ExtensionID);
             Assert.False(stack.Stack[0].IsInternal);
-            Assert.Equal("b2", ManifestManager.Manifest.TryGetBundle("storesale").Stack[0].Hash);
+            Assert.Equal("b2", ManifestManager.Manifest.TryGetBundle("eventsale").Stack[0].Hash);
         }
     }
 }
