@@ -1,7 +1,9 @@
 // The bootstrap scene's content, as the scene holds it: the app object with its serialized settings
 // and, for the full game, the scene objects its launch expects on that object: ManifestManager,
-// AssetManager, SignalFoxManager, GlobalGameDataManager with its DebugMenu, and the debug menu canvas
-// (Assets/Resources/Bootstrap/DebugMenuCanvas.prefab.json). Host and tests build it the same way.
+// AssetManager, SignalFoxManager, GlobalGameDataManager with its DebugMenu, the debug menu canvas
+// (Assets/Resources/Bootstrap/DebugMenuCanvas.prefab.json), and SimpleTouchManager, the input
+// manager the board and the zone reach through its instance and nothing adds. Host and tests build
+// it the same way.
 using System;
 using System.IO;
 using Mitosis;
@@ -12,9 +14,14 @@ public static class Bootstrap
 {
     public static MitosisApp CreateApp(Type appType)
     {
-        var go = new GameObject(appType.Name);
+        // An app whose scene holds more than the app object ships that scene's root as
+        // Resources/Bootstrap/<app type>.prefab.json.
+        GameObject scene = Resources.Load<GameObject>("Bootstrap/" + appType.Name);
+        bool described = scene != null && scene.GetComponent(appType) != null;
+        if (described) scene.SetActive(false);
+        var go = described ? UnityEngine.Object.Instantiate(scene) : new GameObject(appType.Name);
         go.SetActive(false);
-        var app = (MitosisApp)go.AddComponent(appType);
+        var app = (MitosisApp)(go.GetComponent(appType) ?? go.AddComponent(appType));
         app.ServerConfig = Core.EditorServerConfig.Local;
         app.BundleConfig = Core.EditorBundleConfig.Local;
         app.BundleConfigFile = new TextAsset(File.ReadAllText(Path.Combine(Application.dataPath, "BundleConfig.json"))) { name = "BundleConfig" };
@@ -23,6 +30,7 @@ public static class Bootstrap
             go.AddComponent<ManifestManager>();
             go.AddComponent<AssetManager>();
             go.AddComponent<SignalFoxManager>();
+            go.AddComponent<SimpleTouchManager>();
             game.DebugMenuCanvas = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Bootstrap/DebugMenuCanvas"), go.transform);
             go.AddComponent<GlobalGameDataManager>().Debug = game.DebugMenuCanvas.GetComponent<DebugMenu>();
         }
