@@ -1,0 +1,129 @@
+using Mitosis;
+using Mitosis.DecoratorMetaGame;
+using Mitosis.MatchThreeGame;
+using Xunit;
+
+namespace Game.Tests.App
+{
+    public class LaunchTests
+    {
+        static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
+
+        [Fact]
+        public void LaunchStartsASessionAndPlaysThePlayersZone()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Until(() => Launch.WaitingIntro() != null, 900));
+                Assert.Equal(MitosisApp.AppStatus.Loading, MitosisApp.Status);
+                Assert.True(NetworkManager.SessionValid.Value);
+                Assert.Single(launch.Server.Sessions);
+                Assert.True(Launch.Loaded("Zone_1"));
+                Assert.False(Launch.Loaded("AppLoadScene"));
+
+                Assert.True(launch.Play());
+                Assert.NotNull(DecoratorMetaPlayer.Instance);
+                Assert.Equal("Zone_1", Player.LastLoadedZone);
+            }
+        }
+
+        [Fact]
+        public void WithAnUnlockedTaskToShowTheLaunchPlaysTheQuickPlayBoard()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.Play());
+                    Player.MarkTaskUnlocked(Player.InitialTask);
+                    saved = first.Persistent;
+                }
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Play());
+                    Assert.True(Launch.Loaded("Match3"));
+                    Assert.False(Launch.Loaded("Zone_1"));
+                    Assert.Same(Match3Player.Instance, MitosisApp.Instance.gameFactory.GamePlayerInstance);
+                    Assert.Equal("QuickPlay", Match3Player.Instance.State.Model.Name);
+                    Assert.True(Player.IsWaitingForLevelResultForHeart);
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutTheServerANewPlayerWaitsAndASavedPlayerPlaysOffline()
+        {
+            string saved;
+            using (var online = new Launch())
+            {
+                online.Start();
+                Assert.True(online.Play());
+                saved = online.Persistent;
+            }
+
+            using (var fresh = new Launch(withServer: false))
+            {
+                fresh.Start();
+                Assert.True(fresh.Until(() => UIDialogManager.IsDialogShowing("NoInternetDialog"), 900));
+                Assert.False(NetworkManager.InternetConnected.Value);
+                UnityEngine.Object.FindObjectOfType<NoInternetDialog>()._closeButton.onClick.Invoke();
+                Assert.False(UIDialogManager.IsDialogShowing("NoInternetDialog"));
+                Assert.True(fresh.Until(() => UIDialogManager.IsDialogShowing("NoInternetDialog"), 900));
+                Assert.Null(Launch.WaitingIntro());
+                Assert.Equal(MitosisApp.AppStatus.Loading, MitosisApp.Status);
+            }
+
+            using (var offline = new Launch(withServer: false, persistent: saved))
+            {
+                offline.Start();
+                Assert.True(offline.Play());
+                Assert.False(NetworkManager.InternetConnected.Value);
+                Assert.False(string.IsNullOrEmpty(Player.PlayerID));
+                Assert.NotNull(DecoratorMetaPlayer.Instance);
+            }
+        }
+
+        [Fact]
+        public void TypedConsoleCommandsChangeThePlayer()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+                ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+
+                CUDLR.Console.Run("player inventory Coins 100");
+                CUDLR.Console.Run("player inventory Coins -30");
+                CUDLR.Console.Run("player data print");
+
+                Assert.Equal(coins + 70, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                string printed = CUDLR.Console.Lines[CUDLR.Console.Lines.Count - 1];
+                Assert.Contains("\"PlayerID\": \"" + Player.PlayerID + "\"", printed);
+                Assert.Contains("\"_amount\": " + (coins + 70), printed);
+            }
+        }
+
+        [Fact]
+        public void RelaunchLoadsTheGameAgain()
+        {
+            using (var launch = new Launch())
+            {
+                MitosisApp app = launch.Start();
+                Assert.True(launch.Play());
+                PlayerDataManager before = PlayerDataManager.Instance;
+
+                app.Relaunch();
+                Assert.True(launch.Until(() => MitosisApp.Status == MitosisApp.AppStatus.Loading || MitosisApp.Status == MitosisApp.AppStatus.Reloading, 60));
+                Assert.True(launch.Play());
+                Assert.NotNull(DecoratorMetaPlayer.Instance);
+                Assert.NotSame(before, PlayerDataManager.Instance);
+                Assert.Equal(before.GetBasePlayerModel().PlayerID, PlayerDataManager.BasePlayerModel.PlayerID);
+            }
+        }
+    }
+}
