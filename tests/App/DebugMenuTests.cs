@@ -28,10 +28,10 @@ namespace Game.Tests.App
                 Assert.Equal(player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins).ToString(), general.Coins.text);
                 Assert.Equal(1, general.TestLevelContainer.transform.childCount);
 
-                player.CurrentActiveBoardGUID = "QuickPlay";
                 general.Coins.text = "777";
                 general.SaveButton.onClick.Invoke();
                 Assert.Equal(777ul, player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                Assert.Equal(GlobalGameDataManager.M3GlobalData.GetPlayableBoards()[0], player.CurrentActiveBoardGUID);
 
                 menu.TabButtons[1].onClick.Invoke();
                 Assert.True(dialogs.TabObject.activeSelf);
