@@ -7,6 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+using Game.Tests.Data;
+
 namespace Game.Tests.Ads
 {
     public class AdsTests : IDisposable
@@ -18,7 +20,7 @@ namespace Game.Tests.Ads
             AdsManager.Instance.LoadData();
         }
 
-        public void Dispose() { Social.Stop(); }
+        public void Dispose() { Services.Stop(); }
 
         static WatchToEarnView View()
         {
@@ -46,8 +48,8 @@ namespace Game.Tests.Ads
             Assert.Equal("+" + reward.RewardAmount, view.CoinRewardText.text);
 
             view.PlayButton.onClick.Invoke();
-            Assert.True(Social.RunUntil(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
-            Assert.True(Social.RunUntil(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
+            Assert.True(Services.RunUntil(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
+            Assert.True(Services.RunUntil(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
 
             Assert.Equal(before + reward.RewardAmount, Amount(reward.RewardKey));
             // The watch cooldown (300 s in WatchToEarnData) holds every ad back; a new reward is rolled.

@@ -2,6 +2,8 @@ using System.Linq;
 using Mitosis;
 using Xunit;
 
+using Game.Tests.Data;
+
 namespace Game.Tests.Ads
 {
     public class AnalyticsTests : System.IDisposable
@@ -14,16 +16,16 @@ namespace Game.Tests.Ads
             Social.Start(_server);
         }
 
-        public void Dispose() { Social.Stop(); _server.Stop(); }
+        public void Dispose() { Services.Stop(); _server.Stop(); }
 
         [Fact]
         public void ASessionStartReachesTheEventsStoreAndSignalFox()
         {
-            Social.StartSession();
+            Services.StartSession();
 
             AnalyticsHelper.TryLogSessionStart(Social.Player, false);
 
-            Assert.True(Social.RunUntil(() => _server.Events.Any(e => e.Name == "session") && _server.SignalFoxEvents.Any(e => e.Table == "session")));
+            Assert.True(Services.RunUntil(() => _server.Events.Any(e => e.Name == "session") && _server.SignalFoxEvents.Any(e => e.Table == "session")));
             GameServer.EventRecord stored = _server.Events.Single(e => e.Name == "session");
             Assert.Equal(Social.PlayerId, stored.UserId);
             Assert.Equal(Social.PlayerId.ToString(), (string)stored.Data["uid"]);
@@ -34,7 +36,7 @@ namespace Game.Tests.Ads
 
             // Within 30 minutes of the last one, a start is not a new session.
             AnalyticsHelper.TryLogSessionStart(Social.Player, false);
-            Social.RunUntil(() => false, 30);
+            Services.RunUntil(() => false, 30);
             Assert.Single(_server.Events, e => e.Name == "session");
             Assert.Single(_server.SignalFoxEvents, e => e.Table == "session");
         }
@@ -43,12 +45,12 @@ namespace Game.Tests.Ads
         public void EventsLoggedBeforeTheSessionGoOutWhenItStarts()
         {
             AnalyticsHelper.LogGenericEvent("ads", "rewarded", "Coins", "25");
-            Social.RunUntil(() => false, 30);
+            Services.RunUntil(() => false, 30);
             Assert.Empty(_server.Events);
 
-            Social.StartSession();
+            Services.StartSession();
 
-            Assert.True(Social.RunUntil(() => _server.Events.Any(e => e.Name == "misc")));
+            Assert.True(Services.RunUntil(() => _server.Events.Any(e => e.Name == "misc")));
             GameServer.EventRecord misc = _server.Events.Single(e => e.Name == "misc");
             Assert.Equal(("ads", "rewarded", "25"), ((string)misc.Data["nameMajor"], (string)misc.Data["nameMinor"], (string)misc.Data["payloadValue"]));
             Assert.Contains(_server.Events, e => e.Name == "install");

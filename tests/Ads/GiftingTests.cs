@@ -4,6 +4,8 @@ using Quavinix;
 using Xunit;
 using Item = MiderelInventoryConstants.InventoryItemType;
 
+using Game.Tests.Data;
+
 namespace Game.Tests.Ads
 {
     public class GiftingTests : System.IDisposable
@@ -14,10 +16,10 @@ namespace Game.Tests.Ads
         {
             _server.Start(0);
             Social.Start(_server);
-            Assert.Equal(TaskUtil.FinishingState.Successful, Social.StartSession().FinishingState);
+            Assert.Equal(TaskUtil.FinishingState.Successful, Services.StartSession().FinishingState);
         }
 
-        public void Dispose() { Social.Stop(); _server.Stop(); }
+        public void Dispose() { Services.Stop(); _server.Stop(); }
 
         [Fact]
         public void SendGiftReachesTheServerAndASessionsGiftsRaiseGiftCount()
@@ -28,7 +30,7 @@ namespace Game.Tests.Ads
             GiftingManager.Instance.SendGiftCallback += (item, id) => { sentItem = item; sentTo = id; };
 
             GiftingManager.Instance.SendGift(MiderelGiftingManager.HEART_GIFT, peer.Id);
-            Assert.True(Social.RunUntil(() => sentItem != null));
+            Assert.True(Services.RunUntil(() => sentItem != null));
 
             Assert.Equal(("Hearts", peer.Id), (sentItem, sentTo));
             GameServer.GiftRecord gift = Assert.Single(_server.Gifts);
@@ -38,7 +40,7 @@ namespace Game.Tests.Ads
             peer.Send("/requests", Social.PlayerId, "Hearts");
             bool done = false;
             NetworkManager.Instance.RequestSession(0, task => done = true);
-            Assert.True(Social.RunUntil(() => done));
+            Assert.True(Services.RunUntil(() => done));
 
             Assert.Equal(1, (int)GiftingManager.Instance.GiftCount);
             Assert.Equal(1, (int)GiftingManager.Instance.RequestCount);
@@ -52,7 +54,7 @@ namespace Game.Tests.Ads
 
             GiftingManager.Instance.SendRequest(MiderelGiftingManager.HEART_GIFT, 999);
 
-            Assert.True(Social.RunUntil(() => sentItem != null));
+            Assert.True(Services.RunUntil(() => sentItem != null));
             Assert.Equal(string.Empty, sentItem);
             Assert.Empty(_server.Gifts);
         }
@@ -67,7 +69,7 @@ namespace Game.Tests.Ads
             GiftingManager gifting = GiftingManager.Instance;
 
             gifting.Refresh();
-            Assert.True(Social.RunUntil(() => gifting.GiftCount == 1 && gifting.RequestCount == 1 && gifting.Friends.Count == 1));
+            Assert.True(Services.RunUntil(() => gifting.GiftCount == 1 && gifting.RequestCount == 1 && gifting.Friends.Count == 1));
             Assert.True(gifting.Friends[peer.Id].CanSendGift);
 
             ulong coins = Social.Player.TotalAmount(Item.Coins);
@@ -84,7 +86,7 @@ namespace Game.Tests.Ads
 
             Assert.True(gifting.AcceptGift(gifting.Gifts.Single()));
             Assert.Equal(0, (int)gifting.RequestCount);
-            Assert.True(Social.RunUntil(() => _server.Gifts.Count == 1 && !_server.Gifts[0].IsRequest));
+            Assert.True(Services.RunUntil(() => _server.Gifts.Count == 1 && !_server.Gifts[0].IsRequest));
             GameServer.GiftRecord answer = Assert.Single(_server.Gifts);
             Assert.Equal((Social.PlayerId, peer.Id, "Hearts", false), (answer.SenderId, answer.RecipientId, answer.Item, answer.IsRequest));
         }
@@ -97,7 +99,7 @@ namespace Game.Tests.Ads
             peer.Send("/gifts", Social.PlayerId, "Hearts");
             GiftingManager gifting = GiftingManager.Instance;
             gifting.Refresh();
-            Assert.True(Social.RunUntil(() => gifting.GiftCount == 2));
+            Assert.True(Services.RunUntil(() => gifting.GiftCount == 2));
 
             Assert.Equal(5ul, Social.Player.TotalAmount(Item.Lives));
             Assert.False(gifting.AcceptGift(gifting.Gifts[0]));
@@ -107,7 +109,7 @@ namespace Game.Tests.Ads
             Assert.True(gifting.AcceptGift(gifting.Gifts[0]));
             Assert.Equal(5ul, Social.Player.TotalAmount(Item.Lives));
             Assert.False(gifting.AcceptGift(gifting.Gifts[0]));
-            Assert.True(Social.RunUntil(() => _server.Gifts.Count == 1));
+            Assert.True(Services.RunUntil(() => _server.Gifts.Count == 1));
         }
     }
 }

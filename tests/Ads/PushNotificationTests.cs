@@ -4,6 +4,8 @@ using Assets.SimpleAndroidNotifications;
 using Mitosis;
 using Xunit;
 
+using Game.Tests.Data;
+
 namespace Game.Tests.Ads
 {
     public class PushNotificationTests : IDisposable
@@ -16,7 +18,7 @@ namespace Game.Tests.Ads
             NotificationManager.CancelAll();
         }
 
-        public void Dispose() { Social.Stop(); NotificationManager.CancelAll(); }
+        public void Dispose() { Services.Stop(); NotificationManager.CancelAll(); }
 
         [Fact]
         public void StartupSchedulesTheConfiguredNotificationsAtTenOnTheirDays()

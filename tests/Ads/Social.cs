@@ -51,32 +51,6 @@ namespace Game.Tests.Ads
             UIDialogManager.LoadBundlePreLoad(GlobalGameDataManager.GlobalCommonData.DialogModels);
         }
 
-        public static void Stop()
-        {
-            if (NetworkManager.Instance) NetworkManager.Instance.Dispose();
-            if (DataManager.Instance) DataManager.Instance.Dispose();
-        }
-
-        // Frames until the condition holds; between frames the web requests in flight get their answers.
-        public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
-        {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (condition()) return true;
-                StandInPlayer.WaitForNetwork();
-                StandInPlayer.Frame();
-            }
-            return condition();
-        }
-
-        public static StartSessionTask StartSession()
-        {
-            var task = new StartSessionTask("SessionTask");
-            task.Start();
-            RunUntil(() => task.FinishingState != TaskUtil.FinishingState.NotFinished);
-            return task;
-        }
-
         public static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
         public static int PlayerId { get { return int.Parse(PlayerDataManager.BasePlayerModel.PlayerID); } }
     }
