@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-
 using Game.Tests.Data;
 
 namespace Game.Tests.Ads

@@ -1,7 +1,6 @@
 using System.Linq;
 using Mitosis;
 using Xunit;
-
 using Game.Tests.Data;
 
 namespace Game.Tests.Ads

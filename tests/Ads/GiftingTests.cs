@@ -3,7 +3,6 @@ using Mitosis;
 using Quavinix;
 using Xunit;
 using Item = MiderelInventoryConstants.InventoryItemType;
-
 using Game.Tests.Data;
 
 namespace Game.Tests.Ads

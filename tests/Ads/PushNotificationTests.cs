@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.SimpleAndroidNotifications;
 using Mitosis;
 using Xunit;
-
 using Game.Tests.Data;
 
 namespace Game.Tests.Ads
