@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.SimpleAndroidNotifications;
 using Mitosis;
 using Xunit;
+using Game.Tests.Data;
 
 namespace Game.Tests.Ads
 {
@@ -16,7 +17,7 @@ namespace Game.Tests.Ads
             NotificationManager.CancelAll();
         }
 
-        public void Dispose() { Social.Stop(); NotificationManager.CancelAll(); }
+        public void Dispose() { Services.Stop(); NotificationManager.CancelAll(); }
 
         [Fact]
         public void StartupSchedulesTheConfiguredNotificationsAtTenOnTheirDays()
