@@ -85,7 +85,7 @@ namespace Game.Tests.Ads
 
             Assert.True(gifting.AcceptGift(gifting.Gifts.Single()));
             Assert.Equal(0, (int)gifting.RequestCount);
-            Assert.True(Services.RunUntil(() => _server.Gifts.Count == 1 && !_server.Gifts[0].IsRequest));
+            Assert.True(Services.RunUntil(() => _server.Gifts.Count == 1 && _server.Gifts[0].SenderId == Social.PlayerId));
             GameServer.GiftRecord answer = Assert.Single(_server.Gifts);
             Assert.Equal((Social.PlayerId, peer.Id, "Hearts", false), (answer.SenderId, answer.RecipientId, answer.Item, answer.IsRequest));
         }
