@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator: keeps its parameters, triggers and layer weights.
-// Controllers are not described, so no state machine runs (the clips' events: ViewsTrack.cs): the current state is an empty state that
+// Controllers are not described, so no state machine runs (the clips' events: AnimatorClipEvents.cs): the current state is an empty state that
 // matches no name, and a controller holds no state machine behaviours.
 // While it has a controller it sends OnAnimatorMove to its object's scripts each frame, as Unity does.
 using System.Collections.Generic;
