@@ -57,7 +57,6 @@ namespace GameServer
 
         public int Port { get; private set; }
         public string Url { get { return "http://127.0.0.1:" + Port; } }
-        public string CdnUrl { get { return Url + "/cdn"; } }
         public string SignalFoxUrl { get { return Url + "/signalfox/"; } }
 
         private readonly object _gate = new object();
@@ -68,7 +67,6 @@ namespace GameServer
         private readonly List<GiftRecord> _gifts = new List<GiftRecord>();
         private readonly List<SignalFoxRecord> _signalFox = new List<SignalFoxRecord>();
         private readonly HashSet<(int, int)> _friends = new HashSet<(int, int)>();
-        private readonly List<string> _requestLog = new List<string>();
         private int _nextGiftId = 1;
         private HttpListener _listener;
 
@@ -79,9 +77,7 @@ namespace GameServer
         public List<PurchaseRecord> Purchases { get { lock (_gate) return _purchases.ToList(); } }
         public List<GiftRecord> Gifts { get { lock (_gate) return _gifts.ToList(); } }   // gifts and requests not yet deleted
         public List<SignalFoxRecord> SignalFoxEvents { get { lock (_gate) return _signalFox.ToList(); } }
-        public List<string> RequestLog { get { lock (_gate) return _requestLog.ToList(); } }  // "METHOD /path", CDN too
 
-        public UserRecord FindUser(int id) { lock (_gate) return _users.Find(u => u.Id == id); }
         public JToken PlayerData(int userId) { lock (_gate) return _users.Find(u => u.Id == userId)?.PlayerData; }
 
         public void MakeFriends(int userA, int userB)
@@ -166,7 +162,6 @@ namespace GameServer
             string method = ctx.Request.HttpMethod;
             string path = ctx.Request.Url.AbsolutePath;
             if (path.Length > 1) path = path.TrimEnd('/');
-            lock (_gate) _requestLog.Add(method + " " + path);
             Log?.Invoke(method + " " + ctx.Request.Url.PathAndQuery);
             try
             {

@@ -55,7 +55,6 @@ namespace UnityEngine
         readonly string _hex;
         Hash128(string hex) { _hex = hex; }
         public static Hash128 Parse(string hashString) { return new Hash128(hashString.Trim().ToLowerInvariant()); }
-        public bool isValid { get { return !string.IsNullOrEmpty(_hex) && _hex.Trim('0').Length > 0; } }
         public override string ToString() { return _hex ?? "00000000000000000000000000000000"; }
     }
 

@@ -59,7 +59,6 @@ namespace UnityEngine
         internal bool Awoken, Started, EnableSent;
         internal readonly List<Coroutine> Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -90,8 +89,7 @@ namespace UnityEngine
         }
         public void StopAllCoroutines() { foreach (Coroutine co in Coroutines.ToArray()) co.Stop(); }
 
-        public void Invoke(string methodName, float time) { StandInPlayer.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { StandInPlayer.AddInvoke(this, methodName, time, repeatRate); }
+        public void Invoke(string methodName, float time) { StandInPlayer.AddInvoke(this, methodName, time); }
         public void CancelInvoke() { StandInPlayer.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { StandInPlayer.CancelInvoke(this, methodName); }
         public bool IsInvoking(string methodName) { return StandInPlayer.IsInvoking(this, methodName); }

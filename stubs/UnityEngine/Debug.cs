@@ -7,7 +7,6 @@ namespace UnityEngine
 
     public static partial class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
@@ -24,7 +23,6 @@ namespace UnityEngine
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Break() { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
 
         static void Write(LogType type, object message, string stackTrace = null)
         {

@@ -155,9 +155,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return StandInPlayer.AllSceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 
         internal override void DestroyNow()
         {

@@ -23,7 +23,6 @@ namespace UnityEngine
             op.Complete();
             return op;
         }
-        public static void UnloadAsset(Object asset) { }
     }
 
     /// <summary>Reads assets from a folder: text files become TextAssets, prefab descriptions GameObjects, the rest blank placeholders.</summary>

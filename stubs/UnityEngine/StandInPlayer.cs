@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static class StandInPlayer
     {
-        class PendingInvoke { public MonoBehaviour Target; public string Method; public float At; public float Repeat; }
+        class PendingInvoke { public MonoBehaviour Target; public string Method; public float At; }
 
         static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -90,7 +90,6 @@ namespace UnityEngine
             Broadcast("OnApplicationQuit");
         }
         public static void SetFocus(bool focus) { Broadcast("OnApplicationFocus", focus); }
-        public static void SetPause(bool pause) { Broadcast("OnApplicationPause", pause); }
 
         static void Broadcast(string message, object arg = null)
         {
@@ -113,14 +112,14 @@ namespace UnityEngine
             {
                 if (inv.At > Time.time) continue;
                 if (inv.Target._destroyed) { _invokes.Remove(inv); continue; }
-                if (inv.Repeat > 0f) inv.At += inv.Repeat; else _invokes.Remove(inv);
+                _invokes.Remove(inv);
                 if (inv.Target.isActiveAndEnabled) Messages.Invoke(inv.Target, inv.Method, null);
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeat)
+        internal static void AddInvoke(MonoBehaviour target, string method, float delay)
         {
-            _invokes.Add(new PendingInvoke { Target = target, Method = method, At = Time.time + delay, Repeat = repeat });
+            _invokes.Add(new PendingInvoke { Target = target, Method = method, At = Time.time + delay });
         }
         internal static void CancelInvoke(MonoBehaviour target, string method) { _invokes.RemoveAll(i => i.Target == target && (method == null || i.Method == method)); }
         internal static bool IsInvoking(MonoBehaviour target, string method) { return _invokes.Any(i => i.Target == target && i.Method == method); }

@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
-
     public static partial class SystemInfo
     {
         public static string deviceUniqueIdentifier
@@ -16,10 +14,6 @@ namespace UnityEngine
             }
         }
         public static string deviceModel { get { return Environment.MachineName; } }
-        public static string deviceName { get { return Environment.MachineName; } }
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static DeviceType deviceType { get { return DeviceType.Desktop; } }
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
@@ -61,12 +60,11 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Put(string uri, string bodyData) { return Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData)); }
 
         public void SetRequestHeader(string name, string value) { _headers[name] = value; }
-        public string GetRequestHeader(string name) { string v; return _headers.TryGetValue(name, out v) ? v : null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (_operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; create a new request.");
-            _operation = new UnityWebRequestAsyncOperation(this);
+            _operation = new UnityWebRequestAsyncOperation();
             InFlight.Add(this);
             if (downloadHandler != null && downloadHandler.AnswersLocally()) return _operation;
 
@@ -153,7 +151,6 @@ namespace UnityEngine.Networking
 
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; private set; }
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
+        internal UnityWebRequestAsyncOperation() { }
     }
 }

@@ -22,10 +22,8 @@ namespace UnityEngine.SceneManagement
         public string name { get { return Data?.Name; } }
         public string path { get { return Data == null ? string.Empty : "Assets/Scenes/" + Data.Name + ".unity"; } }
         public int handle { get { return Data?.Handle ?? 0; } }
-        public int buildIndex { get { return -1; } }
         public bool isLoaded { get { return Data != null && SceneManager.AllScenes().Contains(Data); } }
         public bool IsValid() { return Data != null; }
-        public int rootCount { get { return Data?.Roots.Count ?? 0; } }
         public GameObject[] GetRootGameObjects() { return Data?.Roots.ToArray() ?? new GameObject[0]; }
         public static bool operator ==(Scene a, Scene b) { return a.Data == b.Data; }
         public static bool operator !=(Scene a, Scene b) { return a.Data != b.Data; }
@@ -41,8 +39,6 @@ namespace UnityEngine.SceneManagement
         internal static SceneData DontDestroyScene = new SceneData { Name = "DontDestroyOnLoad", Handle = -1 };
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() { ResetScenes("Bootstrap"); }
 
@@ -66,14 +62,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() { return new Scene(_active); }
         public static Scene GetSceneAt(int index) { return new Scene(_scenes[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(_scenes.FirstOrDefault(s => s.Name == name)); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            Scene old = GetActiveScene();
-            _active = scene.Data;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
@@ -109,7 +97,6 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject root in s.Roots.ToArray()) root.DestroyNow();
             _scenes.Remove(s);
             if (_active == s) _active = _scenes.FirstOrDefault() ?? NewScene("Untitled");
-            sceneUnloaded?.Invoke(new Scene(s));
         }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : EventSystems.UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 }
