@@ -1,7 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (sign-in, Graph API, app requests): no Facebook service
-// here. Init completes at once; no user is signed in unless a test signs one in with
-// FB.StandInLogIn; a login attempt with none ends logged out; the Graph API and app requests
-// answer with an error.
+// here. Init completes at once; no user is signed in, so a login attempt ends logged out; the
+// Graph API and app requests answer with an error.
 using System;
 using System.Collections.Generic;
 
@@ -40,12 +39,6 @@ namespace Facebook.Unity
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
-
-        // Test-only: signs a user in, as a Facebook session kept on the device would.
-        public static void StandInLogIn(string userId, string token)
-        {
-            AccessToken.CurrentAccessToken = new AccessToken { UserId = userId, TokenString = token };
-        }
 
         public static void Init(Action onInitComplete)
         {

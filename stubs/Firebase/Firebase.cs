@@ -1,6 +1,5 @@
 // Stand-in for Firebase (app setup and Cloud Messaging): the dependency check answers Available at
-// once; messaging keeps the handlers it is given, and a test hands them a token or message with
-// FirebaseMessaging.StandInReceiveToken / StandInReceiveMessage.
+// once; messaging keeps the handlers it is given; no token or message arrives.
 using System;
 using System.Threading.Tasks;
 
@@ -30,15 +29,5 @@ namespace Firebase.Messaging
     {
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
-
-        public static void StandInReceiveToken(string token)
-        {
-            TokenReceived?.Invoke(null, new TokenReceivedEventArgs { Token = token });
-        }
-
-        public static void StandInReceiveMessage(string from, string body)
-        {
-            MessageReceived?.Invoke(null, new MessageReceivedEventArgs { Message = new FirebaseMessage { From = from, Notification = new FirebaseNotification { Body = body } } });
-        }
     }
 }

@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		static System.Random _random = new System.Random();
 
-
 		// In [0, 1], both ends included.
 		public static float value { get { return _random.Next(0, 16777217) / 16777216f; } }
 
