@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: keeps its parameters, triggers and layer weights.
+// Stand-in for Unity's Animator: keeps its parameters and triggers; layer weights are not kept.
 // Controllers are not described, so no state machine runs (the clips' events: AnimatorClipEvents.cs): the current state is an empty state that
 // matches no name, and a controller holds no state machine behaviours.
 // While it has a controller it sends OnAnimatorMove to its object's scripts each frame, as Unity does.
@@ -9,7 +9,6 @@ namespace UnityEngine
     public partial class Animator : Behaviour, IFrameStep
     {
         readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
-        readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
 
         [field: SerializeField] public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
@@ -33,7 +32,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { _parameters[StringToHash(name)] = value; }
 
         public int GetLayerIndex(string layerName) { return -1; }
-        public void SetLayerWeight(int layerIndex, float weight) { _layerWeights[layerIndex] = weight; }
+        public void SetLayerWeight(int layerIndex, float weight) { }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 

@@ -1,20 +1,17 @@
 // Stand-in for Unity's PlayableDirector: Play runs its asset over time as frames run (time advances
 // by Time.deltaTime); at the asset's duration it stops, paused at time 0. No asset lasts 0 seconds.
-using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
     public partial class PlayableDirector : Behaviour, IFrameStep
     {
-        readonly Dictionary<Object, Object> _bindings = new Dictionary<Object, Object>();
-
         [field: SerializeField] public PlayableAsset playableAsset { get; set; }
         public PlayState state { get; private set; }
         public double time { get; private set; }
 
         public void Play() { state = PlayState.Playing; time = 0; }
 
-        public void SetGenericBinding(Object key, Object value) { _bindings[key] = value; }
+        public void SetGenericBinding(Object key, Object value) { }
 
         internal override void AttachTo(GameObject go) { base.AttachTo(go); EngineComponents.Register(this); }
 

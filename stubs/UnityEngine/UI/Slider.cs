@@ -1,4 +1,4 @@
-// Stand-in for Unity UI's Slider: value is kept within minValue..maxValue and reported when it changes.
+// Stand-in for Unity UI's Slider: value is kept within 0..1 and reported when it changes.
 using System;
 using UnityEngine.Events;
 
@@ -10,8 +10,6 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         public SliderEvent onValueChanged = new SliderEvent();
-        public float minValue;
-        public float maxValue = 1f;
         [SerializeField] float m_Value;
 
         public float value
@@ -19,7 +17,7 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
+                float v = Mathf.Clamp01(value);
                 if (v == m_Value) return;
                 m_Value = v;
                 onValueChanged.Invoke(v);

@@ -1,5 +1,5 @@
 // Stand-in for Unity UI's Toggle and ToggleGroup: isOn notifies its listeners when it changes; a group
-// keeps at most one toggle on, and unless allowSwitchOff it keeps its last one on.
+// keeps at most one toggle on, and keeps its last one on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -42,7 +42,7 @@ namespace UnityEngine.UI
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled && (m_IsOn || (!m_Group.allowSwitchOff && !m_Group.AnyTogglesOn())))
+            if (m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled && (m_IsOn || !m_Group.AnyTogglesOn()))
             {
                 m_IsOn = true;
                 m_Group.NotifyToggleOn(this, notify);
@@ -53,7 +53,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : EventSystems.UIBehaviour
     {
-        public bool allowSwitchOff;
         internal readonly List<Toggle> Toggles = new List<Toggle>();
 
         public bool AnyTogglesOn() { return Toggles.Exists(t => t.isOn); }
