@@ -18,8 +18,6 @@ namespace UnityEngine
         public static string streamingAssetsPath { get; internal set; } = Environment.CurrentDirectory + "/Assets/StreamingAssets";
         public static string temporaryCachePath { get; internal set; } = Environment.CurrentDirectory + "/PersistentData/Temp";
         public static string version { get; set; } = "1.0.0";
-        public static string identifier { get; set; } = "com.studio.game";
-        public static string productName { get; set; } = "Game";
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static bool isEditor { get { return false; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }

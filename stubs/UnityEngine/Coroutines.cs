@@ -48,14 +48,10 @@ namespace UnityEngine
     public partial class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
         internal void Complete()
         {
             if (isDone) return;
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 
@@ -68,15 +64,11 @@ namespace UnityEngine
         object _waitingOn;
         float _waitUntil;
         int _yieldedFrame = -1;
-        internal readonly IEnumerator Root;
-        internal string MethodName;
         internal bool Done { get; private set; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            Root = routine;
-            MethodName = routine.GetType().Name.Split('>')[0].TrimStart('<');
             _stack.Push(routine);
         }
 

@@ -44,7 +44,6 @@ namespace UnityEngine
         public bool activeSelf { get { return _activeSelf; } }
         public bool activeInHierarchy { get { return ActiveInTree && !IsAsset; } }
         internal bool ActiveInTree { get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.ActiveInTree); } }
-        public Scene scene { get { return new Scene(transform.root.gameObject.SceneOf); } }
         public bool CompareTag(string t) { return tag == t; }
         internal bool IsAsset { get { return transform.root.gameObject.SceneOf == null; } }
 
@@ -86,17 +85,12 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return ComponentList.FirstOrDefault(c => !c._destroyed && type.IsInstanceOfType(c)); }
-        public Component GetComponent(string type) { return ComponentList.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type); }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { return ComponentList.Where(c => !c._destroyed).OfType<T>().ToArray(); }
         public Component[] GetComponents(Type type) { return ComponentList.Where(c => !c._destroyed && type.IsInstanceOfType(c)).ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-        public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var found = new List<Component>();
@@ -108,52 +102,6 @@ namespace UnityEngine
             if (!includeInactive && !go.ActiveInTree) return;
             found.AddRange(go.GetComponents(type));
             foreach (Transform child in go.transform.Children) CollectInChildren(child.gameObject, type, includeInactive, found);
-        }
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                Component c = t.gameObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.ActiveInTree) found.AddRange(t.gameObject.GetComponents<T>());
-            return found.ToArray();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Component c in ComponentList.ToArray())
-                if (c is MonoBehaviour mb) Messages.Invoke(mb, methodName, value);
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject root in StandInPlayer.AllRoots())
-            {
-                if (!root.activeInHierarchy) continue;
-                if (name.Contains("/")) { Transform t = root.name == name.Split('/')[0] ? root.transform.Find(name.Substring(name.IndexOf('/') + 1)) : null; if (t != null && t.gameObject.activeInHierarchy) return t.gameObject; continue; }
-                GameObject found = FindActiveByName(root, name);
-                if (found != null) return found;
-            }
-            return null;
-        }
-        static GameObject FindActiveByName(GameObject go, string name)
-        {
-            if (!go.activeInHierarchy) return null;
-            if (go.name == name) return go;
-            foreach (Transform child in go.transform.Children)
-            {
-                GameObject found = FindActiveByName(child.gameObject, name);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         internal override void DestroyNow()
@@ -169,6 +117,4 @@ namespace UnityEngine
             _destroyed = true;
         }
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

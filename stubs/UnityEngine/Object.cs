@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-
     public partial class Object
     {
         static int _nextId;
@@ -37,7 +36,6 @@ namespace UnityEngine
             StandInPlayer.QueueDestroy(obj, t);
         }
         public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
@@ -65,7 +63,6 @@ namespace UnityEngine
             return clone;
         }
         public static Object Instantiate(Object original) { return Instantiate(original, null, false); }
-        public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, parent, false); }
         public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) { return Instantiate(original, parent, worldPositionStays, false); }
 
         static Object Instantiate(Object original, Transform parent, bool worldPositionStays, bool deferAwake)
@@ -94,7 +91,6 @@ namespace UnityEngine
         internal virtual Object CloneAsset() { return (Object)MemberwiseClone(); }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-        public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
         public static Object[] FindObjectsOfType(Type type)
         {

@@ -22,9 +22,7 @@ namespace UnityEngine
         }
 
         static void Set(string key, object value) { _values[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static string GetString(string key, string defaultValue = "") { return _values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static void DeleteAll() { _values.Clear(); Save(); }
     }
 }

@@ -10,11 +10,8 @@ namespace UnityEngine
 {
     public static class StandInPlayer
     {
-        class PendingInvoke { public MonoBehaviour Target; public string Method; public float At; }
-
         static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
-        static readonly List<PendingInvoke> _invokes = new List<PendingInvoke>();
 
         /// <summary>Fixed step of one frame, in seconds.</summary>
         public static float FrameTime = 1f / 60f;
@@ -34,7 +31,7 @@ namespace UnityEngine
         public static void Reset(string sceneName = "Bootstrap")
         {
             foreach (GameObject root in AllRoots().ToArray()) root.DestroyNow();
-            _behaviours.Clear(); _destroyQueue.Clear(); _invokes.Clear();
+            _behaviours.Clear(); _destroyQueue.Clear();
             SceneManager.ResetScenes(sceneName);
             Time.ResetClock();
             QuitRequested = false;
@@ -50,7 +47,6 @@ namespace UnityEngine
                 if (!b.Started && b.isActiveAndEnabled) { b.Started = true; Messages.Send(b, "Start"); }
             foreach (MonoBehaviour b in live) if (b.isActiveAndEnabled) Messages.Send(b, "Update");
             EngineComponents.Step();
-            RunInvokes();
             StepCoroutines(Coroutine.Phase.Update);
             foreach (MonoBehaviour b in live) if (b.isActiveAndEnabled) Messages.Send(b, "LateUpdate");
             StepCoroutines(Coroutine.Phase.EndOfFrame);
@@ -105,24 +101,6 @@ namespace UnityEngine
                 foreach (Coroutine co in b.Coroutines.ToArray()) co.Step(phase);
             }
         }
-
-        static void RunInvokes()
-        {
-            foreach (PendingInvoke inv in _invokes.ToArray())
-            {
-                if (inv.At > Time.time) continue;
-                if (inv.Target._destroyed) { _invokes.Remove(inv); continue; }
-                _invokes.Remove(inv);
-                if (inv.Target.isActiveAndEnabled) Messages.Invoke(inv.Target, inv.Method, null);
-            }
-        }
-
-        internal static void AddInvoke(MonoBehaviour target, string method, float delay)
-        {
-            _invokes.Add(new PendingInvoke { Target = target, Method = method, At = Time.time + delay });
-        }
-        internal static void CancelInvoke(MonoBehaviour target, string method) { _invokes.RemoveAll(i => i.Target == target && (method == null || i.Method == method)); }
-        internal static bool IsInvoking(MonoBehaviour target, string method) { return _invokes.Any(i => i.Target == target && i.Method == method); }
 
         internal static void QueueDestroy(Object obj, float delay) { _destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
 
@@ -188,7 +166,6 @@ namespace UnityEngine
             if (!(c is MonoBehaviour mb)) return;
             Sleep(mb);
             mb.StopAllCoroutines();
-            CancelInvoke(mb, null);
             if (mb.Awoken) Messages.Send(mb, "OnDestroy");
         }
     }
@@ -209,13 +186,6 @@ namespace UnityEngine
         }
 
         internal static void Send(MonoBehaviour target, string name, object arg = null)
-        {
-            MethodInfo m = Find(target.GetType(), name);
-            if (m == null) return;
-            Call(target, m, arg);
-        }
-
-        internal static void Invoke(MonoBehaviour target, string name, object arg)
         {
             MethodInfo m = Find(target.GetType(), name);
             if (m == null) return;

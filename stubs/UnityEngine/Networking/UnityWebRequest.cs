@@ -40,8 +40,6 @@ namespace UnityEngine.Networking
         public bool isHttpError { get { return responseCode >= 400; } }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
 
-        public UnityWebRequest() : this(null, kHttpVerbGET) { }
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -57,7 +55,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Head(string uri) { return new UnityWebRequest(uri, kHttpVerbHEAD); }
         public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE); }
         public static UnityWebRequest Put(string uri, byte[] bodyData) { return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData)); }
-        public static UnityWebRequest Put(string uri, string bodyData) { return Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData)); }
 
         public void SetRequestHeader(string name, string value) { _headers[name] = value; }
 

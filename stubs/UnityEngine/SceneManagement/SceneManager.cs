@@ -73,7 +73,6 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(new Scene(loaded), mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
