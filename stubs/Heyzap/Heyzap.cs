@@ -9,11 +9,8 @@ namespace Heyzap
     {
         public const int FLAG_NO_OPTIONS = 0;
 
-        public static bool GdprConsent { get; private set; }
-        public static string PublisherId { get; private set; }
-
-        public static void SetGdprConsent(bool consent) { GdprConsent = consent; }
-        public static void Start(string publisherId, int options) { PublisherId = publisherId; }
+        public static void SetGdprConsent(bool consent) { }
+        public static void Start(string publisherId, int options) { }
         public static void ShowMediationTestSuite() { }
     }
 

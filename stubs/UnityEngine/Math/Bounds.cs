@@ -11,8 +11,6 @@ namespace UnityEngine
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.extents = size * 0.5f; }
 
 		[JsonIgnore]
-		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
-		[JsonIgnore]
 		public Vector3 min { get { return center - extents; } }
 		[JsonIgnore]
 		public Vector3 max { get { return center + extents; } }

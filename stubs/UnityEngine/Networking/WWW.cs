@@ -10,7 +10,6 @@ namespace UnityEngine
         readonly UnityWebRequest _request;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             _request = postData == null ? UnityWebRequest.Get(url)
@@ -20,8 +19,6 @@ namespace UnityEngine
             _request.SendWebRequest();
         }
 
-        public string url { get { return _request.url; } }
-        public bool isDone { get { return _request.isDone; } }
         public override bool keepWaiting { get { return !_request.isDone; } }
         public string error { get { return _request.isDone ? _request.error : null; } }
         public string text { get { return _request.isDone ? _request.downloadHandler.text : string.Empty; } }

@@ -25,8 +25,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded { get { return Data != null && SceneManager.AllScenes().Contains(Data); } }
         public bool IsValid() { return Data != null; }
         public GameObject[] GetRootGameObjects() { return Data?.Roots.ToArray() ?? new GameObject[0]; }
-        public static bool operator ==(Scene a, Scene b) { return a.Data == b.Data; }
-        public static bool operator !=(Scene a, Scene b) { return a.Data != b.Data; }
         public override bool Equals(object o) { return o is Scene s && s.Data == Data; }
         public override int GetHashCode() { return handle; }
     }
