@@ -23,7 +23,6 @@ namespace UnityEngine
             op.Complete();
             return op;
         }
-        public static void UnloadAsset(Object asset) { }
     }
 
     /// <summary>Reads assets from a folder: text files become TextAssets, prefab descriptions GameObjects, the rest blank placeholders.</summary>
@@ -63,13 +62,10 @@ namespace UnityEngine
         public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return _bytes; } }
         public override string ToString() { return text; }
     }
 
     public partial class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
     }
 }

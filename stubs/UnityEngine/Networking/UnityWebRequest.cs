@@ -15,7 +15,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
@@ -41,8 +40,6 @@ namespace UnityEngine.Networking
         public bool isHttpError { get { return responseCode >= 400; } }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
 
-        public UnityWebRequest() : this(null, kHttpVerbGET) { }
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -58,15 +55,13 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Head(string uri) { return new UnityWebRequest(uri, kHttpVerbHEAD); }
         public static UnityWebRequest Delete(string uri) { return new UnityWebRequest(uri, kHttpVerbDELETE); }
         public static UnityWebRequest Put(string uri, byte[] bodyData) { return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData)); }
-        public static UnityWebRequest Put(string uri, string bodyData) { return Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData)); }
 
         public void SetRequestHeader(string name, string value) { _headers[name] = value; }
-        public string GetRequestHeader(string name) { string v; return _headers.TryGetValue(name, out v) ? v : null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (_operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; create a new request.");
-            _operation = new UnityWebRequestAsyncOperation(this);
+            _operation = new UnityWebRequestAsyncOperation();
             InFlight.Add(this);
             if (downloadHandler != null && downloadHandler.AnswersLocally()) return _operation;
 
@@ -153,7 +148,6 @@ namespace UnityEngine.Networking
 
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; private set; }
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
+        internal UnityWebRequestAsyncOperation() { }
     }
 }
