@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Mitosis;
 using UnityEngine;
 using Xunit;
@@ -32,5 +33,46 @@ namespace Game.Tests
         }
 
         public static void Frames(int count) { StandInPlayer.RunFrames(count); }
+
+        // Frames until the condition holds; before each frame, the web requests in flight get their answers.
+        public static bool RunUntilAnswered(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+            {
+                StandInPlayer.WaitForNetwork();
+                StandInPlayer.Frame();
+            }
+            return condition();
+        }
+
+        // A new process: no connection, user or session known yet (the network manager keeps them in statics).
+        public static void NoSession()
+        {
+            NetworkManager.InternetConnected.SetValue(false);
+            NetworkManager.ValidUser.SetValue(false);
+            NetworkManager.SessionValid.SetValue(false);
+            NetworkManager.Session = NetworkManager.SessionType.None;
+        }
+
+        // The data, manifest and asset managers on the app object, initialized as the launch does.
+        public static GameObject DataAndAssets()
+        {
+            MitosisApp app = MitosisApp.Instance;
+            GameObject go = app.gameObject;
+            go.AddComponent<DataManager>();
+            DataManager.Initialize(app.ServerConfig, app.BundleConfig);
+            go.AddComponent<ManifestManager>();
+            ManifestManager.Initialize();
+            go.AddComponent<AssetManager>();
+            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            return go;
+        }
+
+        // Static events outlive the previous test's objects: a new process has no session listeners.
+        // The event is the game's own and it offers no way to clear it, so the field is cleared by reflection.
+        public static void NoSessionListeners()
+        {
+            typeof(SessionEndpointModel).GetField("OnAnyUserSessionStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        }
     }
 }

@@ -15,23 +15,14 @@ namespace Game.Tests.Ads
         public static void Start(GameServer.Server server)
         {
             Engine.Fresh();
-            NetworkManager.InternetConnected.SetValue(false);
-            NetworkManager.ValidUser.SetValue(false);
-            NetworkManager.SessionValid.SetValue(false);
-            NetworkManager.Session = NetworkManager.SessionType.None;
+            Engine.NoSession();
 
-            GameObject app = MitosisApp.Instance.gameObject;
-            app.AddComponent<DataManager>();
-            app.AddComponent<ManifestManager>();
-            app.AddComponent<AssetManager>();
-            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
+            GameObject app = Engine.DataAndAssets();
             if (server != null)
             {
                 DataManager.AppConfigModel.DefaultBackendUrl = server.Url;
                 DataManager.AppConfigModel.SignalFoxBaseUrl = server.SignalFoxUrl;
             }
-            ManifestManager.Initialize();
-            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
             GlobalGameDataManager.LoadCommonGlobalData();
 
             app.AddComponent<SignalFoxManager>();

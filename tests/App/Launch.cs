@@ -72,12 +72,7 @@ namespace Game.Tests.App
 
         public bool Until(Func<bool> condition, int maxFrames)
         {
-            for (int i = 0; i < maxFrames && !condition(); i++)
-            {
-                StandInPlayer.WaitForNetwork();
-                StandInPlayer.Frame();
-            }
-            return condition();
+            return Engine.RunUntilAnswered(condition, maxFrames);
         }
 
         public void Dispose()

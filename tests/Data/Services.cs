@@ -29,10 +29,7 @@ namespace Game.Tests.Data
             StandInPlayer.Reset();
             StandInPlayer.SetPaths(Path.Combine(Engine.RepoRoot, "Assets"), Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
             MitosisApp.Status = MitosisApp.AppStatus.Launched;
-            NetworkManager.InternetConnected.SetValue(false);
-            NetworkManager.ValidUser.SetValue(false);
-            NetworkManager.SessionValid.SetValue(false);
-            NetworkManager.Session = NetworkManager.SessionType.None;
+            Engine.NoSession();
 
             GameObject app = Bootstrap.CreateApp(typeof(DataApp)).gameObject;
             app.AddComponent<ManifestManager>();
@@ -66,13 +63,7 @@ namespace Game.Tests.Data
         // Frames until the condition holds; between frames, the web requests in flight get their answers.
         public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
         {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (condition()) return true;
-                StandInPlayer.WaitForNetwork();
-                StandInPlayer.Frame();
-            }
-            return condition();
+            return Engine.RunUntilAnswered(condition, maxFrames);
         }
 
         public static StartSessionTask StartSession()

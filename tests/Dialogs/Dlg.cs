@@ -1,4 +1,3 @@
-using System.Reflection;
 using Mitosis;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,22 +14,15 @@ namespace Game.Tests.Dialogs
         public static void Fresh()
         {
             Engine.Fresh();
-            // Static events outlive the previous test's objects.
-            typeof(SessionEndpointModel).GetField("OnAnyUserSessionStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Engine.NoSessionListeners();
             MitosisApp app = MitosisApp.Instance;
-            GameObject go = app.gameObject;
-            go.AddComponent<DataManager>();
-            go.AddComponent<ManifestManager>();
-            go.AddComponent<AssetManager>();
+            GameObject go = Engine.DataAndAssets();
             go.AddComponent<SignalFoxManager>();
             go.AddComponent<MiderelPlayerDataManager>();
             go.AddComponent<UIDialogManager>();
             go.AddComponent<WeekendPromoManager>();
             go.AddComponent<PushNotificationManager>();
             app.localPushNotificationProvider = PushNotificationFactory.CreateBridge();
-            DataManager.Initialize(app.ServerConfig, app.BundleConfig);
-            ManifestManager.Initialize();
-            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
             app.gameFactory = new Match3GamePlayerFactory();
             GlobalGameDataManager.LoadCommonGlobalData();
             GlobalGameDataManager.LoadMatch3GlobalData();

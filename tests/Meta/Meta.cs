@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Mitosis;
 using Mitosis.DecoratorMetaGame;
 using UnityEngine;
@@ -22,13 +21,10 @@ namespace Game.Tests.Meta
         public static void Fresh()
         {
             Engine.Fresh();
-            typeof(SessionEndpointModel).GetField("OnAnyUserSessionStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Engine.NoSessionListeners();
             MitosisApp app = MitosisApp.Instance;
             app.gameFactory = new Match3GamePlayerFactory();
-            GameObject go = app.gameObject;
-            go.AddComponent<DataManager>();
-            go.AddComponent<ManifestManager>();
-            go.AddComponent<AssetManager>();
+            GameObject go = Engine.DataAndAssets();
             go.AddComponent<SignalFoxManager>();
             go.AddComponent<GlobalGameDataManager>();
             go.AddComponent<MiderelPlayerDataManager>();
@@ -36,9 +32,6 @@ namespace Game.Tests.Meta
             go.AddComponent<AdsManager>();
             // A bootstrap scene object, as ManifestManager and AssetManager are (host/Bootstrap.cs).
             go.AddComponent<SimpleTouchManager>();
-            DataManager.Initialize(app.ServerConfig, app.BundleConfig);
-            ManifestManager.Initialize();
-            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
             GlobalGameDataManager.LoadCommonGlobalData();
             GlobalGameDataManager.LoadMatch3GlobalData();
             GlobalGameDataManager.LoadMetaGlobalData();

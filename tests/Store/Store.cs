@@ -22,22 +22,13 @@ namespace Game.Tests.Store
             {
                 typeof(UnityIAPStoreBridge).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
-            NetworkManager.InternetConnected.SetValue(false);
-            NetworkManager.ValidUser.SetValue(false);
-            NetworkManager.SessionValid.SetValue(false);
-            NetworkManager.Session = NetworkManager.SessionType.None;
-            GameObject app = MitosisApp.Instance.gameObject;
-            app.AddComponent<DataManager>();
-            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
+            Engine.NoSession();
+            GameObject app = Engine.DataAndAssets();
             if (server != null)
             {
                 DataManager.AppConfigModel.DefaultBackendUrl = server.Url;
             }
-            app.AddComponent<ManifestManager>();
-            ManifestManager.Initialize();
-            app.AddComponent<AssetManager>();
             app.AddComponent<SignalFoxManager>();
-            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
 
             app.AddComponent<MiderelPlayerDataManager>();
             app.AddComponent<MiderelNetworkManager>();
@@ -73,12 +64,7 @@ namespace Game.Tests.Store
         // Runs frames, each after the server's answers are in, until the condition holds.
         public static bool Run(System.Func<bool> condition, int maxFrames = 300)
         {
-            for (int i = 0; i < maxFrames && !condition(); i++)
-            {
-                StandInPlayer.WaitForNetwork();
-                StandInPlayer.Frame();
-            }
-            return condition();
+            return Engine.RunUntilAnswered(condition, maxFrames);
         }
 
         static void Record(StoreProductModel product, MiderelStoreManager.StorePurchasedFinalizedResult result)

@@ -19,13 +19,7 @@ namespace Game.Tests.Views
             Engine.Fresh();
             RandomService.Inst.Initialize(null, 7);
             MitosisApp.Instance.gameFactory = new Match3GamePlayerFactory();
-            GameObject app = MitosisApp.Instance.gameObject;
-            app.AddComponent<DataManager>();
-            DataManager.Initialize(Core.EditorServerConfig.Local, Core.EditorBundleConfig.Local);
-            app.AddComponent<ManifestManager>();
-            ManifestManager.Initialize();
-            app.AddComponent<AssetManager>();
-            AssetManager.Initialize(Application.persistentDataPath + "/AssetBundleCache");
+            GameObject app = Engine.DataAndAssets();
             app.AddComponent<SignalFoxManager>();
             app.AddComponent<MiderelPlayerDataManager>();
             GlobalGameDataManager.LoadCommonGlobalData();
