@@ -30,13 +30,14 @@ namespace Game.Tests.Views
             UIDialogManager.Initialize();
             app.AddComponent<GlobalGameDataManager>();
             GlobalGameDataManager.LoadMatch3GlobalData();
-            // The meta game's data, whose dialogs the level unloads, is not under test here.
-            typeof(GlobalGameDataManager).GetProperty("MetaGlobalData").SetValue(null, new Mitosis.DecoratorMetaGame.DecoratorMetaGlobalModel { DialogModels = new System.Collections.Generic.List<UIDialogModel>() });
+            // The meta game's data, whose dialogs the level unloads, as the launch loads it.
+            GlobalGameDataManager.LoadMetaGlobalData();
             app.AddComponent<WeekendPromoManager>();
             WeekendPromoManager.Initialize();
             app.AddComponent<MiderelStoreManager>();
             // The store's products are the store's data, not under test here: the lose dialog offers
-            // no continue.
+            // no continue. The game only fills them from the shipped products (StoreManager.Initialize),
+            // so the empty set goes in by reflection past the protected setter.
             typeof(StoreManager).GetProperty("Products").SetValue(null, new System.Collections.Generic.Dictionary<string, StoreProductModel>());
             app.AddComponent<SimpleTouchManager>();
 
@@ -70,6 +71,8 @@ namespace Game.Tests.Views
             Selector(player).ProcessMove(row1, col1, row2, col2);
         }
 
+        // The view keeps its move selector private and reaches it only through screen touches, so the
+        // tests take it by reflection.
         public static MoveSelector Selector(Match3Player player)
         {
             return (MoveSelector)typeof(Match3View).GetField("_moveSelector", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.View);
