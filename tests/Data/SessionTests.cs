@@ -32,19 +32,17 @@ namespace Game.Tests.Data
     
         static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void SavedPlayerDataReadsBackFromTheDeviceAndFromTheServer(bool encrypt)
+        [Fact]
+        public void SavedPlayerDataReadsBackFromTheDeviceAndFromTheServer()
         {
-            Services.Start(_server, encrypt);
+            Services.Start(_server);
             Services.StartSession();
             Player.IncreaseAmount(Coins.Coins, 250);
             PlayerDataManager.Instance.SaveData(false);
             Services.RunUntil(() => _server.PlayerData(1) != null);
 
             string file = File.ReadAllText(DataManager.GetFullDevicePath(PlayerDataManager.FILENAME_PLAYER_DATA));
-            Assert.Equal(encrypt, !file.Contains("InventoryData"));
+            Assert.DoesNotContain("InventoryData", file);
             ulong saved = Player.TotalAmount(Coins.Coins);
             Player.IncreaseAmount(Coins.Coins, 1);
             PlayerDataManager.Instance.Load();
