@@ -107,7 +107,7 @@ namespace Game.Tests.Meta
 
         public static void Press(Component chunk)
         {
-            chunk.transform.Find("ActionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Dialogs.Dlg.Press(chunk, "ActionButton");
         }
 
         public static T Dialog<T>(string key) where T : OverlayUIDialog
