@@ -17,11 +17,8 @@ namespace Game.Tests.App
         /// <summary>A new process: a fresh engine and statics, the given saved data (persistentDataPath) and server, or new ones.</summary>
         public Launch(bool withServer = true, string persistent = null, GameServer.Server server = null)
         {
-            // A new process: no connection, session or user known yet.
             StandInPlayer.Reset();
-            NetworkManager.InternetConnected.SetValue(false);
-            NetworkManager.SessionValid.SetValue(false);
-            NetworkManager.ValidUser.SetValue(false);
+            Engine.NoSession();
             Persistent = persistent ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             StandInPlayer.SetPaths(Path.Combine(Engine.RepoRoot, "Assets"), Persistent);
             Server = server;
