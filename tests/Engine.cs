@@ -25,11 +25,17 @@ namespace Game.Tests
 
         public static void Fresh()
         {
+            NewProcess();
+            Bootstrap.CreateApp(typeof(Mitosis.UnitTests.TEMPLATE.TestTemplateApp));
+        }
+
+        // A fresh engine, its own persistentDataPath, and an app about to launch.
+        public static void NewProcess()
+        {
             StandInPlayer.Reset();
             string persistent = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             StandInPlayer.SetPaths(Path.Combine(RepoRoot, "Assets"), persistent);
             MitosisApp.Status = MitosisApp.AppStatus.Launched;
-            Bootstrap.CreateApp(typeof(Mitosis.UnitTests.TEMPLATE.TestTemplateApp));
         }
 
         public static void Frames(int count) { StandInPlayer.RunFrames(count); }

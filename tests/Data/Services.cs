@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Mitosis;
 using UnityEngine;
 
@@ -26,9 +25,7 @@ namespace Game.Tests.Data
 
         public static void Start(string backendUrl, bool encrypt = true)
         {
-            StandInPlayer.Reset();
-            StandInPlayer.SetPaths(Path.Combine(Engine.RepoRoot, "Assets"), Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
-            MitosisApp.Status = MitosisApp.AppStatus.Launched;
+            Engine.NewProcess();
             Engine.NoSession();
 
             GameObject app = Bootstrap.CreateApp(typeof(DataApp)).gameObject;
