@@ -10,7 +10,8 @@ using Xunit;
 namespace Game.Tests
 {
     // Test helper: a fresh engine (empty scene, clock at zero, its own persistentDataPath) and a
-    // utility app built as host/ builds the bootstrap object (it carries the framework's Updater).
+    // utility app built as host/ builds the bootstrap object (it carries the framework's Updater),
+    // and the setup steps the areas' helpers share.
     public static class Engine
     {
         public static string RepoRoot
