@@ -17,11 +17,8 @@ namespace Game.Tests.App
         /// <summary>A new process: a fresh engine and statics, the given saved data (persistentDataPath) and server, or new ones.</summary>
         public Launch(bool withServer = true, string persistent = null, GameServer.Server server = null)
         {
-            // A new process: no connection, session or user known yet.
             StandInPlayer.Reset();
-            NetworkManager.InternetConnected.SetValue(false);
-            NetworkManager.SessionValid.SetValue(false);
-            NetworkManager.ValidUser.SetValue(false);
+            Engine.NoSession();
             Persistent = persistent ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             StandInPlayer.SetPaths(Path.Combine(Engine.RepoRoot, "Assets"), Persistent);
             Server = server;
@@ -72,12 +69,7 @@ namespace Game.Tests.App
 
         public bool Until(Func<bool> condition, int maxFrames)
         {
-            for (int i = 0; i < maxFrames && !condition(); i++)
-            {
-                StandInPlayer.WaitForNetwork();
-                StandInPlayer.Frame();
-            }
-            return condition();
+            return Engine.RunUntilAnswered(condition, maxFrames);
         }
 
         public void Dispose()
