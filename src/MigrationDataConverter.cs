@@ -8,10 +8,6 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 public class TaskSubtaskConverter : Newtonsoft.Json.JsonConverter
 {
-	/// <summary>
-	/// Unused at run time; holding a concrete wrapper type keeps it available on ahead-of-time
-	/// compiled platforms.
-	/// </summary>
 	public TaskSubtaskConverter()
 	{
 	}
