@@ -1,11 +1,7 @@
-using System.Collections.Generic;
-
 namespace Mitosis
 {
-    // An event that can be sent to AppsFlyer: its name and data.
+    // Marks an event that can be sent to AppsFlyer (AppFlyerPayload).
     public interface IAppFlyerStreamDeliverable
     {
-        string GetEventName();
-        Dictionary<string, string> GetEventData();
     }
 }

@@ -1,11 +1,7 @@
-using System.Collections.Generic;
-
 namespace Mitosis
 {
-    // An event that EventSender can put on the events stream: its table (event name) and data.
+    // Marks an event that EventSender can put on the events stream (LogEventPayload).
     public interface IGenericEventStreamDeliverable
     {
-        string GetEventTableName();
-        Dictionary<string, object> GetEventData();
     }
 }
