@@ -4,20 +4,12 @@ using UnityEngine;
 namespace Mitosis {
     // EasingUtil
     //
-    // Penner easing functions, and envelopes that ease a value from a start to an end over a duration.
+    // Penner easing functions (the ones the game and its data name), and envelopes that ease a value from a start to an end over a duration.
     // (BezierEnvelope, in BezierUtil.cs, eases along a cubic Bezier curve.)
     public static partial class EasingUtil {
         public enum Type {
             Linear,
-            InQuad,
-            OutQuad,
-            InOutQuad,
-            InCubic,
-            OutCubic,
-            InOutCubic,
-            InSine,
-            OutSine,
-            InOutSine
+            InOutQuad
         }
 
         // t: current time, b: start value, c: change in value, d: duration.
@@ -25,15 +17,7 @@ namespace Mitosis {
 
         public static EasingFunction Get(Type type) {
             switch (type) {
-                case Type.InQuad: return (t, b, c, d) => c * (t /= d) * t + b;
-                case Type.OutQuad: return (t, b, c, d) => -c * (t /= d) * (t - 2) + b;
                 case Type.InOutQuad: return (t, b, c, d) => (t /= d / 2) < 1 ? c / 2 * t * t + b : -c / 2 * ((--t) * (t - 2) - 1) + b;
-                case Type.InCubic: return (t, b, c, d) => c * (t /= d) * t * t + b;
-                case Type.OutCubic: return (t, b, c, d) => c * ((t = t / d - 1) * t * t + 1) + b;
-                case Type.InOutCubic: return (t, b, c, d) => (t /= d / 2) < 1 ? c / 2 * t * t * t + b : c / 2 * ((t -= 2) * t * t + 2) + b;
-                case Type.InSine: return (t, b, c, d) => -c * Math.Cos(t / d * (Math.PI / 2)) + c + b;
-                case Type.OutSine: return (t, b, c, d) => c * Math.Sin(t / d * (Math.PI / 2)) + b;
-                case Type.InOutSine: return (t, b, c, d) => -c / 2 * (Math.Cos(Math.PI * t / d) - 1) + b;
                 default: return (t, b, c, d) => c * t / d + b;
             }
         }
