@@ -19,7 +19,6 @@ namespace Mitosis.MatchThreeGame.Monte
         public enum StratLevel
         {
             Novice,
-            Average,
             Expert,
         }
 
