@@ -17,6 +17,11 @@ namespace Mitosis.DecoratorMetaGame
             {
                 return SubTask.ToString();
             }
+
+            private set
+            {
+                Key = (SubTask).ToString();
+            }
         }
 
         public override string ToString()

@@ -36,6 +36,11 @@ namespace Mitosis.DecoratorMetaGame
             {
                 return Zone .ToString()+ "."+ Task.ToString();
             }
+
+            private set
+            {
+                Key =Zone.ToString()+"."+ Task.ToString();
+            }
         }
 
         public override string ToString()
