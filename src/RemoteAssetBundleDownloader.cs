@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using System.Security.Cryptography;
 using Mitosis;
-using static Mitosis.Core;
 
 /// <summary>
 /// Stage numbers grouped in ranges: 0 is app start, 100–200 the app loader, 1000–2000 zone loads,

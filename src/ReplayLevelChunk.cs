@@ -1,5 +1,4 @@
 using Mitosis;
-using Mitosis.MatchThreeGame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

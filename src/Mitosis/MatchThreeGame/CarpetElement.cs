@@ -1,4 +1,3 @@
-using static Mitosis.MatchThreeGame.Match3;
 
 namespace Mitosis.MatchThreeGame
 {

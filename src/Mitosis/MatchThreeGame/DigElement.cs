@@ -1,5 +1,4 @@
 using System;
-using static Mitosis.MatchThreeGame.Match3;
 
 namespace Mitosis.MatchThreeGame
 {
