@@ -17,11 +17,6 @@ namespace Mitosis.DecoratorMetaGame
             {
                 return SubTask.ToString();
             }
-
-            private set
-            {
-                Key = (SubTask).ToString();
-            }
         }
 
         public override string ToString()

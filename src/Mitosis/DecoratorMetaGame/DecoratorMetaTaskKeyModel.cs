@@ -36,11 +36,6 @@ namespace Mitosis.DecoratorMetaGame
             {
                 return Zone .ToString()+ "."+ Task.ToString();
             }
-
-            private set
-            {
-                Key =Zone.ToString()+"."+ Task.ToString();
-            }
         }
 
         public override string ToString()
