@@ -363,6 +363,7 @@ namespace Mitosis.MatchThreeGame.Monte
                         // The engine's own arguments (-executeMethod and the like) are not files.
                         if (args[i] == "-regressionFile") { regressionFiles.Add(args[++i]); }
                     }
+                    if (regressionFiles.Count == 0) { throw new ArgumentException("No -regressionFile given"); }
                 }
                 catch (Exception e)
                 {
