@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+
 namespace Mitosis
 {
-    // Marks an event that can be sent to AppsFlyer (AppFlyerPayload).
+    // An event that can be sent to AppsFlyer: its name and data.
     public interface IAppFlyerStreamDeliverable
     {
+        string GetEventName();
+        Dictionary<string, string> GetEventData();
     }
 }

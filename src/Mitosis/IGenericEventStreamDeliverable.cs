@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+
 namespace Mitosis
 {
-    // Marks an event that EventSender can put on the events stream (LogEventPayload).
+    // An event that EventSender can put on the events stream: its table (event name) and data.
     public interface IGenericEventStreamDeliverable
     {
+        string GetEventTableName();
+        Dictionary<string, object> GetEventData();
     }
 }

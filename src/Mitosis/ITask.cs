@@ -4,8 +4,8 @@ namespace Mitosis
 {
     // ITask
     //
-    // The public surface of a unit of work that can be started, and that reports its progress and
-    // how it finished.
+    // The public surface of a unit of work that can be started, cancelled and reset, and that reports
+    // its progress and how it finished.
     //
     public interface ITask
     {
@@ -13,11 +13,17 @@ namespace Mitosis
         event Action<ITask> FinishedEvent;
 
         string Name { get; }
+        TaskUtil.Status Status { get; }
         TaskUtil.FinishingState FinishingState { get; }
+        string FinishingMessage { get; }
         float Progress { get; }
         float ProgressWeight { get; set; }
+        bool IsRequired { get; set; }
+        TaskUtil.TimingProfile Profile { get; }
         BoolToggle FinishedFlag { get; }
 
         void Start();
+        void Cancel();
+        void Reset();
     }
 }
