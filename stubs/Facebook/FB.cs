@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK for Unity (sign-in, Graph API, app requests): no Facebook service
-// here. Init completes at once; no user is signed in, so a login attempt ends logged out; the
-// Graph API and app requests answer with an error.
+// here. Init completes at once; no user is signed in, so a login attempt ends logged out, answered on
+// the next frame as the SDK answers after its sign-in screen; the Graph API and app requests answer
+// with an error.
 using System;
 using System.Collections.Generic;
 
@@ -48,9 +49,20 @@ namespace Facebook.Unity
 
         public static void ActivateApp() { }
 
+        class LoginAnswer : UnityEngine.MonoBehaviour
+        {
+            public Action<ILoginResult> Callback;
+
+            void Update()
+            {
+                Destroy(gameObject);
+                Callback?.Invoke(new StandInResult());
+            }
+        }
+
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, Action<ILoginResult> callback)
         {
-            callback?.Invoke(new StandInResult());
+            new UnityEngine.GameObject("~FBLogin").AddComponent<LoginAnswer>().Callback = callback;
         }
 
         public static void LogOut() { AccessToken.CurrentAccessToken = null; }

@@ -93,10 +93,11 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
-            var found = new List<Component>();
-            CollectInChildren(this, type, includeInactive, found);
+            var found = new List<Component>(GetComponents(type));
+            foreach (Transform child in transform.Children) CollectInChildren(child.gameObject, type, includeInactive, found);
             return found.ToArray();
         }
+        // The object searched is always included, even inactive; below it, inactive objects only with includeInactive.
         static void CollectInChildren(GameObject go, Type type, bool includeInactive, List<Component> found)
         {
             if (!includeInactive && !go.ActiveInTree) return;

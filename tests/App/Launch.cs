@@ -65,6 +65,27 @@ namespace Game.Tests.App
             return intro != null && intro.OnPlayAction != null ? intro : null;
         }
 
+        /// <summary>The player's touch as host/ types it ("tap <name>"): presses the active, interactable button of that name or a prefab instance of it; false when there is none.</summary>
+        public static bool Tap(string name)
+        {
+            UnityEngine.UI.Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => (b.name == name || b.name == name + "(Clone)") && b.interactable);
+            if (button == null) return false;
+            button.onClick.Invoke();
+            return true;
+        }
+
+        /// <summary>Runs until the intro waits for Play, makes the player a returning one (task 1.0 current in quest_1, the first board active, the given crystals), presses Play and runs until the zone's HUD takes taps.</summary>
+        public bool PlayReturning(ulong crystals = 0)
+        {
+            if (!Until(() => WaitingIntro() != null, 900)) return false;
+            MiderelPlayerModel player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+            player.CurrentTasks.Add("1.0");
+            player.CurrentActiveQuestGUID = "quest_1";
+            player.CurrentActiveBoardGUID = "zone01-level-001";
+            player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Crystals, crystals);
+            return Play() && Until(() => UnityEngine.Object.FindObjectOfType<MetaUIDialog>() != null && !UnityEngine.Object.FindObjectOfType<MetaUIDialog>().IsMetaInputLocked, 300);
+        }
+
         public static bool Loaded(string scene) { return UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene).isLoaded; }
 
         public bool Until(Func<bool> condition, int maxFrames)
