@@ -1,3 +1,4 @@
+using Game.Tests.Ads;
 using Mitosis;
 using TMPro;
 using UnityEngine;
@@ -49,12 +50,132 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
-                foreach (var (button, key) in new[] { ("SettingsButton", "SettingsDialog"), ("DailyBonusButton", "DailyBonusDialog"), ("LivesButton", "CombinedStoreDialog"), ("CoinsButton", "CombinedStoreDialog") })
+                foreach (var (button, key) in new[] { ("SettingsButton", "SettingsDialog"), ("DailyBonusButton", "DailyBonusDialog"), ("LivesButton", "CombinedStoreDialog"), ("CoinsButton", "CombinedStoreDialog"), ("CrystalsButton", "CrystalsDialog"), ("ReplayButton", "ReplayDialog"), ("InboxButton", "ConnectToFacebookDialog") })
                 {
                     Assert.True(Launch.Tap(button), button);
                     Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing(key), 60), key);
                     UIDialogManager.CloseDialog(key);
                 }
+            }
+        }
+
+        [Fact]
+        public void WithTooFewCrystalsTheTaskOpensTheInsufficientCrystalsDialogAndSpendsNothing()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning(crystals: 0));
+                Assert.True(Launch.Tap("TasksButton"));
+                Assert.True(Launch.Tap("ActionButton"));
+
+                Assert.True(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
+                Assert.Equal(0ul, Crystals);
+                Assert.False(Player.CompletedTasks.ContainsKey("1.0"));
+                Assert.True(Launch.Tap("OkButton"));
+                Assert.False(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
+            }
+        }
+
+        [Fact]
+        public void WithAnInfiniteLivesBoostTheLivesButtonOpensItsTimer()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                Player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost, 1);
+                Assert.True(Launch.Tap("LivesButton"));
+                Assert.True(UIDialogManager.IsDialogShowing("InfiniteLivesTimerDialog"));
+                Assert.False(UIDialogManager.IsDialogShowing("CombinedStoreDialog"));
+            }
+        }
+
+        [Fact]
+        public void AGiftFromAnotherPlayerIsAcceptedFromTheInboxIntoTheInventory()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.PlayReturning());
+                    saved = first.Persistent;
+                }
+                var peer = new Peer(server);
+                peer.Send("/gifts", server.Users[0].Id, "Coins", 50);
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.PlayToHud());
+                    Assert.Equal(1, (int)GiftingManager.Instance.GiftCount);
+                    ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    Assert.True(Launch.Tap("InboxButton"));
+                    Assert.True(UIDialogManager.IsDialogShowing("InboxDialog"));
+                    Assert.True(Launch.Tap("AcceptButton"));
+
+                    Assert.Equal(coins + 50, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.Equal(0, (int)GiftingManager.Instance.GiftCount);
+                    Assert.True(second.Until(() => server.Gifts.Count == 0, 60));
+                    Assert.False(Launch.Tap("AcceptButton"));
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("DeviceDataButton")]
+        [InlineData("ServerDataButton")]
+        public void AReturningPlayerWhoseSavesDifferChoosesASideAndTheLaunchGoesOn(string side)
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                ulong deviceCoins;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.PlayReturning());
+                    deviceCoins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    Assert.True(first.Until(() => server.Users[0].PlayerData != null, 300));
+                    saved = first.Persistent;
+                }
+                // Another device saved more coins to the server since.
+                var serverSave = server.Users[0].PlayerData;
+                serverSave["InventoryData"]["Coins"]["_amount"] = (ulong)serverSave["InventoryData"]["Coins"]["_amount"] + 100;
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaveGameConflictDialog"), 900));
+                    Assert.Null(Launch.WaitingIntro());
+                    Assert.True(Launch.Tap(side));
+
+                    Assert.True(second.PlayToHud());
+                    Assert.False(UIDialogManager.IsDialogShowing("SaveGameConflictDialog"));
+                    Assert.Equal(side == "ServerDataButton" ? deviceCoins + 100 : deviceCoins, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.NotNull(Mitosis.DecoratorMetaGame.DecoratorMetaPlayer.Instance);
+                }
+            }
+        }
+
+        [Fact]
+        public void AFailedFacebookLoginOnTheIntroLeavesPlayUsable()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Until(() => Launch.WaitingIntro() != null, 900));
+                Assert.True(Launch.Tap("FBConnectButton"));
+                Assert.True(UIDialogManager.IsDialogShowing("ConnectingDialog"));
+                Assert.False(Launch.Tap("PlayButton"));
+
+                launch.Until(() => false, 2);
+                Assert.False(UIDialogManager.IsDialogShowing("ConnectingDialog"));
+                Assert.False(FacebookManager.Instance.IsLoggedIn);
+                Assert.True(Launch.Tap("PlayButton"));
+                Assert.True(launch.Until(() => MitosisApp.Status == MitosisApp.AppStatus.Running, 900));
             }
         }
     }

@@ -19,6 +19,9 @@ namespace Game.Tests.App
         {
             StandInPlayer.Reset();
             Engine.NoSession();
+            Engine.NoSessionListeners();
+            // A new process has sent no funnel events yet (the game keeps them in a private static map).
+            ((System.Collections.IDictionary)typeof(FunnelAnalyticsManager).GetField("funnelEventsSentThisSession", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
             Persistent = persistent ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             StandInPlayer.SetPaths(Path.Combine(Engine.RepoRoot, "Assets"), Persistent);
             Server = server;
@@ -74,7 +77,7 @@ namespace Game.Tests.App
             return true;
         }
 
-        /// <summary>Runs until the intro waits for Play, makes the player a returning one (task 1.0 current in quest_1, the first board active, the given crystals), presses Play and runs until the zone's HUD takes taps.</summary>
+        /// <summary>Runs until the intro waits for Play, makes the player a returning one (task 1.0 current in quest_1, the first board active, the given crystals), then plays to the zone's HUD.</summary>
         public bool PlayReturning(ulong crystals = 0)
         {
             if (!Until(() => WaitingIntro() != null, 900)) return false;
@@ -83,6 +86,12 @@ namespace Game.Tests.App
             player.CurrentActiveQuestGUID = "quest_1";
             player.CurrentActiveBoardGUID = "zone01-level-001";
             player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Crystals, crystals);
+            return PlayToHud();
+        }
+
+        /// <summary>Presses Play and runs until the zone's HUD (MetaUI) has ended its intro and takes taps.</summary>
+        public bool PlayToHud()
+        {
             return Play() && Until(() => UnityEngine.Object.FindObjectOfType<MetaUIDialog>() != null && !UnityEngine.Object.FindObjectOfType<MetaUIDialog>().IsMetaInputLocked, 300);
         }
 
