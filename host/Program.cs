@@ -3,7 +3,8 @@
 // and runs frames, one per fixed step of wall time, until Application.Quit or -frames N. Lines typed
 // on standard input are run between frames by the CUDLR console, as the CUDLR server would run them;
 // "tap <name>" is the player's touch instead: it presses the active button of that name (or of a
-// prefab instance of that name, "<name>(Clone)").
+// prefab instance of that name, "<name>(Clone)"); of several, the last in the hierarchy, which Unity
+// draws on top (the dialog opened last).
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
@@ -64,7 +65,7 @@ public static class Program
 
     static void Tap(string name)
     {
-        Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => (b.name == name || b.name == name + "(Clone)") && b.interactable);
+        Button button = Array.FindLast(UnityEngine.Object.FindObjectsOfType<Button>(), b => (b.name == name || b.name == name + "(Clone)") && b.interactable);
         if (button == null) System.Console.WriteLine("nothing to tap: " + name);
         else button.onClick.Invoke();
     }

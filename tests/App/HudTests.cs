@@ -60,6 +60,30 @@ namespace Game.Tests.App
         }
 
         [Fact]
+        public void ARatingBelowFourStarsFromTheSettingsOpensTheSupportDialog()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                Assert.True(Launch.Tap("SettingsButton"));
+                Assert.True(Launch.Tap("RateButton"));
+                launch.Until(() => false, 1);
+                Assert.False(Launch.Tap("SubmitRatingButton"));
+
+                Assert.True(Launch.Tap("Star3"));
+                Assert.True(Launch.Tap("SubmitRatingButton"));
+                Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+                Assert.True(Launch.Tap("OkButton"));
+                Assert.False(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+                Assert.False(UIDialogManager.IsDialogShowing("RateUsDialog"));
+
+                Assert.True(Launch.Tap("SupportButton"));
+                Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+            }
+        }
+
+        [Fact]
         public void WithTooFewCrystalsTheTaskOpensTheInsufficientCrystalsDialogAndSpendsNothing()
         {
             using (var launch = new Launch())

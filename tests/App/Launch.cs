@@ -68,10 +68,10 @@ namespace Game.Tests.App
             return intro != null && intro.OnPlayAction != null ? intro : null;
         }
 
-        /// <summary>The player's touch as host/ types it ("tap <name>"): presses the active, interactable button of that name or a prefab instance of it; false when there is none.</summary>
+        /// <summary>The player's touch as host/ types it ("tap <name>"): presses the active, interactable button of that name or a prefab instance of it (the last in the hierarchy, on top); false when there is none.</summary>
         public static bool Tap(string name)
         {
-            UnityEngine.UI.Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => (b.name == name || b.name == name + "(Clone)") && b.interactable);
+            UnityEngine.UI.Button button = Array.FindLast(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => (b.name == name || b.name == name + "(Clone)") && b.interactable);
             if (button == null) return false;
             button.onClick.Invoke();
             return true;
