@@ -75,6 +75,16 @@ namespace Game.Tests
             return go;
         }
 
+        // A new process: the IAP bridge keeps the store it was given in private static fields that
+        // only the IAP's OnInitialized sets, so they are cleared by reflection.
+        public static void NoIapStore()
+        {
+            foreach (string field in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+            {
+                typeof(UnityIAPStoreBridge).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+
         // Static events outlive the previous test's objects: a new process has no session listeners.
         // The event is the game's own and it offers no way to clear it, so the field is cleared by reflection.
         public static void NoSessionListeners()

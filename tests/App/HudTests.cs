@@ -19,6 +19,17 @@ namespace Game.Tests.App
             return hud.transform.Find("TopButtons/" + widget).GetComponent<TextMeshProUGUI>().text;
         }
 
+        // A returning player's first launch on the server, played to the zone; its saved data.
+        static string ReturningPlayerSaved(GameServer.Server server)
+        {
+            using (var first = new Launch(server: server))
+            {
+                first.Start();
+                Assert.True(first.PlayReturning());
+                return first.Persistent;
+            }
+        }
+
         [Fact]
         public void TheHudFollowsTheInventoryAndItsTasksButtonBuysASubtaskWithCrystals()
         {
@@ -120,13 +131,7 @@ namespace Game.Tests.App
         {
             using (var server = Launch.NewServer())
             {
-                string saved;
-                using (var first = new Launch(server: server))
-                {
-                    first.Start();
-                    Assert.True(first.PlayReturning());
-                    saved = first.Persistent;
-                }
+                string saved = ReturningPlayerSaved(server);
                 var peer = new Peer(server);
                 peer.Send("/gifts", server.Users[0].Id, "Coins", 50);
 
@@ -144,6 +149,50 @@ namespace Game.Tests.App
                     Assert.Equal(0, (int)GiftingManager.Instance.GiftCount);
                     Assert.True(second.Until(() => server.Gifts.Count == 0, 60));
                     Assert.False(Launch.Tap("AcceptButton"));
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePurchaseSuccessDialogFollowsAPaidCoinPurchaseFromTheHudsStore()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                Assert.True(Launch.Tap("CoinsButton"));
+                UnityEngine.Purchasing.StandardPurchasingModule.StandInPayNextPurchase();
+                Assert.True(Launch.Tap("ProductButton"));
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"), 60));
+                Assert.True(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) > coins);
+                Assert.True(Launch.Tap("OkButton"));
+                Assert.False(UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"));
+            }
+        }
+
+        [Fact]
+        public void TheInboxsSendLivesButtonSendsAHeartToAFriend()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved = ReturningPlayerSaved(server);
+                var peer = new Peer(server);
+                server.MakeFriends(server.Users[0].Id, peer.Id);
+                peer.Send("/gifts", server.Users[0].Id, "Coins", 50);
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.PlayToHud());
+                    Assert.True(Launch.Tap("InboxButton"));
+                    Assert.True(Launch.Tap("SendLivesButton"));
+                    Assert.True(UIDialogManager.IsDialogShowing("FriendsDialog"));
+                    Assert.True(Launch.Tap("SendLifeButton"));
+
+                    Assert.True(second.Until(() => !UIDialogManager.IsDialogShowing("FriendsDialog"), 60));
+                    GameServer.GiftRecord heart = Assert.Single(server.Gifts, g => g.RecipientId == peer.Id);
+                    Assert.Equal(("Hearts", false), (heart.Item, heart.IsRequest));
                 }
             }
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Mitosis;
 using Quavinix;
 using UnityEngine;
@@ -17,12 +16,7 @@ namespace Game.Tests.Store
         public static MiderelPlayerModel Start(GameServer.Server server = null)
         {
             Engine.Fresh();
-            // A new process: the IAP bridge keeps the store it was given in private static fields that
-            // only the IAP's OnInitialized sets, so they are cleared by reflection.
-            foreach (string field in new[] { "m_StoreController", "m_StoreExtensionProvider" })
-            {
-                typeof(UnityIAPStoreBridge).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            }
+            Engine.NoIapStore();
             Engine.NoSession();
             GameObject app = Engine.DataAndAssets();
             if (server != null)
