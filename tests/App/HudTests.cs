@@ -61,11 +61,14 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
-                foreach (var (button, key) in new[] { ("SettingsButton", "SettingsDialog"), ("DailyBonusButton", "DailyBonusDialog"), ("LivesButton", "CombinedStoreDialog"), ("CoinsButton", "CombinedStoreDialog"), ("CrystalsButton", "CrystalsDialog"), ("ReplayButton", "ReplayDialog"), ("InboxButton", "ConnectToFacebookDialog") })
+                foreach (var (button, key) in new[] { ("SettingsButton", "SettingsDialog"), ("DailyBonusButton", "DailyBonusDialog"), ("LivesButton", "LIVES"), ("CoinsButton", "COINS"), ("CrystalsButton", "CrystalsDialog"), ("ReplayButton", "ReplayDialog"), ("InboxButton", "ConnectToFacebookDialog") })
                 {
                     Assert.True(Launch.Tap(button), button);
-                    Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing(key), 60), key);
-                    UIDialogManager.CloseDialog(key);
+                    // The lives and coins buttons open the store on their context's tab.
+                    string dialog = key.EndsWith("Dialog") ? key : "CombinedStoreDialog";
+                    Assert.True(UIDialogManager.IsDialogShowing(dialog), dialog);
+                    if (dialog != key) Assert.Equal(key, UIDialogManager.GetLoadedDialog<CombinedStoreDialog>(dialog).Title.text);
+                    UIDialogManager.CloseDialog(dialog);
                 }
             }
         }
@@ -141,6 +144,7 @@ namespace Game.Tests.App
                     Assert.True(second.PlayToHud());
                     Assert.Equal(1, (int)GiftingManager.Instance.GiftCount);
                     ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    Assert.Equal("1", Count("Inbox(Clone)/InboxButton/Full/Count"));
                     Assert.True(Launch.Tap("InboxButton"));
                     Assert.True(UIDialogManager.IsDialogShowing("InboxDialog"));
                     Assert.True(Launch.Tap("AcceptButton"));
