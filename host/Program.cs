@@ -2,7 +2,8 @@
 // builds the bootstrap scene's object (a MitosisApp subclass, Match3App by default; see Bootstrap)
 // and runs frames, one per fixed step of wall time, until Application.Quit or -frames N. Lines typed
 // on standard input are run between frames by the CUDLR console, as the CUDLR server would run them;
-// "tap <name>" is the player's touch instead: it presses the active button of that name.
+// "tap <name>" is the player's touch instead: it presses the active button of that name (or
+// "<parent>/<name>", where rows repeat a button's name).
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
@@ -63,7 +64,7 @@ public static class Program
 
     static void Tap(string name)
     {
-        Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.interactable);
+        Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => (b.name == name || b.transform.parent?.name + "/" + b.name == name) && b.interactable);
         if (button == null) System.Console.WriteLine("nothing to tap: " + name);
         else button.onClick.Invoke();
     }

@@ -40,6 +40,7 @@ public class DebugMenu : MonoBehaviour
 			tab.HideTab();
 
 			Button tabButton = Instantiate(TabButtonPrefab, TabContainer.transform).GetComponent<Button>();
+			tabButton.name = tab.Name;
 			tabButton.GetComponentInChildren<Text>(true).text = tab.Name;
 			tabButton.onClick.AddListener(() => ShowTab(tab));
 			TabButtons[i] = tabButton;

@@ -118,6 +118,7 @@ namespace Quavinix
             GlobalGameDataManager.LoadMatch3GlobalData();
             GlobalGameDataManager.LoadMetaTasksData();
             GlobalGameDataManager.SetupDebugMenu();
+            DebugMenuCanvas.SetActive(true);
 
             var playerModel = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 
