@@ -163,8 +163,11 @@ namespace Mitosis.UnitTests.Toggles
             }
             
             ObsInt.Value = v1;
+            CheckComparison(Comp, type, v1, res1);
             ObsInt.Value = v2;
+            CheckComparison(Comp, type, v2, res2);
             ObsInt.Value = v3;
+            CheckComparison(Comp, type, v3, res3);
 
             Comp.Dispose();
         }
@@ -182,10 +185,21 @@ namespace Mitosis.UnitTests.Toggles
             }
             
             ObsFloat.Value = v1;
+            CheckComparison(Comp, type, v1, res1);
             ObsFloat.Value = v2;
+            CheckComparison(Comp, type, v2, res2);
             ObsFloat.Value = v3;
+            CheckComparison(Comp, type, v3, res3);
             
             Comp.Dispose();
+        }
+
+        private static void CheckComparison(Toggle comp, Core.NumericComparision type, object value, bool expected)
+        {
+            if (comp.Value != expected)
+            {
+                Debug.LogErrorFormat("{0} {1} of {2} is {3}, expected {4}", comp.GetType().Name, type, value, comp.Value, expected);
+            }
         }
     }
 }
