@@ -123,6 +123,7 @@ namespace Quavinix
             var playerModel = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 
             BaseManager<MiderelSaveDataMigrationManager>.Instance.MigratePlayerData(ref playerModel);
+            PlayerDataManager.Instance.SaveToLocal();
 
             AnalyticsHelper.TryLogSessionStart(playerModel, NetworkManager.InternetConnected.Value);
             

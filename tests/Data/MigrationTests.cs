@@ -46,5 +46,34 @@ namespace Game.Tests.Data
             Assert.Equal("quest_1", player.CurrentActiveQuestGUID);
             Assert.Empty(player.PendingUnlockTaskUI);
         }
+
+        [Fact]
+        public void AVersion04SaveLaunchedOfflinePlaysMigratedAndStaysMigrated()
+        {
+            Services.Start("http://127.0.0.1:" + Services.ClosedPort());
+            DataManager.SaveJsonToDevice(JObject.Parse(SaveV04), PlayerDataManager.FILENAME_PLAYER_DATA);
+            string saved = Application.persistentDataPath;
+            Services.Stop();
+
+            for (int launchNumber = 0; launchNumber < 2; launchNumber++)
+            {
+                using (var offline = new App.Launch(withServer: false, persistent: saved))
+                {
+                    offline.Start();
+                    Assert.True(offline.Play());
+                    Assert.Equal(NetworkManager.SessionType.Offline, NetworkManager.Session);
+                    Assert.True(App.Launch.Loaded("Zone_1"));
+                    // What plays and what the device holds for the next launch.
+                    foreach (var player in new[] { PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(),
+                        DataManager.LoadJsonFromDevice<MiderelPlayerModel>(PlayerDataManager.FILENAME_PLAYER_DATA) })
+                    {
+                        Assert.Equal(Application.version, player.ClientSaveDataVersion);
+                        BoardCompleteModel board = player.CompletedBoards["zone01-level-001"];
+                        Assert.Equal((3, 500), (board.Stars, board.Score));
+                        Assert.Equal("quest_1", player.CurrentActiveQuestGUID);
+                    }
+                }
+            }
+        }
     }
 }
