@@ -118,10 +118,12 @@ namespace Quavinix
             GlobalGameDataManager.LoadMatch3GlobalData();
             GlobalGameDataManager.LoadMetaTasksData();
             GlobalGameDataManager.SetupDebugMenu();
+            DebugMenuCanvas.SetActive(true);
 
             var playerModel = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 
             BaseManager<MiderelSaveDataMigrationManager>.Instance.MigratePlayerData(ref playerModel);
+            PlayerDataManager.Instance.SaveToLocal();
 
             AnalyticsHelper.TryLogSessionStart(playerModel, NetworkManager.InternetConnected.Value);
             
