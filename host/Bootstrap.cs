@@ -3,7 +3,7 @@
 // AssetManager, SignalFoxManager, GlobalGameDataManager with its DebugMenu, the debug menu canvas
 // (Assets/Resources/Bootstrap/DebugMenuCanvas.prefab.json), and SimpleTouchManager, the input
 // manager the board and the zone reach through its instance and nothing adds. Host and tests build
-// it the same way.
+// it the same way. A -executeMethod start gets the scene it runs in instead (CreateScene).
 using System;
 using System.IO;
 using Mitosis;
@@ -36,5 +36,16 @@ public static class Bootstrap
         }
         go.SetActive(true);
         return app;
+    }
+
+    // The scene a -executeMethod start runs in, as the editor has the open scene's objects:
+    // Resources/Bootstrap/<the method's type>.prefab.json when one ships, and an Updater initialised
+    // as MitosisApp's Awake initialises the app's (the model defers some hits to it; no frame runs).
+    public static GameObject CreateScene(Type type)
+    {
+        GameObject scene = Resources.Load<GameObject>("Bootstrap/" + type.Name);
+        GameObject go = scene != null ? UnityEngine.Object.Instantiate(scene) : new GameObject(type.Name);
+        go.AddComponent<Updater>().Initialize(Updater.ChronoStyle.Unlimited, 0.01666666666f);
+        return go;
     }
 }

@@ -35,6 +35,7 @@ public static class Program
         {
             int dot = method.LastIndexOf('.');
             Type type = game.GetType(method.Substring(0, dot), true);
+            Bootstrap.CreateScene(type);
             type.GetMethod(method.Substring(dot + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
             return 0;
         }

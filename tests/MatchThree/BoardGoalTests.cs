@@ -36,6 +36,33 @@ namespace Game.Tests.MatchThree
         }
 
         [Fact]
+        public void AChainUnderABoxTakesItsHitTheFrameAfterTheBoxBreaks()
+        {
+            // The greens' line hits the boxes of (1, 1) and (1, 3); the freed red of (1, 1) lines up
+            // with its neighbours before (1, 3)'s box has broken, and that line's hit goes to the chain.
+            Match3State state = M3.Start(ChainedBoxBoard());
+            GemElement chained = state.Board.Cells[1, 3].Gem;
+
+            Assert.True(M3.Swap(state, 2, 3, 3, 3));
+
+            Assert.Null(chained.Box);
+            Assert.Equal(1, chained.Chain.HitPoints);
+            Engine.Frames(1);
+            Assert.Null(chained.Chain);
+            M3.Settle(state);
+            Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, state.Phase.Value);
+        }
+
+        // Its one move is the greens' line (tests/Monte plays it in the simulation too).
+        public static BoardModel ChainedBoxBoard(string[] goals = null)
+        {
+            BoardModel model = M3.Board(new[] { "B O P G O", "R Rb R Ycb B", "O G G B O", "B O P G Y" }, goals: goals);
+            model.Cells[1, 1].Box.HP = 1;
+            model.Cells[1, 3].Box.HP = 1;
+            return model;
+        }
+
+        [Fact]
         public void ALineTouchingCarpetSpreadsItAndCountsTheCarpetGoal()
         {
             Match3State state = M3.Start(M3.Board(new[]

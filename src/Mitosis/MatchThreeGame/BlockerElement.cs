@@ -131,7 +131,7 @@ namespace Mitosis.MatchThreeGame
         private void Box_DestroyedEvent(BlockerElement obj)
         {
             // Unsubscribes first so one Box destruction triggers at most one delayed hit.
-            Gem.Box.DestroyedEvent -= Box_DestroyedEvent;
+            obj.DestroyedEvent -= Box_DestroyedEvent;
 
             Updater.ExecuteNextFrame(DelayedApplyFatigue);
         }
