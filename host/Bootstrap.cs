@@ -41,11 +41,10 @@ public static class Bootstrap
     // The scene a -executeMethod start runs in, as the editor has the open scene's objects:
     // Resources/Bootstrap/<the method's type>.prefab.json when one ships, and an Updater initialised
     // as MitosisApp's Awake initialises the app's (the model defers some hits to it; no frame runs).
-    public static GameObject CreateScene(Type type)
+    public static void CreateScene(Type type)
     {
         GameObject scene = Resources.Load<GameObject>("Bootstrap/" + type.Name);
         GameObject go = scene != null ? UnityEngine.Object.Instantiate(scene) : new GameObject(type.Name);
         go.AddComponent<Updater>().Initialize(Updater.ChronoStyle.Unlimited, 0.01666666666f);
-        return go;
     }
 }
