@@ -1,17 +1,21 @@
 // The start: does the Unity player's part and no more. It points Application's paths at this repo,
 // builds the bootstrap scene's object (a MitosisApp subclass, Match3App by default; see Bootstrap)
 // and runs frames, one per fixed step of wall time, until Application.Quit or -frames N. Lines typed
-// on standard input are run between frames by the CUDLR console, as the CUDLR server would run them;
-// "tap <name>" is the player's touch instead: it presses the active button of that name.
+// on standard input are run between frames (Typed): the device's lines are the player's touches and the
+// phone's state ("tap <name> [n]", "drag x1 y1 x2 y2", "type <name> <text>", "pause", "resume"); any
+// other line goes to the CUDLR console, as the CUDLR server would run it.
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using Mitosis;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program
@@ -51,21 +55,57 @@ public static class Program
             int ahead = (int)(frame * StandInPlayer.FrameTime * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) Thread.Sleep(ahead);
             StandInPlayer.Frame();
-            while (typed.TryDequeue(out string line))
-            {
-                if (line.StartsWith("tap ")) Tap(line.Substring(4).Trim());
-                else CUDLR.Console.Run(line);
-            }
+            while (typed.TryDequeue(out string line)) Typed(line);
         }
         if (!StandInPlayer.QuitRequested) StandInPlayer.Quit();
         return 0;
     }
 
-    static void Tap(string name)
+    /// <summary>Runs one typed line between frames, as the device or the CUDLR console would.</summary>
+    public static void Typed(string line)
     {
-        Button button = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.interactable);
-        if (button == null) System.Console.WriteLine("nothing to tap: " + name);
-        else button.onClick.Invoke();
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string verb = words.Length > 0 ? words[0] : "";
+        if (verb == "tap" && words.Length == 2) Tap(words[1], 1);
+        else if (verb == "tap" && words.Length == 3 && int.TryParse(words[2], out int n) && n > 0) Tap(words[1], n);
+        else if (verb == "drag" && words.Length == 5 && Array.TrueForAll(words[1..], w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+        {
+            float[] p = Array.ConvertAll(words[1..], w => float.Parse(w, CultureInfo.InvariantCulture));
+            Input.StandInDrag(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
+        }
+        else if (verb == "type" && words.Length >= 2) Type(words[1], string.Join(" ", words[2..]));
+        else if (verb == "pause" || verb == "resume") StandInPlayer.SetPaused(verb == "pause");
+        else CUDLR.Console.Run(line);
+    }
+
+    // The n-th active, interactable button of that name; with none, the n-th active object of that name
+    // gets the pointer click, which goes to the IPointerClickHandlers of it or its nearest parent holding one.
+    static void Tap(string name, int n)
+    {
+        Button[] buttons = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.interactable);
+        if (buttons.Length > 0)
+        {
+            if (n <= buttons.Length) buttons[n - 1].onClick.Invoke();
+            else System.Console.WriteLine("nothing to tap: " + name + " " + n + " (" + buttons.Length + " of that name)");
+            return;
+        }
+        GameObject[] named = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == name);
+        for (Transform t = n <= named.Length ? named[n - 1].transform : null; t != null; t = t.parent)
+        {
+            IPointerClickHandler[] handlers = t.GetComponents<IPointerClickHandler>();
+            if (handlers.Length == 0) continue;
+            foreach (IPointerClickHandler h in handlers) h.OnPointerClick(new PointerEventData());
+            return;
+        }
+        System.Console.WriteLine("nothing to tap: " + name);
+    }
+
+    // The device's keyboard filling the active input field of that name.
+    static void Type(string name, string text)
+    {
+        TMP_InputField field = Array.Find(UnityEngine.Object.FindObjectsOfType<TMP_InputField>(), f => f.name == name);
+        if (field == null) System.Console.WriteLine("no field to type in: " + name);
+        else field.text = text;
     }
 
     static string FindRepoRoot()

@@ -34,6 +34,7 @@ namespace UnityEngine
             _behaviours.Clear(); _destroyQueue.Clear();
             SceneManager.ResetScenes(sceneName);
             Time.ResetClock();
+            Input.Clear();
             QuitRequested = false;
         }
 
@@ -86,6 +87,14 @@ namespace UnityEngine
             Broadcast("OnApplicationQuit");
         }
         public static void SetFocus(bool focus) { Broadcast("OnApplicationFocus", focus); }
+
+        /// <summary>The phone going to the background (true) and back: focus lost then paused; unpaused then focus.</summary>
+        public static void SetPaused(bool paused)
+        {
+            if (paused) SetFocus(false);
+            Broadcast("OnApplicationPause", paused);
+            if (!paused) SetFocus(true);
+        }
 
         static void Broadcast(string message, object arg = null)
         {

@@ -65,14 +65,22 @@ namespace Game.Tests.Views
             Assert.True(settled, "the level did not settle: " + player.State.Phase.Value);
         }
 
-        // A swipe from the first cell to the second, as the touch manager hands it to MoveSelector.
+        // A swipe from the first cell's centre to the second's, typed as host's "drag x1 y1 x2 y2" (screen
+        // pixels through the board's 2D camera), over its three frames: press, move, release.
         public static void Swap(Match3Player player, int row1, int col1, int row2, int col2)
         {
-            Selector(player).ProcessMove(row1, col1, row2, col2);
+            Vector3 from = OnScreen(player, row1, col1), to = OnScreen(player, row2, col2);
+            Program.Typed(System.FormattableString.Invariant($"drag {from.x} {from.y} {to.x} {to.y}"));
+            StandInPlayer.RunFrames(3);
         }
 
-        // The view keeps its move selector private and reaches it only through screen touches, so the
-        // tests take it by reflection.
+        public static Vector3 OnScreen(Match3Player player, int row, int col)
+        {
+            return player.View.Camera2D.WorldToScreenPoint(player.View.Board.GemLayerView.Anchors[row, col].transform.position);
+        }
+
+        // The view keeps its move selector private; the tests read it by reflection only to know whether it
+        // waits for a touch (locked, swapping).
         public static MoveSelector Selector(Match3Player player)
         {
             return (MoveSelector)typeof(Match3View).GetField("_moveSelector", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.View);
