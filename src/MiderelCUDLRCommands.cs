@@ -163,8 +163,16 @@ public static class MiderelCUDLRCommands
             boardKey = Convert.ToString(args[1]);
 
             // The bundle and board are checked before any teardown, so a bad name leaves the
-            // current game running.
-            if (AssetManager.DoesBundleContainAsset(bundleID, boardKey))
+            // current game running. The board's bundle is loaded for the check only.
+            AssetManager.LoadBundle(bundleID);
+            bool bundleExists = AssetManager.Instance.IsBundleLoaded(bundleID);
+            bool boardExists = bundleExists && AssetManager.DoesBundleContainAsset(bundleID, boardKey);
+            if (bundleExists)
+            {
+                AssetManager.UnloadBundle(bundleID);
+            }
+
+            if (boardExists)
             {
                 if (MitosisApp.Instance.gameFactory.GamePlayerInstance != null)
                 {

@@ -109,6 +109,41 @@ namespace Game.Tests.App
         }
 
         [Fact]
+        public void PlayBoardPlaysTheNamedBoard()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+
+                CUDLR.Console.Run("play board m3bzone01 QuickPlay");
+                Assert.True(launch.Until(() => Match3Player.Instance != null && Match3Player.Instance.State != null, 900));
+                Assert.Equal("QuickPlay", Match3Player.Instance.State.Model.Name);
+                Assert.True(Launch.Loaded("Match3"));
+                Assert.False(Launch.Loaded("Zone_1"));
+            }
+        }
+
+        [Fact]
+        public void PlayBoardWithABadBundleOrBoardNameAnswersSoAndLeavesTheGame()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+
+                foreach (string line in new[] { "play board m3bzone01 Nope", "play board nobundle QuickPlay" })
+                {
+                    CUDLR.Console.Run(line);
+                    Assert.Equal("Bundle or board does not exist.", CUDLR.Console.Lines[CUDLR.Console.Lines.Count - 1]);
+                }
+                launch.Until(() => false, 30);
+                Assert.True(Launch.Loaded("Zone_1"));
+                Assert.NotNull(DecoratorMetaPlayer.Instance);
+            }
+        }
+
+        [Fact]
         public void RelaunchLoadsTheGameAgain()
         {
             using (var launch = new Launch())

@@ -40,11 +40,43 @@ namespace Game.Tests.Views
             Level.AssertViewsFollowTheBoard(player);
             Assert.Null(results);
 
-            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.GetLoadedDialog("M3WinDialog") != null, 60));
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.LogCallback record = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Application.logMessageReceived += record;
+            try
+            {
+                Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.GetLoadedDialog("M3WinDialog") != null, 60));
+                // The three stars fill one after another.
+                var win = (M3WinDialog)UIDialogManager.GetLoadedDialog("M3WinDialog");
+                Assert.True(StandInPlayer.RunUntil(() => win.Star3.Fill.fillAmount == 1f, 120));
+                Assert.Equal(1f, win.Star1.Fill.fillAmount);
+                Assert.Empty(exceptions);
+            }
+            finally { Application.logMessageReceived -= record; }
             Level.Press("M3WinDialog", "NextButton");
             Assert.Equal(Match3Constants.GameResults.ResultType.Winner, results.Value.Result);
             Assert.Equal(player.State.Board.Hud.Score.Value, results.Value.Score);
             Assert.True(results.Value.Score > 0);
+        }
+
+        [Fact]
+        public void WhileThePiggyBankCampaignRunsAWonLevelBanksItsCoinsBeforeTheWinDialog()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));
+            // The campaign as the session sets it from the server's store data.
+            PiggyBankManager.SetServerData(new Mitosis.PiggyBankServerData { startDate = System.DateTime.UtcNow.AddDays(-1), endDate = System.DateTime.UtcNow.AddDays(1), multiplier = 2, maxCoinCount = 10000 });
+
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.IsDialogShowing("M3PiggyBank"), 60));
+            int coins = player.State.CoinsFromBombs + player.State.CoinsFromStars;
+            Assert.True(coins > 0);
+            Assert.Equal((ulong)(2 * coins), Dialogs.Dlg.Player.Amount(MiderelInventoryConstants.InventoryItemType.Piggy_Bank_Coins));
+            Assert.Null(UIDialogManager.GetLoadedDialog("M3WinDialog"));
+
+            // With no animator callbacks the dialog closes on its own safety time and the win dialog follows.
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.IsDialogShowing("M3WinDialog"), 600));
+            Assert.False(UIDialogManager.IsDialogShowing("M3PiggyBank"));
         }
 
         [Fact]
