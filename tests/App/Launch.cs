@@ -69,15 +69,6 @@ namespace Game.Tests.App
             return intro != null && intro.OnPlayAction != null ? intro : null;
         }
 
-        /// <summary>The player's touch as host/ types it ("tap <name>"): presses the active, interactable button of that name or a prefab instance of it (the last in the hierarchy, on top); false when there is none.</summary>
-        public static bool Tap(string name)
-        {
-            UnityEngine.UI.Button button = Array.FindLast(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => (b.name == name || b.name == name + "(Clone)") && b.interactable);
-            if (button == null) return false;
-            button.onClick.Invoke();
-            return true;
-        }
-
         /// <summary>Runs until the intro waits for Play, makes the player a returning one (task 1.0 current in quest_1, the first board active, the given crystals), then plays to the zone's HUD.</summary>
         public bool PlayReturning(ulong crystals = 0)
         {

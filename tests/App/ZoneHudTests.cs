@@ -8,7 +8,7 @@ namespace Game.Tests.App
 {
     // The zone's HUD (the dialog MetaUI) as a returning player reaches it from the intro's Play, its
     // buttons pressed as host/'s "tap <name>" presses them.
-    public class HudTests
+    public class ZoneHudTests
     {
         static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
         static ulong Crystals { get { return Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals); } }
@@ -44,9 +44,9 @@ namespace Game.Tests.App
                 launch.Until(() => false, 1);
                 Assert.Equal(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins).ToString(), Count("Coins(Clone)/NumCoins"));
 
-                Assert.True(Launch.Tap("TasksButton"));
+                Program.Typed("tap TasksButton");
                 Assert.True(UIDialogManager.IsDialogShowing("TaskDialog"));
-                Assert.True(Launch.Tap("ActionButton"));
+                Program.Typed("tap ActionButton");
                 Assert.Equal(0ul, Crystals);
                 Assert.Equal(1, Player.CompletedTasks["1.0"]);
                 launch.Until(() => false, 1);
@@ -63,7 +63,7 @@ namespace Game.Tests.App
                 Assert.True(launch.PlayReturning());
                 foreach (var (button, key) in new[] { ("SettingsButton", "SettingsDialog"), ("DailyBonusButton", "DailyBonusDialog"), ("LivesButton", "LIVES"), ("CoinsButton", "COINS"), ("CrystalsButton", "CrystalsDialog"), ("ReplayButton", "ReplayDialog"), ("InboxButton", "ConnectToFacebookDialog") })
                 {
-                    Assert.True(Launch.Tap(button), button);
+                    Program.Typed("tap " + button);
                     // The lives and coins buttons open the store on their context's tab.
                     string dialog = key.EndsWith("Dialog") ? key : "CombinedStoreDialog";
                     Assert.True(UIDialogManager.IsDialogShowing(dialog), dialog);
@@ -80,19 +80,20 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
-                Assert.True(Launch.Tap("SettingsButton"));
-                Assert.True(Launch.Tap("RateButton"));
+                Program.Typed("tap SettingsButton");
+                Program.Typed("tap RateButton");
                 launch.Until(() => false, 1);
-                Assert.False(Launch.Tap("SubmitRatingButton"));
+                Program.Typed("tap SubmitRatingButton");
+                Assert.False(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
 
-                Assert.True(Launch.Tap("Star3"));
-                Assert.True(Launch.Tap("SubmitRatingButton"));
+                Program.Typed("tap Star3");
+                Program.Typed("tap SubmitRatingButton");
                 Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
-                Assert.True(Launch.Tap("OkButton"));
+                Program.Typed("tap OkButton");
                 Assert.False(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
                 Assert.False(UIDialogManager.IsDialogShowing("RateUsDialog"));
 
-                Assert.True(Launch.Tap("SupportButton"));
+                Program.Typed("tap SupportButton");
                 Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
             }
         }
@@ -104,13 +105,13 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning(crystals: 0));
-                Assert.True(Launch.Tap("TasksButton"));
-                Assert.True(Launch.Tap("ActionButton"));
+                Program.Typed("tap TasksButton");
+                Program.Typed("tap ActionButton");
 
                 Assert.True(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
                 Assert.Equal(0ul, Crystals);
                 Assert.False(Player.CompletedTasks.ContainsKey("1.0"));
-                Assert.True(Launch.Tap("OkButton"));
+                Program.Typed("tap OkButton");
                 Assert.False(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
             }
         }
@@ -123,7 +124,7 @@ namespace Game.Tests.App
                 launch.Start();
                 Assert.True(launch.PlayReturning());
                 Player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost, 1);
-                Assert.True(Launch.Tap("LivesButton"));
+                Program.Typed("tap LivesButton");
                 Assert.True(UIDialogManager.IsDialogShowing("InfiniteLivesTimerDialog"));
                 Assert.False(UIDialogManager.IsDialogShowing("CombinedStoreDialog"));
             }
@@ -145,14 +146,14 @@ namespace Game.Tests.App
                     Assert.Equal(1, (int)GiftingManager.Instance.GiftCount);
                     ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
                     Assert.Equal("1", Count("Inbox(Clone)/InboxButton/Full/Count"));
-                    Assert.True(Launch.Tap("InboxButton"));
+                    Program.Typed("tap InboxButton");
                     Assert.True(UIDialogManager.IsDialogShowing("InboxDialog"));
-                    Assert.True(Launch.Tap("AcceptButton"));
+                    Program.Typed("tap AcceptButton");
 
                     Assert.Equal(coins + 50, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
                     Assert.Equal(0, (int)GiftingManager.Instance.GiftCount);
                     Assert.True(second.Until(() => server.Gifts.Count == 0, 60));
-                    Assert.False(Launch.Tap("AcceptButton"));
+                    Assert.True(UIDialogManager.GetLoadedDialog<InboxDialog>("InboxDialog").EmptyContainer.activeSelf);
                 }
             }
         }
@@ -165,12 +166,12 @@ namespace Game.Tests.App
                 launch.Start();
                 Assert.True(launch.PlayReturning());
                 ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
-                Assert.True(Launch.Tap("CoinsButton"));
+                Program.Typed("tap CoinsButton");
                 UnityEngine.Purchasing.StandardPurchasingModule.StandInPayNextPurchase();
-                Assert.True(Launch.Tap("ProductButton"));
+                Program.Typed("tap ProductButton");
                 Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"), 60));
                 Assert.True(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) > coins);
-                Assert.True(Launch.Tap("OkButton"));
+                Program.Typed("tap OkButton");
                 Assert.False(UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"));
             }
         }
@@ -189,10 +190,10 @@ namespace Game.Tests.App
                 {
                     second.Start();
                     Assert.True(second.PlayToHud());
-                    Assert.True(Launch.Tap("InboxButton"));
-                    Assert.True(Launch.Tap("SendLivesButton"));
+                    Program.Typed("tap InboxButton");
+                    Program.Typed("tap SendLivesButton");
                     Assert.True(UIDialogManager.IsDialogShowing("FriendsDialog"));
-                    Assert.True(Launch.Tap("SendLifeButton"));
+                    Program.Typed("tap SendLifeButton");
 
                     Assert.True(second.Until(() => !UIDialogManager.IsDialogShowing("FriendsDialog"), 60));
                     GameServer.GiftRecord heart = Assert.Single(server.Gifts, g => g.RecipientId == peer.Id);
@@ -227,7 +228,7 @@ namespace Game.Tests.App
                     second.Start();
                     Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaveGameConflictDialog"), 900));
                     Assert.Null(Launch.WaitingIntro());
-                    Assert.True(Launch.Tap(side));
+                    Program.Typed("tap " + side);
 
                     Assert.True(second.PlayToHud());
                     Assert.False(UIDialogManager.IsDialogShowing("SaveGameConflictDialog"));
@@ -244,14 +245,16 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.Until(() => Launch.WaitingIntro() != null, 900));
-                Assert.True(Launch.Tap("FBConnectButton"));
+                Program.Typed("tap FBConnectButton");
                 Assert.True(UIDialogManager.IsDialogShowing("ConnectingDialog"));
-                Assert.False(Launch.Tap("PlayButton"));
+                Program.Typed("tap PlayButton");
+                Assert.NotNull(Launch.WaitingIntro());
+                Assert.False(Launch.WaitingIntro().PlayButton.enabled);
 
                 launch.Until(() => false, 2);
                 Assert.False(UIDialogManager.IsDialogShowing("ConnectingDialog"));
                 Assert.False(FacebookManager.Instance.IsLoggedIn);
-                Assert.True(Launch.Tap("PlayButton"));
+                Program.Typed("tap PlayButton");
                 Assert.True(launch.Until(() => MitosisApp.Status == MitosisApp.AppStatus.Running, 900));
             }
         }
