@@ -81,7 +81,8 @@ public static class Program
     }
 
     // The n-th active, interactable button of that name (or of a prefab instance, "<name>(Clone)"); with
-    // none, the n-th active object of that name gets the pointer click, which goes to the IPointerClickHandlers of it or its nearest parent holding one.
+    // none, the n-th active object of that name (or instance) gets the pointer click, which goes to the
+    // IPointerClickHandlers of it or its nearest parent holding one.
     static void Tap(string name, int n)
     {
         Button[] buttons = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => (b.name == name || b.name == name + "(Clone)" || b.transform.parent?.name + "/" + b.name == name) && b.interactable);
@@ -91,7 +92,7 @@ public static class Program
             else System.Console.WriteLine("nothing to tap: " + name + " " + n + " (" + buttons.Length + " of that name)");
             return;
         }
-        GameObject[] named = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == name);
+        GameObject[] named = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == name || g.name == name + "(Clone)");
         for (Transform t = n <= named.Length ? named[n - 1].transform : null; t != null; t = t.parent)
         {
             IPointerClickHandler[] handlers = t.GetComponents<IPointerClickHandler>();
