@@ -40,7 +40,7 @@ namespace Game.Tests.App
                 Assert.Equal("5", Count("Lives(Clone)/NumLives"));
                 Assert.Equal("Full", Count("Lives(Clone)/Timer"));
                 Assert.Equal("1", Count("Crystals(Clone)/NumCrystals"));
-                CUDLR.Console.Run("player inventory Coins 100");
+                Program.Typed("player inventory Coins 100");
                 launch.Until(() => false, 1);
                 Assert.Equal(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins).ToString(), Count("Coins(Clone)/NumCoins"));
 
