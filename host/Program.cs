@@ -4,7 +4,7 @@
 // on standard input are run between frames (Typed): the device's lines are the player's touches and the
 // phone's state ("tap <name> [n]", "drag x1 y1 x2 y2", "type <name> <text>", "pause", "resume"); any
 // other line goes to the CUDLR console, as the CUDLR server would run it. A button's name may be
-// "<parent>/<name>", where rows repeat a button's name.
+// "<parent>/<name>", where rows repeat a button's name; a prefab instance answers to its prefab's name.
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
@@ -80,18 +80,19 @@ public static class Program
         else CUDLR.Console.Run(line);
     }
 
-    // The n-th active, interactable button of that name; with none, the n-th active object of that name
-    // gets the pointer click, which goes to the IPointerClickHandlers of it or its nearest parent holding one.
+    // The n-th active, interactable button of that name (or of a prefab instance, "<name>(Clone)"); with
+    // none, the n-th active object of that name (or instance) gets the pointer click, which goes to the
+    // IPointerClickHandlers of it or its nearest parent holding one.
     static void Tap(string name, int n)
     {
-        Button[] buttons = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => (b.name == name || b.transform.parent?.name + "/" + b.name == name) && b.interactable);
+        Button[] buttons = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => (b.name == name || b.name == name + "(Clone)" || b.transform.parent?.name + "/" + b.name == name) && b.interactable);
         if (buttons.Length > 0)
         {
             if (n <= buttons.Length) buttons[n - 1].onClick.Invoke();
             else System.Console.WriteLine("nothing to tap: " + name + " " + n + " (" + buttons.Length + " of that name)");
             return;
         }
-        GameObject[] named = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == name);
+        GameObject[] named = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == name || g.name == name + "(Clone)");
         for (Transform t = n <= named.Length ? named[n - 1].transform : null; t != null; t = t.parent)
         {
             IPointerClickHandler[] handlers = t.GetComponents<IPointerClickHandler>();

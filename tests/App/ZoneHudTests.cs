@@ -1,0 +1,262 @@
+using Game.Tests.Ads;
+using Mitosis;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.App
+{
+    // The zone's HUD (the dialog MetaUI) as a returning player reaches it from the intro's Play, its
+    // buttons pressed as host/'s "tap <name>" presses them.
+    public class ZoneHudTests
+    {
+        static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
+        static ulong Crystals { get { return Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals); } }
+
+        static string Count(string widget)
+        {
+            var hud = Object.FindObjectOfType<MetaUIDialog>();
+            return hud.transform.Find("TopButtons/" + widget).GetComponent<TextMeshProUGUI>().text;
+        }
+
+        // A returning player's first launch on the server, played to the zone; its saved data.
+        static string ReturningPlayerSaved(GameServer.Server server)
+        {
+            using (var first = new Launch(server: server))
+            {
+                first.Start();
+                Assert.True(first.PlayReturning());
+                return first.Persistent;
+            }
+        }
+
+        [Fact]
+        public void TheHudFollowsTheInventoryAndItsTasksButtonBuysASubtaskWithCrystals()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning(crystals: 1));
+                Assert.Equal("5", Count("Lives(Clone)/NumLives"));
+                Assert.Equal("Full", Count("Lives(Clone)/Timer"));
+                Assert.Equal("1", Count("Crystals(Clone)/NumCrystals"));
+                Program.Typed("player inventory Coins 100");
+                launch.Until(() => false, 1);
+                Assert.Equal(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins).ToString(), Count("Coins(Clone)/NumCoins"));
+
+                Program.Typed("tap TasksButton");
+                Assert.True(UIDialogManager.IsDialogShowing("TaskDialog"));
+                Program.Typed("tap ActionButton");
+                Assert.Equal(0ul, Crystals);
+                Assert.Equal(1, Player.CompletedTasks["1.0"]);
+                launch.Until(() => false, 1);
+                Assert.Equal("0", Count("Crystals(Clone)/NumCrystals"));
+            }
+        }
+
+        [Fact]
+        public void EachHudButtonOpensItsDialog()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                foreach (var (button, key) in new[] { ("SettingsButton", "SettingsDialog"), ("DailyBonusButton", "DailyBonusDialog"), ("LivesButton", "LIVES"), ("CoinsButton", "COINS"), ("CrystalsButton", "CrystalsDialog"), ("ReplayButton", "ReplayDialog"), ("InboxButton", "ConnectToFacebookDialog") })
+                {
+                    Program.Typed("tap " + button);
+                    // The lives and coins buttons open the store on their context's tab.
+                    string dialog = key.EndsWith("Dialog") ? key : "CombinedStoreDialog";
+                    Assert.True(UIDialogManager.IsDialogShowing(dialog), dialog);
+                    if (dialog != key) Assert.Equal(key, UIDialogManager.GetLoadedDialog<CombinedStoreDialog>(dialog).Title.text);
+                    UIDialogManager.CloseDialog(dialog);
+                }
+            }
+        }
+
+        [Fact]
+        public void ARatingBelowFourStarsFromTheSettingsOpensTheSupportDialog()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                Program.Typed("tap SettingsButton");
+                Program.Typed("tap RateButton");
+                launch.Until(() => false, 1);
+                Program.Typed("tap SubmitRatingButton");
+                Assert.False(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+
+                Program.Typed("tap Star3");
+                Program.Typed("tap SubmitRatingButton");
+                Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+                Program.Typed("tap OkButton");
+                Assert.False(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+                Assert.False(UIDialogManager.IsDialogShowing("RateUsDialog"));
+
+                Program.Typed("tap SupportButton");
+                Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+            }
+        }
+
+        [Fact]
+        public void WithTooFewCrystalsTheTaskOpensTheInsufficientCrystalsDialogAndSpendsNothing()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning(crystals: 0));
+                Program.Typed("tap TasksButton");
+                Program.Typed("tap ActionButton");
+
+                Assert.True(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
+                Assert.Equal(0ul, Crystals);
+                Assert.False(Player.CompletedTasks.ContainsKey("1.0"));
+                Program.Typed("tap OkButton");
+                Assert.False(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
+            }
+        }
+
+        [Fact]
+        public void WithAnInfiniteLivesBoostTheLivesButtonOpensItsTimer()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                Player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost, 1);
+                Program.Typed("tap LivesButton");
+                Assert.True(UIDialogManager.IsDialogShowing("InfiniteLivesTimerDialog"));
+                Assert.False(UIDialogManager.IsDialogShowing("CombinedStoreDialog"));
+            }
+        }
+
+        [Fact]
+        public void AGiftFromAnotherPlayerIsAcceptedFromTheInboxIntoTheInventory()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved = ReturningPlayerSaved(server);
+                var peer = new Peer(server);
+                peer.Send("/gifts", server.Users[0].Id, "Coins", 50);
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.PlayToHud());
+                    Assert.Equal(1, (int)GiftingManager.Instance.GiftCount);
+                    ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    Assert.Equal("1", Count("Inbox(Clone)/InboxButton/Full/Count"));
+                    Program.Typed("tap InboxButton");
+                    Assert.True(UIDialogManager.IsDialogShowing("InboxDialog"));
+                    Program.Typed("tap AcceptButton");
+
+                    Assert.Equal(coins + 50, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.Equal(0, (int)GiftingManager.Instance.GiftCount);
+                    Assert.True(second.Until(() => server.Gifts.Count == 0, 60));
+                    Assert.True(UIDialogManager.GetLoadedDialog<InboxDialog>("InboxDialog").EmptyContainer.activeSelf);
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePurchaseSuccessDialogFollowsAPaidCoinPurchaseFromTheHudsStore()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                Program.Typed("tap CoinsButton");
+                UnityEngine.Purchasing.StandardPurchasingModule.StandInPayNextPurchase();
+                Program.Typed("tap ProductButton");
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"), 60));
+                Assert.True(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) > coins);
+                Program.Typed("tap OkButton");
+                Assert.False(UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"));
+            }
+        }
+
+        [Fact]
+        public void TheInboxsSendLivesButtonSendsAHeartToAFriend()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved = ReturningPlayerSaved(server);
+                var peer = new Peer(server);
+                server.MakeFriends(server.Users[0].Id, peer.Id);
+                peer.Send("/gifts", server.Users[0].Id, "Coins", 50);
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.PlayToHud());
+                    Program.Typed("tap InboxButton");
+                    Program.Typed("tap SendLivesButton");
+                    Assert.True(UIDialogManager.IsDialogShowing("FriendsDialog"));
+                    Program.Typed("tap SendLifeButton");
+
+                    Assert.True(second.Until(() => !UIDialogManager.IsDialogShowing("FriendsDialog"), 60));
+                    GameServer.GiftRecord heart = Assert.Single(server.Gifts, g => g.RecipientId == peer.Id);
+                    Assert.Equal(("Hearts", false), (heart.Item, heart.IsRequest));
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("DeviceDataButton")]
+        [InlineData("ServerDataButton")]
+        public void AReturningPlayerWhoseSavesDifferChoosesASideAndTheLaunchGoesOn(string side)
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                ulong deviceCoins;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.PlayReturning());
+                    deviceCoins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    Assert.True(first.Until(() => server.Users[0].PlayerData != null, 300));
+                    saved = first.Persistent;
+                }
+                // Another device saved more coins to the server since.
+                var serverSave = server.Users[0].PlayerData;
+                serverSave["InventoryData"]["Coins"]["_amount"] = (ulong)serverSave["InventoryData"]["Coins"]["_amount"] + 100;
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaveGameConflictDialog"), 900));
+                    Assert.Null(Launch.WaitingIntro());
+                    Program.Typed("tap " + side);
+
+                    Assert.True(second.PlayToHud());
+                    Assert.False(UIDialogManager.IsDialogShowing("SaveGameConflictDialog"));
+                    Assert.Equal(side == "ServerDataButton" ? deviceCoins + 100 : deviceCoins, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.NotNull(Mitosis.DecoratorMetaGame.DecoratorMetaPlayer.Instance);
+                }
+            }
+        }
+
+        [Fact]
+        public void AFailedFacebookLoginOnTheIntroLeavesPlayUsable()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Until(() => Launch.WaitingIntro() != null, 900));
+                Program.Typed("tap FBConnectButton");
+                Assert.True(UIDialogManager.IsDialogShowing("ConnectingDialog"));
+                Program.Typed("tap PlayButton");
+                Assert.NotNull(Launch.WaitingIntro());
+                Assert.False(Launch.WaitingIntro().PlayButton.enabled);
+
+                launch.Until(() => false, 2);
+                Assert.False(UIDialogManager.IsDialogShowing("ConnectingDialog"));
+                Assert.False(FacebookManager.Instance.IsLoggedIn);
+                Program.Typed("tap PlayButton");
+                Assert.True(launch.Until(() => MitosisApp.Status == MitosisApp.AppStatus.Running, 900));
+            }
+        }
+    }
+}
