@@ -55,6 +55,52 @@ namespace Game.Tests.App
             }
         }
 
+        // The conversation advances only on a click on the dialog itself: a typed tap of its text box.
+        [Fact]
+        public void TheIntroConversationAdvancesByTapAndTheIntroGivesItsGift()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("ConversationDialog"), 900));
+                Assert.False(launch.Until(() => Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals) > 0, 600));
+
+                Program.Typed("tap TextBox");
+                Assert.True(launch.Until(() => Launch.Loaded("Match3"), 900));
+                Assert.Equal(10ul, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals));
+                Assert.Equal(new[] { "1.0" }, Player.CurrentTasks);
+            }
+        }
+
+        // The phone going to the background saves the player locally and on the server.
+        [Fact]
+        public void CoinsGivenBeforeAPauseAreThereOnTheNextLaunch()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                ulong coins;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.Play());
+                    coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) + 100;
+                    Program.Typed("player inventory Coins 100");
+                    Program.Typed("pause");
+                    Assert.True(first.Until(() => (ulong?)server.PlayerData(1)?.SelectToken("InventoryData.Coins._amount") == coins, 60));
+                    saved = first.Persistent;
+                }
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Play());
+                    Assert.Equal(coins, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                }
+            }
+        }
+
         [Fact]
         public void WithoutTheServerANewPlayerWaitsAndASavedPlayerPlaysOffline()
         {

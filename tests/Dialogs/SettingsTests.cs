@@ -53,14 +53,14 @@ namespace Game.Tests.Dialogs
             var dialog = UIDialogManager.GetLoadedDialog<PlayerNameDialog>("PlayerNameDialog");
             Assert.True(dialog.IsDialogShowing());
 
-            dialog.InputBox.text = "";
-            Dlg.Press(dialog, "OkayButton");
+            Program.Typed("type InputBox");
+            Program.Typed("tap OkayButton");
             Assert.True(dialog.IsDialogShowing());
             Assert.Equal(string.Empty, Dlg.Player.PlayerName);
 
-            dialog.InputBox.text = "Juniper Applewood-Featherstonehaugh";
+            Program.Typed("type InputBox Juniper Applewood-Featherstonehaugh");
             Assert.Equal("Juniper Applewood-Feather", dialog.InputBox.text);
-            Dlg.Press(dialog, "OkayButton");
+            Program.Typed("tap OkayButton");
             Assert.False(dialog.IsDialogShowing());
             Assert.Equal("Juniper Applewood-Feather", Dlg.Player.PlayerName);
             Engine.Frames(200);

@@ -31,7 +31,7 @@ namespace Game.Tests.Meta
             StandInPlayer.RunFrames(300);
             Assert.Equal("It needs some love.", Text());
             Assert.False(done);
-            conversation.OnPointerClick(null);
+            Program.Typed("tap TextBox");
 
             // The third line hides the text and heads and hands back to the sequence, the
             // letterbox still up.

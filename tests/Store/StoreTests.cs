@@ -37,6 +37,23 @@ namespace Game.Tests.Store
             Assert.Equal(700ul, PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>().TotalAmount(Inv.Coins));
         }
 
+        // Every product row's button is named ProductButton: the typed tap's number picks the n-th shown.
+        [Fact]
+        public void TapOfTheSecondProductButtonBuysTheSecondProductOfTheTab()
+        {
+            MiderelPlayerModel player = Store.Start();
+            StoreManager.Show("Hearts", "test");
+
+            Program.Typed("tap ProductButton 4");
+            Assert.Null(Store.Dialog<PurchaseConfirmDialog>("PurchaseConfirmDialog"));
+            Program.Typed("tap ProductButton 2");
+            Assert.Equal("BUY 5 Lives?", Store.Dialog<PurchaseConfirmDialog>("PurchaseConfirmDialog").confirmationLabel.text);
+            Program.Typed("tap OkayButton");
+
+            Assert.Equal(new[] { "heart_store_05" }, Store.Finalized.Select(f => f.Key));
+            Assert.Equal(new[] { Result.SUCCESS }, Store.Finalized.Select(f => f.Value));
+        }
+
         [Fact]
         public void TooFewCoinsFailsAndOffersTheCoinStore()
         {

@@ -27,13 +27,16 @@ namespace Game.Tests.Views
             StandInPlayer.Frame();
             Assert.Equal("Level_001", demo.Text0.text);
 
-            demo.SplashRoot.transform.Find("Slot0").GetComponent<Button>().onClick.Invoke();
+            Program.Typed("tap Slot0");
             Match3Player player = Match3Player.Instance;
             Level.Settle(player);
             Assert.False(demo.SplashRoot.activeSelf);
             Assert.Equal("zone01-level-001", player.State.Model.GUID);
             Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, player.State.Phase.Value);
             Level.AssertViewsFollowTheBoard(player);
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.Equal(1, player.State.TotalMovesMade);
 
             player.OnPlayerQuit();
             Assert.True(demo.SplashRoot.activeSelf);
@@ -51,6 +54,9 @@ namespace Game.Tests.Views
             Level.Settle(player);
             Assert.True(app.PlayerRoot.activeSelf);
             Assert.Equal("zone01-level-001", player.State.Model.GUID);
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.Equal(1, player.State.TotalMovesMade);
             Level.AssertViewsFollowTheBoard(player);
         }
     }

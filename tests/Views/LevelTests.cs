@@ -48,6 +48,21 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void ASwipeThatMatchesNothingIsSwappedBackAndCostsNoMove()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));
+            string before = string.Join(" ", M3.Gems(player.State.Board));
+
+            Level.Swap(player, 3, 0, 3, 1);
+            Assert.True(Level.Selector(player).IsSwapInProgress);
+            Level.Settle(player);
+            Assert.Equal(before, string.Join(" ", M3.Gems(player.State.Board)));
+            Assert.Equal(5, player.State.Board.Hud.Moves.Value);
+            Assert.Equal(0, player.State.TotalMovesMade);
+            Level.AssertViewsFollowTheBoard(player);
+        }
+
+        [Fact]
         public void WhenTheMovesRunOutTheLoseDialogEndsTheLevelLost()
         {
             Match3Player player = Level.Start(Level.Board(Rows, 1, new[] { "CollectGems:Purple:5" }));
