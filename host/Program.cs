@@ -3,7 +3,9 @@
 // and runs frames, one per fixed step of wall time, until Application.Quit or -frames N. Lines typed
 // on standard input are run between frames (Typed): the device's lines are the player's touches and the
 // phone's state ("tap <name> [n]", "drag x1 y1 x2 y2", "type <name> <text>", "pause", "resume"); any
-// other line goes to the CUDLR console, as the CUDLR server would run it.
+// other line goes to the CUDLR console, as the CUDLR server would run it. A name also finds a prefab
+// instance of that name, "<name>(Clone)"; of several, a tap without n takes the last in the hierarchy,
+// which Unity draws on top (the dialog opened last).
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
@@ -66,7 +68,7 @@ public static class Program
     {
         string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string verb = words.Length > 0 ? words[0] : "";
-        if (verb == "tap" && words.Length == 2) Tap(words[1], 1);
+        if (verb == "tap" && words.Length == 2) Tap(words[1], 0);
         else if (verb == "tap" && words.Length == 3 && int.TryParse(words[2], out int n) && n > 0) Tap(words[1], n);
         else if (verb == "drag" && words.Length == 5 && Array.TrueForAll(words[1..], w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
         {
@@ -78,32 +80,35 @@ public static class Program
         else CUDLR.Console.Run(line);
     }
 
-    // The n-th active, interactable button of that name; with none, the n-th active object of that name
-    // gets the pointer click, which goes to the IPointerClickHandlers of it or its nearest parent holding one.
+    // The n-th (0: the last) active, interactable button of that name; with none, the n-th active object of that
+    // name gets the pointer click, which goes to the IPointerClickHandlers of it or its nearest parent holding one.
     static void Tap(string name, int n)
     {
-        Button[] buttons = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name == name && b.interactable);
-        if (buttons.Length > 0)
+        Button[] buttons = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Button>(), b => Named(b.gameObject, name) && b.interactable);
+        GameObject[] named = buttons.Length > 0 ? Array.ConvertAll(buttons, b => b.gameObject) : Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => Named(g, name));
+        if (n > named.Length || named.Length == 0)
         {
-            if (n <= buttons.Length) buttons[n - 1].onClick.Invoke();
-            else System.Console.WriteLine("nothing to tap: " + name + " " + n + " (" + buttons.Length + " of that name)");
+            System.Console.WriteLine("nothing to tap: " + name + (n > 0 ? " " + n + " (" + named.Length + " of that name)" : ""));
             return;
         }
-        GameObject[] named = Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == name);
-        for (Transform t = n <= named.Length ? named[n - 1].transform : null; t != null; t = t.parent)
+        GameObject target = named[n > 0 ? n - 1 : named.Length - 1];
+        if (buttons.Length > 0) { target.GetComponent<Button>().onClick.Invoke(); return; }
+        for (Transform t = target.transform; t != null; t = t.parent)
         {
             IPointerClickHandler[] handlers = t.GetComponents<IPointerClickHandler>();
             if (handlers.Length == 0) continue;
             foreach (IPointerClickHandler h in handlers) h.OnPointerClick(new PointerEventData());
             return;
         }
-        System.Console.WriteLine("nothing to tap: " + name);
+        System.Console.WriteLine("nothing takes a tap: " + name);
     }
+
+    static bool Named(GameObject go, string name) { return go.name == name || go.name == name + "(Clone)"; }
 
     // The device's keyboard filling the active input field of that name.
     static void Type(string name, string text)
     {
-        TMP_InputField field = Array.Find(UnityEngine.Object.FindObjectsOfType<TMP_InputField>(), f => f.name == name);
+        TMP_InputField field = Array.FindLast(UnityEngine.Object.FindObjectsOfType<TMP_InputField>(), f => Named(f.gameObject, name));
         if (field == null) System.Console.WriteLine("no field to type in: " + name);
         else field.text = text;
     }
