@@ -101,6 +101,29 @@ namespace Game.Tests.App
             }
         }
 
+        // The zone's HUD puts the touch manager in multi-touch mode on the zone camera: a drag on the ground pans it.
+        [Fact]
+        public void ADragOnTheZoneGroundPansTheCameraAndOneOnTheSkyDoesNot()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                UnityEngine.Transform camera = DecoratorMetaPlayer.Instance.View.GameCamera.transform;
+                UnityEngine.Vector3 before = camera.position;
+
+                Program.Typed("drag 540 1500 300 1700");
+                launch.Until(() => false, 60);
+                Assert.Equal(before, camera.position);
+
+                Program.Typed("drag 540 300 300 500");
+                launch.Until(() => false, 60);
+                Assert.True(camera.position.x > before.x + 1f);
+                Assert.True(camera.position.z < before.z - 1f);
+                Assert.Equal(before.y, camera.position.y);
+            }
+        }
+
         [Fact]
         public void WithoutTheServerANewPlayerWaitsAndASavedPlayerPlaysOffline()
         {
