@@ -85,7 +85,7 @@ namespace Game.Tests.Ads
         {
             AdsManager.Instance.SetServerData(Server(0, 600, ("Coins", 10, 1)));
             Assert.True(AdsManager.Instance.CanShowPopupAd("meta_entry_any"));
-            Assert.False(AdsManager.Instance.CanShowInlineAd("level_entry_dialog_open"));
+            Assert.False(AdsManager.Instance.CanShowInlineAd("coin_store_dialog"));
 
             // Closing the offer without watching starts the dismiss cooldown.
             AdsManager.Instance.OnAdDismissed();
