@@ -56,6 +56,43 @@ namespace Game.Tests.App
         }
 
         [Fact]
+        public void TheShippedCampaignShowsTheSaleOnEnteringTheZoneUpToItsRepeatCount()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.Play());
+                    Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
+                    // Past the intro, as the console's "board unlock 1" leaves a player.
+                    CUDLR.Console.Run("board unlock 1");
+                    saved = first.Persistent;
+                }
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Play());
+                    Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300));
+                    Assert.Equal("50%", UIDialogManager.GetLoadedDialog<SaleDialog>("SaleDialog").PercentText.text);
+                    Dialogs.Dlg.Press(UIDialogManager.GetLoadedDialog("SaleDialog"), "CloseButton");
+                }
+
+                using (var third = new Launch(persistent: saved, server: server))
+                {
+                    third.Start();
+                    Assert.True(third.Play());
+                    third.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300);
+                    Assert.NotNull(DecoratorMetaPlayer.Instance);
+                    Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
+                    Assert.Equal(1, Player.campaignTouchpointTracker["LaunchSale_Campaign_meta_entry_any"].numberOfViews);
+                }
+            }
+        }
+
+        [Fact]
         public void WithoutTheServerANewPlayerWaitsAndASavedPlayerPlaysOffline()
         {
             string saved;

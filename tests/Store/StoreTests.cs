@@ -38,6 +38,50 @@ namespace Game.Tests.Store
         }
 
         [Fact]
+        public void AnEmptyBoostSlotOpensItsStoreTabWhereTheBoostIsBoughtForCoinsOrRefused()
+        {
+            MiderelPlayerModel player = Store.Start();
+            Dialogs.Dlg.LevelEntry();
+            var entry = UIDialogManager.ShowDialog("LevelEntryDialog", 0, LevelEntryDialogView.Context.Meta);
+
+            Dialogs.Dlg.Press(entry, "Powerups/Rainbow");
+            var store = Store.Dialog<CombinedStoreDialog>("CombinedStoreDialog");
+            Assert.Equal("RAINBOW BOOSTS", store.Title.text);
+            StoreProductView shown = Assert.Single(store.GetComponentsInChildren<StoreProductView>());
+            Dialogs.Dlg.Press(shown, "ProductButton");
+            Store.Dialog<PurchaseConfirmDialog>("PurchaseConfirmDialog").okayButton.onClick.Invoke();
+            Assert.Equal(3ul, player.TotalAmount(Inv.Rainbow_Boost));
+            Assert.Equal(600ul, player.TotalAmount(Inv.Coins));
+            Assert.Equal("3", entry.transform.Find("Powerups/Rainbow/Amount").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            // With 100 coins left the next pack is refused and nothing changes hands.
+            player.DecreaseAmount(Inv.Coins, 500);
+            Dialogs.Dlg.Press(shown, "ProductButton");
+            Assert.Equal(Result.FAIL_INSUFFICIENT_CURRENCY, Store.Finalized.Last().Value);
+            Assert.Equal(3ul, player.TotalAmount(Inv.Rainbow_Boost));
+            Assert.Equal(100ul, player.TotalAmount(Inv.Coins));
+        }
+
+        [Fact]
+        public void EveryBoostContextTheGameOpensHasItsTabAndSellsItsBoost()
+        {
+            Store.Start();
+            var boosts = new[] { (MiderelStoreManager.Context.Rainbows, "rainbow_boost"), (MiderelStoreManager.Context.Radials, "radial_boost"),
+                (MiderelStoreManager.Context.Linears, "linear_boost"), (MiderelStoreManager.Context.Slingshots, "slingshot_boost"),
+                (MiderelStoreManager.Context.Shuffles, "shuffle_boost") };
+            foreach (var (context, boost) in boosts)
+            {
+                MiderelStoreManager.Show(context, "test");
+                var store = Store.Dialog<CombinedStoreDialog>("CombinedStoreDialog");
+                Assert.Equal(MiderelStoreManager.TryGetContext(context).DisplayedStoreName, store.Title.text);
+                StoreProductView shown = Assert.Single(store.GetComponentsInChildren<StoreProductView>());
+                Assert.Equal(boost, Assert.Single(shown.Product.Items).InventoryID);
+                UIDialogManager.CloseDialog("CombinedStoreDialog");
+                StandInPlayer.RunFrames(1);
+            }
+        }
+
+        [Fact]
         public void TooFewCoinsFailsAndOffersTheCoinStore()
         {
             MiderelPlayerModel player = Store.Start();
