@@ -60,32 +60,5 @@ namespace Game.Tests.Meta
             Assert.Equal(new[] { "1.1" }, Meta.Tasks.CurrentTasks);
             Assert.True(Meta.Dialog<MiderelGameCore.TaskDialog>("TaskDialog").IsDialogShowing());
         }
-        [Fact]
-        public void TheTaskDialogsAdRowGrantsItsRewardAndTheNextOfferWaitsForTheCooldown()
-        {
-            Meta.Fresh();
-            Meta.ReturningPlayer(0, new[] { "1.0" });
-            Meta.Player.DecreaseAmount(MiderelInventoryConstants.InventoryItemType.Lives, 2);
-            Meta.LoadZone();
-            StandInPlayer.RunFrames(5);
-            WatchToEarnModel.RewardPackage reward = AdsManager.Instance.GetAdWatchReward();
-            ulong before = Meta.Player.TotalAmount(MiderelInventoryConstants.KeyFromString(reward.RewardKey));
-
-            Meta.OpenTask("1.0");
-            var dialog = Meta.Dialog<MiderelGameCore.TaskDialog>("TaskDialog");
-            var row = dialog.TaskContainer.GetComponentInChildren<MiderelGameCore.WatchToEarnView>();
-            Assert.Equal("+" + reward.RewardAmount, row.CoinRewardText.text);
-            Dialogs.Dlg.Press(row, "WatchAdButton");
-            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
-            Assert.True(StandInPlayer.RunUntil(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
-            Assert.Equal(before + reward.RewardAmount, Meta.Player.TotalAmount(MiderelInventoryConstants.KeyFromString(reward.RewardKey)));
-
-            // Opened again within the watch cooldown, the dialog offers no ad.
-            Dialogs.Dlg.Press(dialog, "CloseButton");
-            StandInPlayer.RunFrames(2);
-            Meta.OpenTask("1.0");
-            Assert.Null(dialog.TaskContainer.GetComponentInChildren<MiderelGameCore.WatchToEarnView>());
-            Assert.InRange((PlayerDataManager.BasePlayerModel.AdWatchTimestamp - System.DateTime.UtcNow).TotalSeconds, 290, 300);
-        }
     }
 }

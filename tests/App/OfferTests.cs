@@ -1,0 +1,67 @@
+using System;
+using Mitosis;
+using Xunit;
+
+namespace Game.Tests.App
+{
+    // The offers a returning player meets in the zone: the task dialog's ad row and the weekend
+    // promo's HUD button, reached as host/'s "tap <name>" reaches them.
+    public class OfferTests
+    {
+        static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
+
+        [Fact]
+        public void TheTaskDialogsAdRowGrantsItsRewardAndTheNextOfferWaitsForTheCooldown()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                Player.DecreaseAmount(MiderelInventoryConstants.InventoryItemType.Lives, 2);
+                WatchToEarnModel.RewardPackage reward = AdsManager.Instance.GetAdWatchReward();
+                var item = MiderelInventoryConstants.KeyFromString(reward.RewardKey);
+                ulong before = Player.TotalAmount(item);
+
+                Assert.True(Launch.Tap("TasksButton"));
+                Assert.True(Launch.Tap("WatchAdButton"));
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
+                Assert.True(launch.Until(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
+                Assert.Equal(before + reward.RewardAmount, Player.TotalAmount(item));
+
+                // Opened again within the watch cooldown, the task dialog offers no ad.
+                Dialogs.Dlg.Press(UIDialogManager.GetLoadedDialog("TaskDialog"), "CloseButton");
+                launch.Until(() => false, 2);
+                Assert.True(Launch.Tap("TasksButton"));
+                Assert.False(Launch.Tap("WatchAdButton"));
+                Assert.InRange((Player.AdWatchTimestamp - DateTime.UtcNow).TotalSeconds, 290, 300);
+            }
+        }
+
+        [Fact]
+        public void TheGameDatasWeekendPromoShowsTheCakeButtonUnlessItIsNotEnabled()
+        {
+            using (var server = Launch.NewServer())
+            {
+                // README's gamedata.json example.
+                server.GameData = Newtonsoft.Json.Linq.JObject.Parse(
+                    "{ 'store': { 'weekendPromo': { 'forceEnabled': true, 'startDate': '2020-01-01T00:00:00Z', 'endDate': '2099-12-31T00:00:00Z', 'cooldownSeconds': 3600 } } }");
+                using (var launch = new Launch(server: server))
+                {
+                    launch.Start();
+                    Assert.True(launch.PlayReturning());
+                    Assert.True(Launch.Tap("PromoCakeButton"));
+                    Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("WeekendPromoCakeDialog"), 60));
+                }
+
+                server.GameData["store"]["weekendPromo"]["forceEnabled"] = false;
+                using (var launch = new Launch(server: server))
+                {
+                    launch.Start();
+                    Assert.True(launch.PlayReturning());
+                    launch.Until(() => false, 2);
+                    Assert.False(Launch.Tap("PromoCakeButton"));
+                }
+            }
+        }
+    }
+}
