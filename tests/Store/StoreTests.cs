@@ -38,7 +38,33 @@ namespace Game.Tests.Store
         }
 
         [Fact]
-        public void AnEmptyBoostSlotOpensItsStoreTabWhereTheBoostIsBoughtForCoinsOrRefused()
+        public void TheShuffleButtonWithoutBoostsOpensTheShufflesStoreWhereOneIsBoughtForCoinsOrRefused()
+        {
+            using (var launch = new App.Launch())
+            {
+                Mitosis.MatchThreeGame.Match3Player player = Views.HudTests.FirstBoard(launch);
+                Program.Typed("tap ShuffleButton");
+                launch.Until(() => false, 2);
+                Assert.Equal("SHUFFLES", Store.Dialog<CombinedStoreDialog>("CombinedStoreDialog").Title.text);
+
+                Program.Typed("tap ProductButton");
+                Program.Typed("tap OkayButton");
+                MiderelPlayerModel bought = Dialogs.Dlg.Player;
+                Assert.Equal(3ul, bought.TotalAmount(Inv.Shuffle_Boost));
+                Assert.Equal(700ul, bought.TotalAmount(Inv.Coins));
+                Assert.Equal("3", player.View.Hud.ShuffleCount.text);
+
+                // With 100 coins left the next pack is refused and nothing changes hands.
+                Program.Typed("player inventory Coins -600");
+                Program.Typed("tap ProductButton");
+                Assert.Equal("NOT ENOUGH COINS FOR PURCHASE", Store.Dialog<PurchaseErrorDialog>("PurchaseErrorDialog").ConfirmationLabel.text);
+                Assert.Equal(3ul, bought.TotalAmount(Inv.Shuffle_Boost));
+                Assert.Equal(100ul, bought.TotalAmount(Inv.Coins));
+            }
+        }
+
+        [Fact]
+        public void AnEmptyBoostSlotOfTheLevelEntryOpensItsStoreTabAndCountsTheBoostBought()
         {
             MiderelPlayerModel player = Store.Start();
             Dialogs.Dlg.LevelEntry();
@@ -47,19 +73,10 @@ namespace Game.Tests.Store
             Dialogs.Dlg.Press(entry, "Powerups/Rainbow");
             var store = Store.Dialog<CombinedStoreDialog>("CombinedStoreDialog");
             Assert.Equal("RAINBOW BOOSTS", store.Title.text);
-            StoreProductView shown = Assert.Single(store.GetComponentsInChildren<StoreProductView>());
-            Dialogs.Dlg.Press(shown, "ProductButton");
+            Dialogs.Dlg.Press(Assert.Single(store.GetComponentsInChildren<StoreProductView>()), "ProductButton");
             Store.Dialog<PurchaseConfirmDialog>("PurchaseConfirmDialog").okayButton.onClick.Invoke();
             Assert.Equal(3ul, player.TotalAmount(Inv.Rainbow_Boost));
-            Assert.Equal(600ul, player.TotalAmount(Inv.Coins));
             Assert.Equal("3", entry.transform.Find("Powerups/Rainbow/Amount").GetComponent<TMPro.TextMeshProUGUI>().text);
-
-            // With 100 coins left the next pack is refused and nothing changes hands.
-            player.DecreaseAmount(Inv.Coins, 500);
-            Dialogs.Dlg.Press(shown, "ProductButton");
-            Assert.Equal(Result.FAIL_INSUFFICIENT_CURRENCY, Store.Finalized.Last().Value);
-            Assert.Equal(3ul, player.TotalAmount(Inv.Rainbow_Boost));
-            Assert.Equal(100ul, player.TotalAmount(Inv.Coins));
         }
 
         [Fact]

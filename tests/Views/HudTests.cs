@@ -13,7 +13,7 @@ namespace Game.Tests.Views
     // ("player inventory <item> <n>", "board unlock 1") and taps on the Match3 scene's buttons.
     public class HudTests
     {
-        static Match3Player FirstBoard(Launch launch, params string[] typed)
+        internal static Match3Player FirstBoard(Launch launch, params string[] typed)
         {
             launch.Start();
             Assert.True(launch.Play());
