@@ -109,6 +109,10 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
+                // The launch sale's dialog covers the zone first.
+                Program.Typed("tap CloseButton");
+                Assert.False(UIDialogManager.AnyFullscreenShowing());
+                launch.Until(() => false, 30);
                 UnityEngine.Transform camera = DecoratorMetaPlayer.Instance.View.GameCamera.transform;
                 UnityEngine.Vector3 before = camera.position;
 
@@ -121,6 +125,43 @@ namespace Game.Tests.App
                 Assert.True(camera.position.x > before.x + 1f);
                 Assert.True(camera.position.z < before.z - 1f);
                 Assert.Equal(before.y, camera.position.y);
+            }
+        }
+
+        [Fact]
+        public void TheShippedCampaignShowsTheSaleOnEnteringTheZoneUpToItsRepeatCount()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.Play());
+                    Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
+                    // Past the intro, as the console's "board unlock 1" leaves a player.
+                    CUDLR.Console.Run("board unlock 1");
+                    saved = first.Persistent;
+                }
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Play());
+                    Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300));
+                    Assert.Equal("50%", UIDialogManager.GetLoadedDialog<SaleDialog>("SaleDialog").PercentText.text);
+                    Dialogs.Dlg.Press(UIDialogManager.GetLoadedDialog("SaleDialog"), "CloseButton");
+                }
+
+                using (var third = new Launch(persistent: saved, server: server))
+                {
+                    third.Start();
+                    Assert.True(third.Play());
+                    third.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300);
+                    Assert.NotNull(DecoratorMetaPlayer.Instance);
+                    Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
+                    Assert.Equal(1, Player.campaignTouchpointTracker["LaunchSale_Campaign_meta_entry_any"].numberOfViews);
+                }
             }
         }
 
@@ -174,6 +215,41 @@ namespace Game.Tests.App
                 string printed = CUDLR.Console.Lines[CUDLR.Console.Lines.Count - 1];
                 Assert.Contains("\"PlayerID\": \"" + Player.PlayerID + "\"", printed);
                 Assert.Contains("\"_amount\": " + (coins + 70), printed);
+            }
+        }
+
+        [Fact]
+        public void PlayBoardPlaysTheNamedBoard()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+
+                CUDLR.Console.Run("play board m3bzone01 QuickPlay");
+                Assert.True(launch.Until(() => Match3Player.Instance != null && Match3Player.Instance.State != null, 900));
+                Assert.Equal("QuickPlay", Match3Player.Instance.State.Model.Name);
+                Assert.True(Launch.Loaded("Match3"));
+                Assert.False(Launch.Loaded("Zone_1"));
+            }
+        }
+
+        [Fact]
+        public void PlayBoardWithABadBundleOrBoardNameAnswersSoAndLeavesTheGame()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+
+                foreach (string line in new[] { "play board m3bzone01 Nope", "play board nobundle QuickPlay" })
+                {
+                    CUDLR.Console.Run(line);
+                    Assert.Equal("Bundle or board does not exist.", CUDLR.Console.Lines[CUDLR.Console.Lines.Count - 1]);
+                }
+                launch.Until(() => false, 30);
+                Assert.True(Launch.Loaded("Zone_1"));
+                Assert.NotNull(DecoratorMetaPlayer.Instance);
             }
         }
 

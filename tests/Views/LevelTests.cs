@@ -1,4 +1,5 @@
 using Game.Tests.MatchThree;
+using Mitosis;
 using Mitosis.MatchThreeGame;
 using UnityEngine;
 using Xunit;
@@ -40,7 +41,19 @@ namespace Game.Tests.Views
             Level.AssertViewsFollowTheBoard(player);
             Assert.Null(results);
 
-            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.GetLoadedDialog("M3WinDialog") != null, 60));
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.LogCallback record = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Application.logMessageReceived += record;
+            try
+            {
+                Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.GetLoadedDialog("M3WinDialog") != null, 60));
+                // The three stars fill one after another.
+                var win = (M3WinDialog)UIDialogManager.GetLoadedDialog("M3WinDialog");
+                Assert.True(StandInPlayer.RunUntil(() => win.Star3.Fill.fillAmount == 1f, 120));
+                Assert.Equal(1f, win.Star1.Fill.fillAmount);
+                Assert.Empty(exceptions);
+            }
+            finally { Application.logMessageReceived -= record; }
             Level.Press("M3WinDialog", "NextButton");
             Assert.Equal(Match3Constants.GameResults.ResultType.Winner, results.Value.Result);
             Assert.Equal(player.State.Board.Hud.Score.Value, results.Value.Score);
@@ -63,6 +76,26 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void WhileThePiggyBankCampaignRunsAWonLevelBanksItsCoinsBeforeTheWinDialog()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));
+            // The campaign as the session sets it from the server's store data.
+            PiggyBankManager.SetServerData(new Mitosis.PiggyBankServerData { startDate = System.DateTime.UtcNow.AddDays(-1), endDate = System.DateTime.UtcNow.AddDays(1), multiplier = 2, maxCoinCount = 10000 });
+
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.IsDialogShowing("M3PiggyBank"), 60));
+            int coins = player.State.CoinsFromBombs + player.State.CoinsFromStars;
+            Assert.True(coins > 0);
+            Assert.Equal((ulong)(2 * coins), Dialogs.Dlg.Player.Amount(MiderelInventoryConstants.InventoryItemType.Piggy_Bank_Coins));
+            Assert.Null(UIDialogManager.GetLoadedDialog("M3WinDialog"));
+
+            // With no animator callbacks the dialog closes on its own safety time and the win dialog follows.
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.IsDialogShowing("M3WinDialog"), 600));
+            Assert.False(UIDialogManager.IsDialogShowing("M3PiggyBank"));
+        }
+
+        [Fact]
         public void WhenTheMovesRunOutTheLoseDialogEndsTheLevelLost()
         {
             Match3Player player = Level.Start(Level.Board(Rows, 1, new[] { "CollectGems:Purple:5" }));
@@ -77,6 +110,24 @@ namespace Game.Tests.Views
 
             Level.Press("M3LoseDialog", "CloseButton");
             Assert.Equal(Match3Constants.GameResults.ResultType.Loser, results.Value.Result);
+        }
+
+        [Fact]
+        public void TheLoseDialogsAdGivesMovesAndStartsTheCooldownThatHidesTheNextOffer()
+        {
+            Match3Player player = Level.Start(Level.Board(Rows, 1, new[] { "CollectGems:Purple:5" }));
+            MitosisApp.Instance.gameObject.AddComponent<AdsManager>();
+            AdsManager.Initialize();
+            AdsManager.Instance.LoadData();
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            OverlayUIDialog lose = UIDialogManager.GetLoadedDialog("M3LoseDialog");
+            Assert.True(lose.transform.Find("Watch2EarnChunk").gameObject.activeSelf);
+
+            Level.Press("M3LoseDialog", "WatchAdButton");
+            Assert.True(StandInPlayer.RunUntil(() => player.State.Phase.Value == Match3State.PlayPhase.WaitingForStaticMove, 120));
+            Assert.Equal("5", player.View.Hud.MovesText.text);
+            Assert.False(AdsManager.Instance.CanShowInlineAd("m3_lose_dialog"));
         }
 
         [Fact]
