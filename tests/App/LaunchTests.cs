@@ -165,6 +165,30 @@ namespace Game.Tests.App
             }
         }
 
+        // The first board as the player reaches it, on its last move: a swipe that matches but misses the
+        // goals loses the level; the lose dialog's close goes back to the zone with a life spent.
+        [Fact]
+        public void TheFirstBoardLostOnItsLastMoveSpendsALifeAndGoesBackToTheZone()
+        {
+            using (var launch = new Launch())
+            {
+                Match3Player player = Views.HudTests.FirstBoard(launch);
+                ulong lives = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives);
+                player.State.Board.Hud.Moves.Value = 1;
+
+                Views.Level.Swap(player, 2, 1, 1, 1);
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 900));
+                Assert.Equal(Match3State.PlayPhase.EndLoseOutOfMoves, player.State.Phase.Value);
+                Program.Typed("tap CloseButton");
+                // The level entry offers the board again; its close goes back to the zone.
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("LevelEntryDialog"), 300));
+                Program.Typed("tap CloseButton");
+                Assert.True(launch.Until(() => DecoratorMetaPlayer.Instance != null && !Launch.Loaded("Match3"), 900));
+                Assert.Equal(lives - 1, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives));
+                Assert.False(Player.CompletedBoards.ContainsKey("zone01-level-001"));
+            }
+        }
+
         [Fact]
         public void WithoutTheServerANewPlayerWaitsAndASavedPlayerPlaysOffline()
         {
