@@ -55,6 +55,140 @@ namespace Game.Tests.App
             }
         }
 
+        // The conversation advances only on a click on the dialog itself: a typed tap of its text box.
+        [Fact]
+        public void TheIntroConversationAdvancesByTapAndTheIntroGivesItsGift()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.Play());
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("ConversationDialog"), 900));
+                Assert.False(launch.Until(() => Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals) > 0, 600));
+
+                Program.Typed("tap TextBox");
+                Assert.True(launch.Until(() => Launch.Loaded("Match3"), 900));
+                Assert.Equal(10ul, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals));
+                Assert.Equal(new[] { "1.0" }, Player.CurrentTasks);
+            }
+        }
+
+        // The phone going to the background saves the player locally and on the server.
+        [Fact]
+        public void CoinsGivenBeforeAPauseAreThereOnTheNextLaunch()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                ulong coins;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.Play());
+                    coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) + 100;
+                    Program.Typed("player inventory Coins 100");
+                    Program.Typed("pause");
+                    Assert.True(first.Until(() => (ulong?)server.PlayerData(1)?.SelectToken("InventoryData.Coins._amount") == coins, 60));
+                    saved = first.Persistent;
+                }
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Play());
+                    Assert.Equal(coins, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                }
+            }
+        }
+
+        // The zone's HUD puts the touch manager in multi-touch mode on the zone camera: a drag on the ground pans it.
+        [Fact]
+        public void ADragOnTheZoneGroundPansTheCameraAndOneOnTheSkyDoesNot()
+        {
+            using (var launch = new Launch())
+            {
+                launch.Start();
+                Assert.True(launch.PlayReturning());
+                // The launch sale's dialog covers the zone first.
+                Program.Typed("tap CloseButton");
+                Assert.False(UIDialogManager.AnyFullscreenShowing());
+                launch.Until(() => false, 30);
+                UnityEngine.Transform camera = DecoratorMetaPlayer.Instance.View.GameCamera.transform;
+                UnityEngine.Vector3 before = camera.position;
+
+                Program.Typed("drag 540 1500 300 1700");
+                launch.Until(() => false, 60);
+                Assert.Equal(before, camera.position);
+
+                Program.Typed("drag 540 300 300 500");
+                launch.Until(() => false, 60);
+                Assert.True(camera.position.x > before.x + 1f);
+                Assert.True(camera.position.z < before.z - 1f);
+                Assert.Equal(before.y, camera.position.y);
+            }
+        }
+
+        [Fact]
+        public void TheShippedCampaignShowsTheSaleOnEnteringTheZoneUpToItsRepeatCount()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string saved;
+                using (var first = new Launch(server: server))
+                {
+                    first.Start();
+                    Assert.True(first.Play());
+                    Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
+                    // Past the intro, as the console's "board unlock 1" leaves a player.
+                    CUDLR.Console.Run("board unlock 1");
+                    saved = first.Persistent;
+                }
+
+                using (var second = new Launch(persistent: saved, server: server))
+                {
+                    second.Start();
+                    Assert.True(second.Play());
+                    Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300));
+                    Assert.Equal("50%", UIDialogManager.GetLoadedDialog<SaleDialog>("SaleDialog").PercentText.text);
+                    Dialogs.Dlg.Press(UIDialogManager.GetLoadedDialog("SaleDialog"), "CloseButton");
+                }
+
+                using (var third = new Launch(persistent: saved, server: server))
+                {
+                    third.Start();
+                    Assert.True(third.Play());
+                    third.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300);
+                    Assert.NotNull(DecoratorMetaPlayer.Instance);
+                    Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
+                    Assert.Equal(1, Player.campaignTouchpointTracker["LaunchSale_Campaign_meta_entry_any"].numberOfViews);
+                }
+            }
+        }
+
+        // The first board as the player reaches it, on its last move: a swipe that matches but misses the
+        // goals loses the level; the lose dialog's close goes back to the zone with a life spent.
+        [Fact]
+        public void TheFirstBoardLostOnItsLastMoveSpendsALifeAndGoesBackToTheZone()
+        {
+            using (var launch = new Launch())
+            {
+                Match3Player player = Views.HudTests.FirstBoard(launch);
+                ulong lives = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives);
+                player.State.Board.Hud.Moves.Value = 1;
+
+                Views.Level.Swap(player, 2, 1, 1, 1);
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 900));
+                Assert.Equal(Match3State.PlayPhase.EndLoseOutOfMoves, player.State.Phase.Value);
+                Program.Typed("tap CloseButton");
+                // The level entry offers the board again; its close goes back to the zone.
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("LevelEntryDialog"), 300));
+                Program.Typed("tap CloseButton");
+                Assert.True(launch.Until(() => DecoratorMetaPlayer.Instance != null && !Launch.Loaded("Match3"), 900));
+                Assert.Equal(lives - 1, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives));
+                Assert.False(Player.CompletedBoards.ContainsKey("zone01-level-001"));
+            }
+        }
+
         [Fact]
         public void WithoutTheServerANewPlayerWaitsAndASavedPlayerPlaysOffline()
         {
