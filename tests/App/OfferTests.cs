@@ -4,8 +4,8 @@ using Xunit;
 
 namespace Game.Tests.App
 {
-    // The offers a returning player meets in the zone: the task dialog's ad row, the play button's and
-    // the level entry's ad offers and the weekend promo's HUD button, reached as host/'s "tap <name>"
+    // The offers a player meets: the task dialog's ad row, the lose dialog's, the play button's and the
+    // level entry's ad offers and the weekend promo's HUD button, reached as host/'s "tap <name>"
     // reaches them.
     public class OfferTests
     {
@@ -35,6 +35,30 @@ namespace Game.Tests.App
                 Program.Typed("tap TasksButton");
                 Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name.StartsWith("WatchAdButton") && b.interactable);
                 Assert.InRange((Player.AdWatchTimestamp - DateTime.UtcNow).TotalSeconds, 290, 300);
+            }
+        }
+
+        // The first board lost on its last move (as in LaunchTests), swiped as the player does.
+        [Fact]
+        public void TheLoseDialogsAdGivesTheContinuesMovesAndTheNextLossInTheCooldownOffersNone()
+        {
+            using (var launch = new Launch())
+            {
+                Mitosis.MatchThreeGame.Match3Player player = Views.HudTests.FirstBoard(launch);
+                var state = player.State;
+                state.Board.Hud.Moves.Value = 1;
+                Views.Level.Swap(player, 2, 1, 1, 1);
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 900));
+                Program.Typed("tap WatchAdButton");
+                Assert.True(launch.Until(() => state.Phase.Value == Mitosis.MatchThreeGame.Match3State.PlayPhase.WaitingForStaticMove, 300));
+                Assert.Equal(5, state.Board.Hud.Moves.Value);
+                Assert.False(UIDialogManager.IsDialogShowing("M3LoseDialog"));
+
+                state.Board.Hud.Moves.Value = 1;
+                Mitosis.MatchThreeGame.ValidMove move = state.MoveList[0];
+                Views.Level.Swap(player, move.First.Row, move.First.Col, move.Second.Row, move.Second.Col);
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 900));
+                Assert.False(UIDialogManager.GetLoadedDialog("M3LoseDialog").transform.Find("Watch2EarnChunk").gameObject.activeSelf);
             }
         }
 

@@ -1,5 +1,4 @@
 using Game.Tests.MatchThree;
-using Mitosis;
 using Mitosis.MatchThreeGame;
 using UnityEngine;
 using Xunit;
@@ -110,24 +109,6 @@ namespace Game.Tests.Views
 
             Level.Press("M3LoseDialog", "CloseButton");
             Assert.Equal(Match3Constants.GameResults.ResultType.Loser, results.Value.Result);
-        }
-
-        [Fact]
-        public void TheLoseDialogsAdGivesMovesAndStartsTheCooldownThatHidesTheNextOffer()
-        {
-            Match3Player player = Level.Start(Level.Board(Rows, 1, new[] { "CollectGems:Purple:5" }));
-            MitosisApp.Instance.gameObject.AddComponent<AdsManager>();
-            AdsManager.Initialize();
-            AdsManager.Instance.LoadData();
-            Level.Swap(player, 2, 1, 1, 1);
-            Level.Settle(player);
-            OverlayUIDialog lose = UIDialogManager.GetLoadedDialog("M3LoseDialog");
-            Assert.True(lose.transform.Find("Watch2EarnChunk").gameObject.activeSelf);
-
-            Level.Press("M3LoseDialog", "WatchAdButton");
-            Assert.True(StandInPlayer.RunUntil(() => player.State.Phase.Value == Match3State.PlayPhase.WaitingForStaticMove, 120));
-            Assert.Equal("5", player.View.Hud.MovesText.text);
-            Assert.False(AdsManager.Instance.CanShowInlineAd("m3_lose_dialog"));
         }
 
         [Fact]
