@@ -4,8 +4,9 @@ using Xunit;
 
 namespace Game.Tests.App
 {
-    // The offers a returning player meets in the zone: the task dialog's ad row and the weekend
-    // promo's HUD button, reached as host/'s "tap <name>" reaches them.
+    // The offers a player meets: the task dialog's ad row, the lose dialog's, the play button's and the
+    // level entry's ad offers and the weekend promo's HUD button, reached as host/'s "tap <name>"
+    // reaches them.
     public class OfferTests
     {
         static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
@@ -34,6 +35,63 @@ namespace Game.Tests.App
                 Program.Typed("tap TasksButton");
                 Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name.StartsWith("WatchAdButton") && b.interactable);
                 Assert.InRange((Player.AdWatchTimestamp - DateTime.UtcNow).TotalSeconds, 290, 300);
+            }
+        }
+
+        // The first board lost on its last move (as in LaunchTests), swiped as the player does.
+        [Fact]
+        public void TheLoseDialogsAdGivesTheContinuesMovesAndTheNextLossInTheCooldownOffersNone()
+        {
+            using (var launch = new Launch())
+            {
+                Mitosis.MatchThreeGame.Match3Player player = Views.HudTests.FirstBoard(launch);
+                var state = player.State;
+                state.Board.Hud.Moves.Value = 1;
+                Views.Level.Swap(player, 2, 1, 1, 1);
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 900));
+                Program.Typed("tap WatchAdButton");
+                Assert.True(launch.Until(() => state.Phase.Value == Mitosis.MatchThreeGame.Match3State.PlayPhase.WaitingForStaticMove, 300));
+                Assert.Equal(5, state.Board.Hud.Moves.Value);
+                Assert.False(UIDialogManager.IsDialogShowing("M3LoseDialog"));
+
+                state.Board.Hud.Moves.Value = 1;
+                Mitosis.MatchThreeGame.ValidMove move = state.MoveList[0];
+                Views.Level.Swap(player, move.First.Row, move.First.Col, move.Second.Row, move.Second.Col);
+                Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("M3LoseDialog"), 900));
+                Assert.False(UIDialogManager.GetLoadedDialog("M3LoseDialog").transform.Find("Watch2EarnChunk").gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void ThePlayButtonsAdOfferDismissedLeadsToTheLevelEntryWhoseFloaterPlaysTheAd()
+        {
+            using (var server = Launch.NewServer())
+            {
+                // The session's ads data (gameData.ads): coins only, the bundle's cooldowns.
+                server.GameData = Newtonsoft.Json.Linq.JObject.Parse(
+                    "{ 'ads': { 'enabled': true, 'watchResetInterval': -1, 'dismissResetInterval': -1, 'rewards': [ { 'key': 'Coins', 'amount': 25, 'weight': 1 } ] } }");
+                using (var launch = new Launch(server: server))
+                {
+                    launch.Start();
+                    Assert.True(launch.PlayReturning());
+                    ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+
+                    Program.Typed("tap HudPlayButton");
+                    var offer = UIDialogManager.GetLoadedDialog<WatchToEarnDialog>("Watch2EarnDialog");
+                    Assert.True(offer.IsDialogShowing());
+                    Assert.Equal("REVENGE!", offer.Title.text);
+                    Dialogs.Dlg.Press(offer, "CloseButton");
+                    Assert.True(UIDialogManager.IsDialogShowing("LevelEntryDialog"));
+                    Assert.InRange((Player.AdDismissTimestamp - DateTime.UtcNow).TotalSeconds, 50, 60);
+
+                    Program.Typed("tap FloaterButton");
+                    Assert.Equal("FREE COINS!", offer.Title.text);
+                    Program.Typed("tap WatchButton");
+                    Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
+                    Assert.False(UIDialogManager.IsDialogShowing("Watch2EarnFloaterDialog"));
+                    Assert.True(launch.Until(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
+                    Assert.Equal(coins + 25, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                }
             }
         }
 
