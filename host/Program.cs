@@ -59,7 +59,12 @@ public static class Program
             int ahead = (int)(frame * StandInPlayer.FrameTime * 1000 - clock.ElapsedMilliseconds);
             if (ahead > 0) Thread.Sleep(ahead);
             StandInPlayer.Frame();
-            while (typed.TryDequeue(out string line)) Typed(line);
+            // As Unity's event system, a handler's exception is logged and the player goes on.
+            while (typed.TryDequeue(out string line))
+            {
+                try { Typed(line); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
         if (!StandInPlayer.QuitRequested) StandInPlayer.Quit();
         return 0;
