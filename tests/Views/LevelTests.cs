@@ -162,6 +162,33 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void AChainedBoxSwipedOpenBreaksItsBoxThenItsChain()
+        {
+            // The greens' line breaks both boxes; the freed reds' line hits (1, 3)'s chain while its
+            // box still stands, and the chain's hit waits for the box to open.
+            BoardModel board = BoardGoalTests.ChainedBoxBoard();
+            board.Visuals = new BoardVisualsModel();
+            Match3Player player = Level.Start(board);
+            GemElement chained = player.State.Board.Cells[1, 3].Gem;
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.LogCallback record = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Application.logMessageReceived += record;
+            try
+            {
+                Level.Swap(player, 2, 3, 3, 3);
+                Level.Settle(player);
+            }
+            finally { Application.logMessageReceived -= record; }
+
+            Assert.Empty(exceptions);
+            Assert.True(player.View.Board.GemLayerView.GemsByRuid.ContainsKey(chained.Ruid));
+            Assert.Null(chained.Box);
+            Assert.Null(chained.Chain);
+            Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, player.State.Phase.Value);
+            Level.AssertViewsFollowTheBoard(player);
+        }
+
+        [Fact]
         public void ARestartedLevelIsBuiltAgainAndPlaysAndAQuitEndsIt()
         {
             Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Purple:5" }));
