@@ -2,13 +2,12 @@ using Mitosis;
 using Mitosis.DecoratorMetaGame;
 using Mitosis.MatchThreeGame;
 using Xunit;
+using Dlg = Game.Tests.Dialogs.Dlg;
 
 namespace Game.Tests.App
 {
     public class LaunchTests
     {
-        static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
-
         [Fact]
         public void LaunchStartsASessionAndPlaysThePlayersZone()
         {
@@ -24,7 +23,7 @@ namespace Game.Tests.App
 
                 Assert.True(launch.Play());
                 Assert.NotNull(DecoratorMetaPlayer.Instance);
-                Assert.Equal("Zone_1", Player.LastLoadedZone);
+                Assert.Equal("Zone_1", Dlg.Player.LastLoadedZone);
             }
         }
 
@@ -38,7 +37,7 @@ namespace Game.Tests.App
                 {
                     first.Start();
                     Assert.True(first.Play());
-                    Player.MarkTaskUnlocked(Player.InitialTask);
+                    Dlg.Player.MarkTaskUnlocked(Dlg.Player.InitialTask);
                     saved = first.Persistent;
                 }
 
@@ -50,7 +49,7 @@ namespace Game.Tests.App
                     Assert.False(Launch.Loaded("Zone_1"));
                     Assert.Same(Match3Player.Instance, MitosisApp.Instance.gameFactory.GamePlayerInstance);
                     Assert.Equal("QuickPlay", Match3Player.Instance.State.Model.Name);
-                    Assert.True(Player.IsWaitingForLevelResultForHeart);
+                    Assert.True(Dlg.Player.IsWaitingForLevelResultForHeart);
                 }
             }
         }
@@ -64,12 +63,12 @@ namespace Game.Tests.App
                 launch.Start();
                 Assert.True(launch.Play());
                 Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("ConversationDialog"), 900));
-                Assert.False(launch.Until(() => Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals) > 0, 600));
+                Assert.False(launch.Until(() => Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals) > 0, 600));
 
                 Program.Typed("tap TextBox");
                 Assert.True(launch.Until(() => Launch.Loaded("Match3"), 900));
-                Assert.Equal(10ul, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals));
-                Assert.Equal(new[] { "1.0" }, Player.CurrentTasks);
+                Assert.Equal(10ul, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals));
+                Assert.Equal(new[] { "1.0" }, Dlg.Player.CurrentTasks);
             }
         }
 
@@ -85,7 +84,7 @@ namespace Game.Tests.App
                 {
                     first.Start();
                     Assert.True(first.Play());
-                    coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) + 100;
+                    coins = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) + 100;
                     Program.Typed("player inventory Coins 100");
                     Program.Typed("pause");
                     Assert.True(first.Until(() => (ulong?)server.PlayerData(1)?.SelectToken("InventoryData.Coins._amount") == coins, 60));
@@ -96,7 +95,7 @@ namespace Game.Tests.App
                 {
                     second.Start();
                     Assert.True(second.Play());
-                    Assert.Equal(coins, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.Equal(coins, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
                 }
             }
         }
@@ -150,7 +149,7 @@ namespace Game.Tests.App
                     Assert.True(second.Play());
                     Assert.True(second.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300));
                     Assert.Equal("50%", UIDialogManager.GetLoadedDialog<SaleDialog>("SaleDialog").PercentText.text);
-                    Dialogs.Dlg.Press(UIDialogManager.GetLoadedDialog("SaleDialog"), "CloseButton");
+                    Dlg.Press(UIDialogManager.GetLoadedDialog("SaleDialog"), "CloseButton");
                 }
 
                 using (var third = new Launch(persistent: saved, server: server))
@@ -160,7 +159,7 @@ namespace Game.Tests.App
                     third.Until(() => UIDialogManager.IsDialogShowing("SaleDialog"), 300);
                     Assert.NotNull(DecoratorMetaPlayer.Instance);
                     Assert.False(UIDialogManager.IsDialogShowing("SaleDialog"));
-                    Assert.Equal(1, Player.campaignTouchpointTracker["LaunchSale_Campaign_meta_entry_any"].numberOfViews);
+                    Assert.Equal(1, Dlg.Player.campaignTouchpointTracker["LaunchSale_Campaign_meta_entry_any"].numberOfViews);
                 }
             }
         }
@@ -173,7 +172,7 @@ namespace Game.Tests.App
             using (var launch = new Launch())
             {
                 Match3Player player = Views.HudTests.FirstBoard(launch);
-                ulong lives = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives);
+                ulong lives = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives);
                 player.State.Board.Hud.Moves.Value = 1;
 
                 Views.Level.Swap(player, 2, 1, 1, 1);
@@ -184,8 +183,8 @@ namespace Game.Tests.App
                 Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("LevelEntryDialog"), 300));
                 Program.Typed("tap CloseButton");
                 Assert.True(launch.Until(() => DecoratorMetaPlayer.Instance != null && !Launch.Loaded("Match3"), 900));
-                Assert.Equal(lives - 1, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives));
-                Assert.False(Player.CompletedBoards.ContainsKey("zone01-level-001"));
+                Assert.Equal(lives - 1, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives));
+                Assert.False(Dlg.Player.CompletedBoards.ContainsKey("zone01-level-001"));
             }
         }
 
@@ -217,7 +216,7 @@ namespace Game.Tests.App
                 offline.Start();
                 Assert.True(offline.Play());
                 Assert.False(NetworkManager.InternetConnected.Value);
-                Assert.False(string.IsNullOrEmpty(Player.PlayerID));
+                Assert.False(string.IsNullOrEmpty(Dlg.Player.PlayerID));
                 Assert.NotNull(DecoratorMetaPlayer.Instance);
             }
         }
@@ -229,15 +228,15 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.Play());
-                ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                ulong coins = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
 
                 CUDLR.Console.Run("player inventory Coins 100");
                 CUDLR.Console.Run("player inventory Coins -30");
                 CUDLR.Console.Run("player data print");
 
-                Assert.Equal(coins + 70, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                Assert.Equal(coins + 70, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
                 string printed = CUDLR.Console.Lines[CUDLR.Console.Lines.Count - 1];
-                Assert.Contains("\"PlayerID\": \"" + Player.PlayerID + "\"", printed);
+                Assert.Contains("\"PlayerID\": \"" + Dlg.Player.PlayerID + "\"", printed);
                 Assert.Contains("\"_amount\": " + (coins + 70), printed);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using Mitosis;
 using Xunit;
+using Dlg = Game.Tests.Dialogs.Dlg;
 
 namespace Game.Tests.App
 {
@@ -9,7 +10,11 @@ namespace Game.Tests.App
     // reaches them.
     public class OfferTests
     {
-        static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
+        // An active, interactable button of that name (or a prefab instance of it), as host's tap finds one.
+        static bool Tappable(string name)
+        {
+            return Array.Exists(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name.StartsWith(name) && b.interactable);
+        }
 
         [Fact]
         public void TheTaskDialogsAdRowGrantsItsRewardAndTheNextOfferWaitsForTheCooldown()
@@ -18,23 +23,23 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
-                Player.DecreaseAmount(MiderelInventoryConstants.InventoryItemType.Lives, 2);
+                Dlg.Player.DecreaseAmount(MiderelInventoryConstants.InventoryItemType.Lives, 2);
                 WatchToEarnModel.RewardPackage reward = AdsManager.Instance.GetAdWatchReward();
                 var item = MiderelInventoryConstants.KeyFromString(reward.RewardKey);
-                ulong before = Player.TotalAmount(item);
+                ulong before = Dlg.Player.TotalAmount(item);
 
                 Program.Typed("tap TasksButton");
                 Program.Typed("tap WatchAdButton");
                 Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
                 Assert.True(launch.Until(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
-                Assert.Equal(before + reward.RewardAmount, Player.TotalAmount(item));
+                Assert.Equal(before + reward.RewardAmount, Dlg.Player.TotalAmount(item));
 
                 // Opened again within the watch cooldown, the task dialog offers no ad.
-                Dialogs.Dlg.Press(UIDialogManager.GetLoadedDialog("TaskDialog"), "CloseButton");
+                Dlg.Press(UIDialogManager.GetLoadedDialog("TaskDialog"), "CloseButton");
                 launch.Until(() => false, 2);
                 Program.Typed("tap TasksButton");
-                Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name.StartsWith("WatchAdButton") && b.interactable);
-                Assert.InRange((Player.AdWatchTimestamp - DateTime.UtcNow).TotalSeconds, 290, 300);
+                Assert.False(Tappable("WatchAdButton"));
+                Assert.InRange((Dlg.Player.AdWatchTimestamp - DateTime.UtcNow).TotalSeconds, 290, 300);
             }
         }
 
@@ -74,15 +79,15 @@ namespace Game.Tests.App
                 {
                     launch.Start();
                     Assert.True(launch.PlayReturning());
-                    ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    ulong coins = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
 
                     Program.Typed("tap HudPlayButton");
                     var offer = UIDialogManager.GetLoadedDialog<WatchToEarnDialog>("Watch2EarnDialog");
                     Assert.True(offer.IsDialogShowing());
                     Assert.Equal("REVENGE!", offer.Title.text);
-                    Dialogs.Dlg.Press(offer, "CloseButton");
+                    Dlg.Press(offer, "CloseButton");
                     Assert.True(UIDialogManager.IsDialogShowing("LevelEntryDialog"));
-                    Assert.InRange((Player.AdDismissTimestamp - DateTime.UtcNow).TotalSeconds, 50, 60);
+                    Assert.InRange((Dlg.Player.AdDismissTimestamp - DateTime.UtcNow).TotalSeconds, 50, 60);
 
                     Program.Typed("tap FloaterButton");
                     Assert.Equal("FREE COINS!", offer.Title.text);
@@ -90,7 +95,7 @@ namespace Game.Tests.App
                     Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 10));
                     Assert.False(UIDialogManager.IsDialogShowing("Watch2EarnFloaterDialog"));
                     Assert.True(launch.Until(() => !UIDialogManager.IsDialogShowing("Watch2EarnRewardDialog"), 200));
-                    Assert.Equal(coins + 25, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.Equal(coins + 25, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
                 }
             }
         }
@@ -117,7 +122,7 @@ namespace Game.Tests.App
                     launch.Start();
                     Assert.True(launch.PlayReturning());
                     launch.Until(() => false, 2);
-                    Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.name.StartsWith("PromoCakeButton") && b.interactable);
+                    Assert.False(Tappable("PromoCakeButton"));
                 }
             }
         }

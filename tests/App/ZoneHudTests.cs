@@ -3,6 +3,7 @@ using Mitosis;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using Dlg = Game.Tests.Dialogs.Dlg;
 
 namespace Game.Tests.App
 {
@@ -10,8 +11,7 @@ namespace Game.Tests.App
     // buttons pressed as host/'s "tap <name>" presses them.
     public class ZoneHudTests
     {
-        static MiderelPlayerModel Player { get { return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>(); } }
-        static ulong Crystals { get { return Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals); } }
+        static ulong Crystals { get { return Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Crystals); } }
 
         static string Count(string widget)
         {
@@ -42,13 +42,13 @@ namespace Game.Tests.App
                 Assert.Equal("1", Count("Crystals(Clone)/NumCrystals"));
                 Program.Typed("player inventory Coins 100");
                 launch.Until(() => false, 1);
-                Assert.Equal(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins).ToString(), Count("Coins(Clone)/NumCoins"));
+                Assert.Equal(Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins).ToString(), Count("Coins(Clone)/NumCoins"));
 
                 Program.Typed("tap TasksButton");
                 Assert.True(UIDialogManager.IsDialogShowing("TaskDialog"));
                 Program.Typed("tap ActionButton");
                 Assert.Equal(0ul, Crystals);
-                Assert.Equal(1, Player.CompletedTasks["1.0"]);
+                Assert.Equal(1, Dlg.Player.CompletedTasks["1.0"]);
                 launch.Until(() => false, 1);
                 Assert.Equal("0", Count("Crystals(Clone)/NumCrystals"));
             }
@@ -110,7 +110,7 @@ namespace Game.Tests.App
 
                 Assert.True(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
                 Assert.Equal(0ul, Crystals);
-                Assert.False(Player.CompletedTasks.ContainsKey("1.0"));
+                Assert.False(Dlg.Player.CompletedTasks.ContainsKey("1.0"));
                 Program.Typed("tap OkButton");
                 Assert.False(UIDialogManager.IsDialogShowing("InsufficientCrystalsDialog"));
             }
@@ -123,7 +123,7 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
-                Player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost, 1);
+                Dlg.Player.IncreaseAmount(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost, 1);
                 Program.Typed("tap LivesButton");
                 Assert.True(UIDialogManager.IsDialogShowing("InfiniteLivesTimerDialog"));
                 Assert.False(UIDialogManager.IsDialogShowing("CombinedStoreDialog"));
@@ -144,13 +144,13 @@ namespace Game.Tests.App
                     second.Start();
                     Assert.True(second.PlayToHud());
                     Assert.Equal(1, (int)GiftingManager.Instance.GiftCount);
-                    ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    ulong coins = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
                     Assert.Equal("1", Count("Inbox(Clone)/InboxButton/Full/Count"));
                     Program.Typed("tap InboxButton");
                     Assert.True(UIDialogManager.IsDialogShowing("InboxDialog"));
                     Program.Typed("tap AcceptButton");
 
-                    Assert.Equal(coins + 50, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.Equal(coins + 50, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
                     Assert.Equal(0, (int)GiftingManager.Instance.GiftCount);
                     Assert.True(second.Until(() => server.Gifts.Count == 0, 60));
                     Assert.True(UIDialogManager.GetLoadedDialog<InboxDialog>("InboxDialog").EmptyContainer.activeSelf);
@@ -165,12 +165,12 @@ namespace Game.Tests.App
             {
                 launch.Start();
                 Assert.True(launch.PlayReturning());
-                ulong coins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                ulong coins = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
                 Program.Typed("tap CoinsButton");
                 UnityEngine.Purchasing.StandardPurchasingModule.StandInPayNextPurchase();
                 Program.Typed("tap ProductButton");
                 Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"), 60));
-                Assert.True(Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) > coins);
+                Assert.True(Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins) > coins);
                 Program.Typed("tap OkButton");
                 Assert.False(UIDialogManager.IsDialogShowing("PurchaseSuccessDialog"));
             }
@@ -215,7 +215,7 @@ namespace Game.Tests.App
                 {
                     first.Start();
                     Assert.True(first.PlayReturning());
-                    deviceCoins = Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
+                    deviceCoins = Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins);
                     Assert.True(first.Until(() => server.Users[0].PlayerData != null, 300));
                     saved = first.Persistent;
                 }
@@ -232,7 +232,7 @@ namespace Game.Tests.App
 
                     Assert.True(second.PlayToHud());
                     Assert.False(UIDialogManager.IsDialogShowing("SaveGameConflictDialog"));
-                    Assert.Equal(side == "ServerDataButton" ? deviceCoins + 100 : deviceCoins, Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
+                    Assert.Equal(side == "ServerDataButton" ? deviceCoins + 100 : deviceCoins, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Coins));
                     Assert.NotNull(Mitosis.DecoratorMetaGame.DecoratorMetaPlayer.Instance);
                 }
             }
