@@ -26,13 +26,6 @@ public class RateUsDialog : OverlayUIDialog
     private int selectedStarAmount = 0;
     private int desiredStarAmount = 0;
 
-    //--------------------------------------------------------------------------
-    private void Start()
-    {
-        // Start also runs the show setup.
-        InternalShowDialog();
-    }
-
     #region interface overrides
     //--------------------------------------------------------------------------
     protected override void InternalShowDialog()

@@ -1,3 +1,4 @@
+using System.Linq;
 using Game.Tests.Ads;
 using Mitosis;
 using TMPro;
@@ -73,6 +74,11 @@ namespace Game.Tests.App
             }
         }
 
+        static int RatingEvents(Launch launch)
+        {
+            return launch.Server.Events.Count(e => (string)e.Data["nameMajor"] == "crm" && (string)e.Data["nameMinor"] == "rating");
+        }
+
         [Fact]
         public void ARatingBelowFourStarsFromTheSettingsOpensTheSupportDialog()
         {
@@ -89,6 +95,10 @@ namespace Game.Tests.App
                 Program.Typed("tap Star3");
                 Program.Typed("tap SubmitRatingButton");
                 Assert.True(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
+                // The dialog's first show in the launch: one submit is one rating event.
+                Assert.True(launch.Until(() => RatingEvents(launch) > 0, 300));
+                launch.Until(() => false, 60);
+                Assert.Equal(1, RatingEvents(launch));
                 Program.Typed("tap OkButton");
                 Assert.False(UIDialogManager.IsDialogShowing("SupportEmailDialog"));
                 Assert.False(UIDialogManager.IsDialogShowing("RateUsDialog"));
