@@ -38,10 +38,10 @@ namespace Game.Tests.Data
 
             Assert.Equal(Application.version, player.ClientSaveDataVersion);
             Assert.True(player.MigratedToLinear);
-            // The first board is always given (3 stars), and the score of the task mapped to it carried over.
+            // The first board is always given (3 stars), with the score of the task mapped to it; the next board is active.
             BoardCompleteModel board = player.CompletedBoards["zone01-level-001"];
             Assert.Equal((3, 500), (board.Stars, board.Score));
-            Assert.Equal("zone01-level-001", player.CurrentActiveBoardGUID);
+            Assert.Equal("zone01-level-002", player.CurrentActiveBoardGUID);
             Assert.Equal(new[] { "1.1" }, player.CurrentTasks);
             Assert.Equal("quest_1", player.CurrentActiveQuestGUID);
             Assert.Empty(player.PendingUnlockTaskUI);

@@ -35,6 +35,13 @@ namespace Game.Tests.Meta
             Assert.True(StandInPlayer.RunUntil(() => !DecoratorMetaPlayer.Instance.TaskManager.IsPlayingSequence, 1200));
             Assert.Equal(new[] { "1.2" }, Meta.Tasks.CurrentTasks);
             Assert.False(dialog.IsDialogShowing());
+
+            // quest_2 ends the chapter: its last task shows the chapter's dialog.
+            Meta.Press(Meta.OpenTask("1.2"));
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.IsDialogShowing("ChapterCompleteDialog"), 600));
+            Assert.Equal("The fence shines.", Meta.Dialog<QuestCompleteDialog>("ChapterCompleteDialog").QuestText.text);
+            global::Program.Typed("tap QuestCompleteDialog");
+            Assert.False(UIDialogManager.IsDialogShowing("ChapterCompleteDialog"));
         }
     }
 }

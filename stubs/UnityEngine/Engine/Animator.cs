@@ -1,8 +1,10 @@
 // Stand-in for Unity's Animator: keeps its parameters and triggers; layer weights are not kept.
-// Controllers are not described, so no state machine runs (the clips' events: AnimatorClipEvents.cs): the current state is an empty state that
-// matches no name, and a controller holds no state machine behaviours.
+// Controllers are not described (the clips' events: AnimatorClipEvents.cs; the state machine of an Animator whose description lists its
+// controller's behaviours: AnimatorStateMachine.cs): otherwise the current state is an empty state that matches no name, and a controller
+// holds no state machine behaviours.
 // While it has a controller it sends OnAnimatorMove to its object's scripts each frame, as Unity does.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -23,7 +25,7 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { _parameters[id] = true; OnParameterSet(id, true); }
+        public void SetTrigger(int id) { _parameters[id] = true; OnParameterSet(id, true); OnTrigger(id); }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { _parameters[id] = false; }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
@@ -34,16 +36,17 @@ namespace UnityEngine
         public int GetLayerIndex(string layerName) { return -1; }
         public void SetLayerWeight(int layerIndex, float weight) { }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(_state); }
 
-        public T GetBehaviour<T>() where T : StateMachineBehaviour { return null; }
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour { return new T[0]; }
+        public T GetBehaviour<T>() where T : StateMachineBehaviour { return Behaviours.OfType<T>().FirstOrDefault(); }
+        public T[] GetBehaviours<T>() where T : StateMachineBehaviour { return Behaviours.OfType<T>().ToArray(); }
 
         internal override void AttachTo(GameObject go) { base.AttachTo(go); EngineComponents.Register(this); }
 
         void IFrameStep.Step(float deltaTime)
         {
             StepClipEvents(deltaTime);
+            StepStateMachine();
             if (runtimeAnimatorController == null) return;
             foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
                 if (mb.isActiveAndEnabled) Messages.Send(mb, "OnAnimatorMove");
@@ -52,8 +55,10 @@ namespace UnityEngine
 
     public partial struct AnimatorStateInfo
     {
-        public int shortNameHash { get { return 0; } }
-        public bool IsName(string name) { return false; }
+        readonly int _state;
+        internal AnimatorStateInfo(int state) { _state = state; }
+        public int shortNameHash { get { return _state; } }
+        public bool IsName(string name) { return _state != 0 && Animator.StringToHash(name) == _state; }
     }
 
     public abstract partial class StateMachineBehaviour : ScriptableObject
