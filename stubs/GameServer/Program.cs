@@ -1,5 +1,5 @@
 // Stand-in for the game's backend server and CDN (not the real one): the command line.
-//   dotnet run --project stubs/GameServer -- [--port 5080] [--root <repo>] [--cdn <dir>] [--api-key <key>] [--quiet]
+//   dotnet run --project stubs/GameServer -- [--port 5080] [--root <repo>] [--cdn <dir>] [--api-key <key>] [--deprecated-key <key>]... [--quiet]
 // Prints the URL it listens on, then runs until killed.
 using System;
 using System.Threading;
@@ -23,9 +23,10 @@ namespace GameServer
                     case "--root": root = value; i++; break;
                     case "--cdn": server.CdnRoot = value; i++; break;
                     case "--api-key": apiKey = value; i++; break;
+                    case "--deprecated-key": server.DeprecatedApiKeys.Add(value); i++; break;
                     case "--quiet": quiet = true; break;
                     default:
-                        Console.Error.WriteLine("unknown argument " + args[i] + "; use --port N --root DIR --cdn DIR --api-key KEY --quiet");
+                        Console.Error.WriteLine("unknown argument " + args[i] + "; use --port N --root DIR --cdn DIR --api-key KEY --deprecated-key KEY --quiet");
                         return 2;
                 }
             }

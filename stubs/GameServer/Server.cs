@@ -14,7 +14,9 @@
 //   FriendsEndpoint  -> /friends    GET                    session token        kind match.friendList
 // ("StoreEndpoint" is declared by NetworkEndpointsModel but nothing calls it: not served.)
 // Every REST answer is the envelope {success, status, data:{kind,...}, error:{kind:"error",code,message}}.
-// Every REST request must carry X-API-KEY = ApiKey (403 INVALID_API_KEY); tokens come as
+// Every REST request must carry X-API-KEY = ApiKey (403 INVALID_API_KEY) or one of DeprecatedApiKeys,
+// which only /status and /users answer (else 403 DEPRECATED_API_KEY: the game's session start asks the
+// player to update; a failed status check would read as no internet); tokens come as
 // "Authorization: Bearer <token>": unknown -> 401 INVALID_TOKEN, lapsed session -> 401 EXPIRED_TOKEN.
 // Outside the envelope:
 //   SignalFox base url  -> <Url>/signalfox/   POST <table>/ with a JSON array of events (SignalFoxManager)
@@ -49,6 +51,7 @@ namespace GameServer
 
         // Settings: may be changed at any time, also while running.
         public string ApiKey = DefaultApiKey;       // null or empty: X-API-KEY not checked
+        public List<string> DeprecatedApiKeys = new List<string>();  // keys the backend no longer serves
         public TimeSpan SessionLifetime = TimeSpan.FromMinutes(30);
         public string CdnRoot;                      // folder served under /cdn; null: nothing served
         public JObject GameData = new JObject();    // the session's "gameData" (GameDataResponse: ads, store, rewards)
@@ -184,7 +187,10 @@ namespace GameServer
 
         private JObject Rest(HttpListenerRequest req, string method, string path, string body)
         {
-            if (!string.IsNullOrEmpty(ApiKey) && req.Headers["X-API-KEY"] != ApiKey)
+            bool deprecated = DeprecatedApiKeys.Contains(req.Headers["X-API-KEY"]);
+            if (deprecated && path != "/status" && path != "/users")
+                throw new ApiError(403, "DEPRECATED_API_KEY", "This version of the game is out of date. Please update it.");
+            if (!deprecated && !string.IsNullOrEmpty(ApiKey) && req.Headers["X-API-KEY"] != ApiKey)
                 throw new ApiError(403, "INVALID_API_KEY", "X-API-KEY is missing or wrong");
             Match item = Regex.Match(path, "^/(gifts|requests)/([0-9]+)$");
             if (item.Success && method == "DELETE")

@@ -17,6 +17,8 @@ namespace Game.Tests.App
         /// <summary>A new process: a fresh engine and statics, the given saved data (persistentDataPath) and server, or new ones.</summary>
         public Launch(bool withServer = true, string persistent = null, GameServer.Server server = null)
         {
+            // A new process has no payload handlers (the data manager keeps them in statics; its dispose clears them).
+            if (DataManager.Instance) DataManager.Instance.Dispose();
             StandInPlayer.Reset();
             Engine.NoSession();
             Engine.NoSessionListeners();

@@ -54,6 +54,30 @@ namespace Game.Tests.App
             }
         }
 
+        // A backend that no longer serves the shipped key: the session fails, the forced update
+        // dialog (no close button) shows the server's message, and its store button saves the reward.
+        [Fact]
+        public void AServerThatDeprecatesTheShippedKeyForcesTheClientUpdate()
+        {
+            using (var server = Launch.NewServer())
+            using (var launch = new Launch(server: server))
+            {
+                server.DeprecatedApiKeys.Add(server.ApiKey);
+                launch.Start();
+                Assert.True(launch.Until(() => UnityEngine.Object.FindObjectOfType<ClientUpdateDialog>() != null, 900));
+                Assert.True(UIDialogManager.IsDialogShowing("ClientUpdateDialog"));
+                Assert.True(NetworkManager.Instance.DeprecatedAPI);
+                var dialog = UnityEngine.Object.FindObjectOfType<ClientUpdateDialog>();
+                Assert.False(dialog.CloseButton.gameObject.activeSelf);
+                Assert.Contains("out of date", dialog.ForceUpdateText.text);
+                Assert.False(launch.Until(() => NetworkManager.SessionValid.Value || NetworkManager.Session == NetworkManager.SessionType.Offline, 300));
+                Assert.Empty(server.Sessions);
+
+                Program.Typed("tap OpenStoreButton");
+                Assert.Equal(1000ul, Dlg.Player.OnUpdateCoinReward);
+            }
+        }
+
         // The conversation advances only on a click on the dialog itself: a typed tap of its text box.
         [Fact]
         public void TheIntroConversationAdvancesByTapAndTheIntroGivesItsGift()
