@@ -7,6 +7,7 @@
 // instance of that name, "<name>(Clone)"; of several, a tap without n takes the last in the hierarchy,
 // which Unity draws on top (the dialog opened last). A name may be "<parent>/<name>", where rows repeat
 // a button's name.
+// "-persistentDataPath DIR" keeps the player's saved data there instead of PersistentData/ (a second player).
 // "-executeMethod Namespace.Type.Method" runs a static method as Unity's batch mode does, with the
 // other arguments left in Environment.GetCommandLineArgs().
 using System;
@@ -26,17 +27,18 @@ public static class Program
     public static int Main(string[] args)
     {
         string root = FindRepoRoot();
-        StandInPlayer.SetPaths(Path.Combine(root, "Assets"), Path.Combine(root, "PersistentData"));
         Assembly game = typeof(MitosisApp).Assembly;
 
-        string appName = "Match3App", method = null;
+        string appName = "Match3App", method = null, persistent = Path.Combine(root, "PersistentData");
         int frames = int.MaxValue;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "-executeMethod" && i + 1 < args.Length) method = args[++i];
             else if (args[i] == "-frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
+            else if (args[i] == "-persistentDataPath" && i + 1 < args.Length) persistent = Path.GetFullPath(args[++i]);
             else if (!args[i].StartsWith("-")) appName = args[i];
         }
+        StandInPlayer.SetPaths(Path.Combine(root, "Assets"), persistent);
 
         if (method != null)
         {

@@ -1,7 +1,9 @@
 // Stand-in for the Facebook SDK for Unity (sign-in, Graph API, app requests): no Facebook service
-// here. Init completes at once; no user is signed in, so a login attempt ends logged out, answered on
-// the next frame as the SDK answers after its sign-in screen; the Graph API and app requests answer
-// with an error.
+// here. Init completes at once. A login is answered on the next frame, as the SDK answers after its
+// sign-in screen: with the environment variable FACEBOOK_STAND_IN_USER="<id> <name>" set, that user is
+// signed in (access token "fb:<id>", which the GameServer stand-in takes for that Facebook id);
+// unset, nobody is. Graph /me answers the user's id and name, /me/friends an empty list; other Graph
+// calls and app requests answer with an error.
 using System;
 using System.Collections.Generic;
 
@@ -56,6 +58,8 @@ namespace Facebook.Unity
             void Update()
             {
                 Destroy(gameObject);
+                string[] user = (Environment.GetEnvironmentVariable("FACEBOOK_STAND_IN_USER") ?? "").Split(' ', 2);
+                if (user[0].Length > 0) { AccessToken.CurrentAccessToken = new AccessToken { TokenString = "fb:" + user[0], UserId = user[0] }; _name = user[^1]; }
                 Callback?.Invoke(new StandInResult());
             }
         }
@@ -67,9 +71,14 @@ namespace Facebook.Unity
 
         public static void LogOut() { AccessToken.CurrentAccessToken = null; }
 
+        static string _name;
+
         public static void API(string query, HttpMethod method, Action<IGraphResult> callback)
         {
-            callback?.Invoke(new StandInResult { Error = NoService });
+            StandInResult result = new StandInResult { Error = NoService };
+            if (IsLoggedIn && query.StartsWith("/me?")) result = new StandInResult { ResultDictionary = { ["id"] = AccessToken.CurrentAccessToken.UserId, ["name"] = _name } };
+            if (IsLoggedIn && query.StartsWith("/me/friends")) result = new StandInResult { ResultDictionary = { ["data"] = new List<object>() } };
+            callback?.Invoke(result);
         }
 
         public static void AppRequest(string message, IEnumerable<object> filters = null, int? maxRecipients = null,

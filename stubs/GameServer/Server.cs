@@ -219,7 +219,8 @@ namespace GameServer
         private UserRecord TokenUser(HttpListenerRequest req)
         {
             string token = Bearer(req);
-            UserRecord user = token.Length == 0 ? null : _users.Find(u => u.Token == token);
+            // In place of the backend's check of a Facebook token, the Facebook stand-in's "fb:<id>" names the user with that Facebook id.
+            UserRecord user = token.Length == 0 ? null : _users.Find(u => u.Token == token || u.FacebookId.Length > 0 && token == "fb:" + u.FacebookId);
             if (user == null) throw new ApiError(401, "INVALID_TOKEN", "Unknown user token");
             return user;
         }
@@ -399,10 +400,11 @@ namespace GameServer
         }
 
         // FriendsEndpointModel.FriendsListResponseModel: a gift (request) can be sent while none from this user is waiting.
+        // In place of Facebook's friend graph, users with a Facebook id are friends of each other (besides MakeFriends).
         private JObject FriendList(UserRecord user)
         {
             JArray items = new JArray();
-            foreach (UserRecord friend in _users.Where(u => _friends.Contains((user.Id, u.Id))))
+            foreach (UserRecord friend in _users.Where(u => _friends.Contains((user.Id, u.Id)) || user.FacebookId.Length > 0 && u.FacebookId.Length > 0 && u.FacebookId != user.FacebookId))
             {
                 items.Add(new JObject
                 {

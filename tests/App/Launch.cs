@@ -21,6 +21,7 @@ namespace Game.Tests.App
             Engine.NoSession();
             Engine.NoSessionListeners();
             Engine.NoIapStore();
+            Facebook.Unity.FB.LogOut();   // the sign-in stand-in keeps nobody signed in from one launch to the next
             // A new process has sent no funnel events yet (the game keeps them in a private static map).
             ((System.Collections.IDictionary)typeof(FunnelAnalyticsManager).GetField("funnelEventsSentThisSession", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
             Persistent = persistent ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));

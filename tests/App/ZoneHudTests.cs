@@ -212,6 +212,66 @@ namespace Game.Tests.App
             }
         }
 
+        // A launch of the player saved at persistent (null: a new player) with the Facebook stand-in's user "<id> <name>", set for this launch only; its saved data.
+        static string AsFacebookUser(GameServer.Server server, string persistent, string facebookUser, System.Action<Launch> play)
+        {
+            System.Environment.SetEnvironmentVariable("FACEBOOK_STAND_IN_USER", facebookUser);
+            try
+            {
+                using (var launch = new Launch(persistent: persistent, server: server))
+                {
+                    launch.Start();
+                    play(launch);
+                    return launch.Persistent;
+                }
+            }
+            finally { System.Environment.SetEnvironmentVariable("FACEBOOK_STAND_IN_USER", null); }
+        }
+
+        static void ConnectOnTheIntroAndPlay(Launch launch)
+        {
+            Assert.True(launch.Until(() => Launch.WaitingIntro() != null, 900));
+            Program.Typed("tap FBConnectButton");
+            Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("ConnectedToFacebookDialog"), 300));
+            Assert.True(launch.PlayReturning());
+        }
+
+        [Fact]
+        public void PlayersConnectedToFacebookAreFriendsAndOnesLifeAndRequestReachTheOthersInbox()
+        {
+            using (var server = Launch.NewServer())
+            {
+                string a = AsFacebookUser(server, null, "100 Al", ConnectOnTheIntroAndPlay);
+                string b = AsFacebookUser(server, null, "200 Bea", ConnectOnTheIntroAndPlay);
+                Assert.Equal(new[] { "100", "200" }, server.Users.Select(u => u.FacebookId));
+                AsFacebookUser(server, a, "100 Al", launch =>
+                {
+                    Assert.True(launch.PlayToHud());
+                    Program.Typed("tap InboxButton");
+                    Assert.True(launch.Until(() => UIDialogManager.IsDialogShowing("InboxDialog"), 300));
+                    Program.Typed("tap SendLivesButton");
+                    Program.Typed("tap SendLifeButton");
+                    Assert.True(launch.Until(() => !UIDialogManager.IsDialogShowing("FriendsDialog"), 60));
+                    // The launch's second send: its rows start selected too.
+                    Program.Typed("tap RequestLivesButton");
+                    Program.Typed("tap RequestLifeButton");
+                    Assert.True(launch.Until(() => server.Gifts.Count == 2, 60));
+                });
+                AsFacebookUser(server, b, "200 Bea", launch =>
+                {
+                    Assert.True(launch.PlayToHud());
+                    Program.Typed("player inventory Hearts -1");
+                    Program.Typed("tap InboxButton");
+                    Program.Typed("tap AcceptButton 1");
+                    Assert.Equal(5ul, Dlg.Player.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives));
+                    // Answering A's request sends A a life.
+                    Program.Typed("tap AcceptButton");
+                    Assert.True(launch.Until(() => server.Gifts.Count == 1 && server.Gifts[0].RecipientId == server.Users[0].Id, 60));
+                    Assert.Equal(("Hearts", false), (server.Gifts[0].Item, server.Gifts[0].IsRequest));
+                });
+            }
+        }
+
         [Theory]
         [InlineData("DeviceDataButton")]
         [InlineData("ServerDataButton")]
