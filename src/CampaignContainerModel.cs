@@ -173,7 +173,7 @@ public class CampaignContainerModel
 		{
 			CampaignModel campaignModel = campaignsForTouchpoint[i];
 
-			if (campaignModel != null && campaignModel.AreBundlesLoadedByAssetManager())
+			if (campaignModel != null && !campaignModel.isDisabled && campaignModel.AreBundlesLoadedByAssetManager())
 			{
 				// Touchpoints are skipped entirely until a server time estimate exists, so nothing
 				// shows before a session has started.
