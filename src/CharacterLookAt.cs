@@ -85,6 +85,7 @@ public class CharacterLookAt : MonoBehaviour
             // s, so each frame moves deltaTime/0.5 of the way.
             _totalLookTime = angle / LookSpeed;
             smoothRot = Quaternion.Lerp(prevRot, eye.localRotation, Mathf.Clamp01(Time.deltaTime / _totalLookTime));
+            eye.localRotation = smoothRot;
             // Offsets are applied in x, y, z order after the look rotation; changing the order
             // gives a different rotation.
             eye.localRotation *= Quaternion.AngleAxis(offset.x, Vector3.right);
