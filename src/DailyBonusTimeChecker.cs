@@ -80,7 +80,8 @@ public class DailyBonusTimeChecker
             FireOnDailyBonusRewarded();
         }
         // If it's already on the max, means all the reward has been claimed
-        else if (argMiderelPlayerModel.NumConsecutiveDailyBonusCheckIns >= MaxConsecutiveBonusCounter)
+        else if (argMiderelPlayerModel.NumConsecutiveDailyBonusCheckIns >= MaxConsecutiveBonusCounter
+            && (argCurrentTimestamp - argMiderelPlayerModel.LastDailyBonusRewardTimestamp).TotalSeconds > minWaitTimeForReward)
         {
             ResetCounter(argCurrentTimestamp, argMiderelPlayerModel);
             FireOnDailyBonusRewarded();

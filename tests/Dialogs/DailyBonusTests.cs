@@ -49,5 +49,23 @@ namespace Game.Tests.Dialogs
             Assert.Equal(1, Dlg.Player.NumConsecutiveDailyBonusCheckIns);
             Assert.Equal(2, cache.Rewards.Count);
         }
+
+        [Fact]
+        public void AfterTheLastDayOfTheStreakTheNextRewardWaitsForTheNextDay()
+        {
+            Dlg.Fresh();
+            DailyBonusRewardCache cache = Cache();
+            int lastDay = DailyBonusRewardModel.BuildRewardsFromData().dailyRewardList.Count;
+            Dlg.Player.NumConsecutiveDailyBonusCheckIns = lastDay;
+            Dlg.Player.LastDailyBonusRewardTimestamp = new System.DateTime(2026, 3, 2, 1, 0, 0);
+            Dlg.Player.HasPendingDailyBonusToConsume = false;
+
+            SessionAt("2026-03-02T23:30:00");
+            Assert.False(cache.HasRewardToDisply());
+            Assert.Equal(lastDay, Dlg.Player.NumConsecutiveDailyBonusCheckIns);
+            SessionAt("2026-03-03T01:30:00");
+            Assert.True(cache.HasRewardToDisply());
+            Assert.Equal(1, Dlg.Player.NumConsecutiveDailyBonusCheckIns);
+        }
     }
 }
