@@ -18,11 +18,13 @@ public class FTUEDialog : OverlayUIDialog
   {
     if (CloseButton)
     {
+      CloseButton.onClick.RemoveListener(OnClosePressed);
       CloseButton.onClick.AddListener(OnClosePressed);
     }
 
     if (ConfirmButton)
     {
+      ConfirmButton.onClick.RemoveListener(OnConfirmPressed);
       ConfirmButton.onClick.AddListener(OnConfirmPressed);
     }
   }
