@@ -120,7 +120,8 @@ public class GenericAudioPlayer : MonoBehaviour
 			if (AssetManager.Instance.IsBundleLoaded(bundleName) &&
 				AssetManager.DoesBundleContainAsset(bundleName, argAudioName))
 			{
-				audioPrefab = Instantiate(AssetManager.LoadAsset<UnityEngine.Object>(bundleName, argAudioName)) as GameObject;
+				UnityEngine.Object loadedAsset = AssetManager.LoadAsset<UnityEngine.Object>(bundleName, argAudioName);
+				audioPrefab = loadedAsset is GameObject ? Instantiate(loadedAsset) as GameObject : null;
 
 				if (audioPrefab != null)
 				{
@@ -154,6 +155,10 @@ public class GenericAudioPlayer : MonoBehaviour
 				}
 				else
 				{
+					if (audioPrefab != null)
+					{
+						Destroy(audioPrefab);
+					}
 					audioClipInfo = AssetManager.LoadAsset<AudioClip>(bundleName, argAudioName);
 
 					SingletonMonoBehaviour<AudioController>.Instance.PlayOneShotOnGlobalAudio(audioClipInfo, false);
@@ -189,7 +194,8 @@ public class GenericAudioPlayer : MonoBehaviour
 			if (AssetManager.Instance.IsBundleLoaded(bundlesWithGenericAudio[i]) &&
 				AssetManager.DoesBundleContainAsset(bundlesWithGenericAudio[i], argsSFXEventName))
 			{
-				audioPrefab = Instantiate(AssetManager.LoadAsset<UnityEngine.Object>(bundlesWithGenericAudio[i], argsSFXEventName)) as GameObject;
+				UnityEngine.Object loadedAsset = AssetManager.LoadAsset<UnityEngine.Object>(bundlesWithGenericAudio[i], argsSFXEventName);
+				audioPrefab = loadedAsset is GameObject ? Instantiate(loadedAsset) as GameObject : null;
 
 				if (audioPrefab != null)
 				{
@@ -220,6 +226,10 @@ public class GenericAudioPlayer : MonoBehaviour
 				}
 				else
 				{
+					if (audioPrefab != null)
+					{
+						Destroy(audioPrefab);
+					}
 					audioClipInfo = AssetManager.LoadAsset<AudioClip>(bundlesWithGenericAudio[i], argsSFXEventName);
 
 					SingletonMonoBehaviour<AudioController>.Instance.PlayOneShotOnGlobalAudio(audioClipInfo, false);
