@@ -4,8 +4,8 @@ using UnityEngine.UI;
 public class GenericDialog : OverlayUIDialog
 {
   /// <summary>
-  /// Both buttons are optional; each removes its own listener when pressed so reopening does not
-  /// stack handlers.
+  /// Both buttons are optional; either press removes both listeners, so reopening does not stack
+  /// handlers.
   /// </summary>
   public Button _closeButton;
   public Button _confirmButton;
@@ -40,6 +40,11 @@ public class GenericDialog : OverlayUIDialog
       _closeButton.onClick.RemoveListener(OnClosePressed);
     }
 
+    if (_confirmButton)
+    {
+      _confirmButton.onClick.RemoveListener(OnConfirmPressed);
+    }
+
     // Closes without any result callback, so close and confirm differ only in sound.
     UIDialogManager.CloseDialog(DialogKey);
   }
@@ -47,6 +52,11 @@ public class GenericDialog : OverlayUIDialog
   public void OnConfirmPressed()
   {
     GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
+    if (_closeButton)
+    {
+      _closeButton.onClick.RemoveListener(OnClosePressed);
+    }
+
     if (_confirmButton)
     {
       _confirmButton.onClick.RemoveListener(OnConfirmPressed);
