@@ -225,11 +225,15 @@ public class LevelEntryDialogView : OverlayUIDialog
 
 		_context = (Context)data[1];
 
-		// boardInfo is dereferenced here even on the null branch above, so the key fallback does
-		// not protect these calls.
-		AssetManager.LoadBundle(boardInfo.Bundle);
+		// The bundle and board model are loaded only when the board info was found; otherwise no
+		// board is kept and InternalShowDialog leaves Play off.
+		_boardModel = null;
+		if(boardInfo != null)
+		{
+			AssetManager.LoadBundle(boardInfo.Bundle);
 
-		_boardModel = MitosisApp.Instance.gameFactory.CreateOrLoadBoardModel(boardInfo.Bundle, boardInfo.Name);
+			_boardModel = MitosisApp.Instance.gameFactory.CreateOrLoadBoardModel(boardInfo.Bundle, boardInfo.Name);
+		}
 
 
         CloseButton.onClick.AddListener(OnCloseButtonClicked);
@@ -384,7 +388,7 @@ public class LevelEntryDialogView : OverlayUIDialog
 
     protected override void InternalShowDialog()
     {
-		PlayButton.interactable = true;
+		PlayButton.interactable = _boardModel != null;
 		TryShowAdFloater();
     }
 
