@@ -61,6 +61,7 @@ public class M3PiggyBankDialog : OverlayUIDialog {
     private Image coinImage;
     private bool hasPlayedCoinAnim = false;
     private bool hasExited = false;
+    private Coroutine introSafetyRoutine = null;
 
 
 
@@ -122,7 +123,7 @@ public class M3PiggyBankDialog : OverlayUIDialog {
         hasExited = false;
 
         //safety in case we dont exit
-        StartCoroutine(SafetyExitAfterTime(4f));
+        introSafetyRoutine = StartCoroutine(SafetyExitAfterTime(4f));
     }
 
     protected override void InternalCloseDialog()
@@ -261,8 +262,11 @@ public class M3PiggyBankDialog : OverlayUIDialog {
 
             StartCoroutine(SpawnBursts());
 
+            if (introSafetyRoutine != null)
+                StopCoroutine(introSafetyRoutine);
+
             //add a safety here in case we dont get callback
-            StartCoroutine(SafetyExitAfterTime(3f));
+            StartCoroutine(SafetyExitAfterTime(3f + numStreams * streamDelayMax + numCoinsPerStream * (baseDelayToNextCoin + delayToNextCoinMax) + totalStreamCoinMovementTimeSeconds / numCoinsPerStream + coinMoveSpeedModifierMax + outroEnterDelay));
         }
     }
 
