@@ -525,8 +525,9 @@ public class MetaUIDialog : OverlayUIDialog
             AnimationCallback callback = anim.GetBehaviour<AnimationCallback>();
             if (callback)
             {
-                // Adds a handler on each transition and never removes one, so a later completion
-                // can call OnActionComplete more than once.
+                // Removes any earlier handler before adding one, so each completion calls
+                // OnActionComplete once.
+                callback.OnAnimationComplete -= OnActionComplete;
                 callback.OnAnimationComplete += OnActionComplete;
             }
             anim.SetTrigger(animation == "Extend" ? "Intro_Left" : "Outro_Left");
