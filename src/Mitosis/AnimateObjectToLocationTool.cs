@@ -79,8 +79,8 @@ namespace Mitosis
                 while (elapsedFrame <= framesToMove) {
    
                     // This reduces to elapsedFrame / framesToMove, running 0 to 1; with 120
-                    // frames, frame 60 gives 0.5. A zero distance gives NaN here.
-                    float moveDistance = ( fracDist * elapsedFrame ) / journeyDistance;
+                    // frames, frame 60 gives 0.5. A zero distance uses the frame ratio directly.
+                    float moveDistance = journeyDistance > 0f ? ( fracDist * elapsedFrame ) / journeyDistance : elapsedFrame / framesToMove;
 
 			float animaEval = animCurve.Evaluate (moveDistance);
                     // The target position is read every frame, so a moving target is followed.
