@@ -43,7 +43,7 @@ namespace Mitosis
 			GameObject layoutPrefab = AssetManager.LoadAsset<GameObject>(BUNDLE_ID, LAYOUT_PREFAB_NAME);
 
 			// Unknown or disabled contexts get no tab; if the root's own context is skipped,
-			// _activeTab stays null and showing the dialog throws.
+			// _activeTab stays null and the first built tab is shown instead.
 			foreach (string tabName in _rootContext.ContextTabs)
 			{
 				StoreContextModel tabContext = StoreManager.TryGetContext(tabName);
@@ -113,7 +113,15 @@ namespace Mitosis
 			FunnelAnalyticsManager.FirePurchaseFunnelEvent("00100_store_open",
                 "context", _rootContext.ContextName);
 
-            OnTabActivated(_activeTab.Context);
+            if (_activeTab == null && _tabs.Count > 0)
+            {
+                _activeTab = _tabs[0];
+            }
+
+            if (_activeTab != null)
+            {
+                OnTabActivated(_activeTab.Context);
+            }
 		}
 
         /// <summary>
