@@ -73,7 +73,7 @@ namespace Mitosis.DecoratorMetaGame
             // GameCamera is set by BuildCameraData, either from the scene's camera entry or the
             // fallback camera; it stays null if no entry matches CameraPrefabKey and nothing
             // throws.
-            CameraController control = GameCamera.GetComponent<CameraController>();
+            CameraController control = GameCamera != null ? GameCamera.GetComponent<CameraController>() : null;
             if (control != null)
             {
                 control.UpdatePreset();
@@ -402,7 +402,7 @@ namespace Mitosis.DecoratorMetaGame
             }
         }
 
-        ~DecoratorMetaSceneView()
+        private void OnDestroy()
         {
             Dispose();
         }
