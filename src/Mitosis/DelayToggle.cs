@@ -34,9 +34,12 @@ namespace Mitosis
         public void StartDelay(System.Action callback)
         {
             this._animDoneCallback      = callback;                         // store the notification callback
-            // Restarting while a delay is already running registers a second update action, and
-            // the earlier one is never removed.
+            // Restarting while a delay is already running replaces the earlier update action.
             _currentTime                = 0;                                        // reset the timer
+            if (_updateAction != null)
+            {
+                Updater.RemoveAction(_updateAction);
+            }
             _updateAction = Updater.ExecuteUntilRemoved(OnUpdateDelay);
         }
 
