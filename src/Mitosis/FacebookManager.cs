@@ -124,25 +124,34 @@ namespace Mitosis
 
 		public void LogIn(System.Action<bool> onLoginCallback)
 		{
-			this._onLoginComplete = onLoginCallback;
 			if (FB.IsInitialized)
 			{
 				if (!this.IsLoggedIn && !this.IsAuthenticating)
 				{
+					this._onLoginComplete = onLoginCallback;
 					this.IsAuthenticating.SetValue(true);
 					AnalyticsHelper.LogGenericEvent("facebook", "login_attempt");
 					FB.LogInWithReadPermissions(this._permissions, this.LoginCallback);
 				}
+				else if (this.IsAuthenticating)
+				{
+					Debug.Log("User is authenticating");
+					this._onLoginComplete -= onLoginCallback;
+					this._onLoginComplete += onLoginCallback;
+				}
 				else
 				{
-					Debug.Log("User is already logged in or authenticating");
+					Debug.Log("User is already logged in");
+					if (onLoginCallback != null)
+					{
+						onLoginCallback(true);
+					}
 				}
 			}
 			else
 			{
 				Debug.Log("Cannot log in if Facebook SDK is not initialized!");
-				this._onLoginComplete(false);
-				this._onLoginComplete = null;
+				onLoginCallback(false);
 			}
 		}
 
@@ -457,9 +466,9 @@ namespace Mitosis
 					AppRequestData data = new AppRequestData();
 					data._requestID = (string)e["id"];
 					data._messageString = (string)e["message"];
-					data._requestData = (string)e["data"];
-					Dictionary<string, object> outerMost = (Dictionary<string, object>)e["from"];
-					data._friendID = (string)outerMost["id"];
+					data._requestData = e.ContainsKey("data") ? (string)e["data"] : null;
+					Dictionary<string, object> outerMost = e.ContainsKey("from") ? (Dictionary<string, object>)e["from"] : null;
+					data._friendID = outerMost != null ? (string)outerMost["id"] : null;
 
 					this.AppRequests.Add(data);
 				}
@@ -493,6 +502,11 @@ namespace Mitosis
 			{
 				this._onAppRequestDeleted(this.AppRequests[this._requestToDeleteIndex]._requestData);
 				this.AppRequests.RemoveAt(this._requestToDeleteIndex);
+				this._requestToDeleteIndex = -1;
+			}
+			else
+			{
+				Debug.Log("Error deleting app request: " + result.Error);
 				this._requestToDeleteIndex = -1;
 			}
 		}
