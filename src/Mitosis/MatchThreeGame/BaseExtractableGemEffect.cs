@@ -24,6 +24,9 @@ namespace Mitosis.MatchThreeGame
 
 			// Runs before Parent is cleared in FactoryReturn, since GemLayer and the factory are
 			// reached through it.
+			if (_gem != null && _gem.Gem != null) {
+				_gem.Gem.AllBlockersRemovedEvent -= OnBlockersRemoved;
+			}
 			GemLayer.RemoveGemView(_gem);
 			Parent.Parent.Factory.ReturnGemView(_gem);
 			_gem = null;
