@@ -122,9 +122,9 @@ namespace Mitosis.MatchThreeGame
 
         public void ApplySpawn()
         {
-            if (PendingHP < Data.MaxHp)
+            if (HitPoints < Data.MaxHp)
             {
-                PendingHP++;
+                HitPoints++;
             }
         }
 
@@ -140,11 +140,13 @@ namespace Mitosis.MatchThreeGame
         {
             // No guard against zero here; callers reach this only after HitPoints > 0 was checked.
             HitPoints--;
-            // Connectivity is refreshed only when the blocker is actually destroyed and something
-            // listens for that.
-            if (HitPoints == 0 && DestroyedEvent != null)
+            // Connectivity is refreshed only when the blocker is actually destroyed.
+            if (HitPoints == 0)
             {
-                DestroyedEvent(this);
+                if (DestroyedEvent != null)
+                {
+                    DestroyedEvent(this);
+                }
 
                 State.UpdateConnectivity();
             }
