@@ -732,10 +732,10 @@ namespace Mitosis.MatchThreeGame
 			{
 				// A blocked gem is never removed; only a bomb-fatiguable blocker is damaged, and
 				// the gem stays in place.
-				blocker = gem.GetBlockerFatiguableByBomb();
-				if (blocker != null)
+				BlockerElement fatiguable = gem.GetBlockerFatiguableByBomb();
+				if (fatiguable != null)
 				{
-					element = ActionElement.CreateFatigueBlocker(bomb.State, blocker, row, col, 0f, dig);
+					element = ActionElement.CreateFatigueBlocker(bomb.State, fatiguable, row, col, 0f, dig);
 					AddElement(element);	
 				}
 				
