@@ -47,6 +47,8 @@ namespace Mitosis.MatchThreeGame
         {
             Data = clone.Data;
             Content = clone.Content;
+            CanSupplyGems = clone.CanSupplyGems;
+            CanAcceptGems = clone.CanAcceptGems;
         }
 
         public CellContentModel Content { get; private set; }
@@ -330,7 +332,9 @@ namespace Mitosis.MatchThreeGame
         /// </summary>
         bool CanBeFilledVertically()
         {
-            for (var cell = Upstream; cell != null && cell.IsConnectable; cell = cell.Upstream)
+            for (var cell = Upstream;
+                 cell != null && (cell.IsConnectable || cell.CellType == CellType.Emitter || cell.CellType == CellType.Export);
+                 cell = cell.Upstream)
             {
                 if (cell.CellType == CellType.Emitter || cell.CellType == CellType.Export)
                 {
