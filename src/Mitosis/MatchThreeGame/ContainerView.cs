@@ -66,6 +66,7 @@ namespace Mitosis.MatchThreeGame
 		}
 		protected override void InternalFactoryInitialize() {
 			IsBoxImmobilized = false;
+			IsChainLocked = false;
 			Blockers.transform.localPosition = new Vector3(0f, 0f, 0f);
 		}
 
