@@ -62,6 +62,10 @@ namespace Mitosis.MatchThreeGame
 						Digs[row, col].Dispose();
 						Digs[row, col] = null;
 					}
+					if (Carpets != null && Carpets[row, col] != null) {
+						Carpets[row, col].Dispose();
+						Carpets[row, col] = null;
+					}
 				}
 			}
 			Parent = null;
