@@ -170,6 +170,7 @@ namespace Mitosis.MatchThreeGame
             Score.Value = that.Score.Value;
             Moves.Value = that.Moves.Value;
             Time.Value = that.Time.Value;
+            _timeLeft = that._timeLeft;
 
             for(int i = 0; i < GoalAmounts.Length; ++i)
             {
