@@ -51,6 +51,9 @@ namespace Game.Tests.Views
                 Assert.Equal(1UL, Dlg.Player.Amount(Item.Shuffle_Boost));
                 Assert.Equal("1", hud.ShuffleCount.text);
                 Assert.False(hud.BoardButton.activeSelf);
+                // The boost left can be armed again.
+                Assert.True(hud.ShuffleButton.interactable);
+                Assert.False(hud.ShuffleDeactivateButton.gameObject.activeSelf);
                 Level.AssertViewsFollowTheBoard(player);
             }
         }

@@ -114,7 +114,7 @@ namespace Mitosis.MatchThreeGame
             HudGoal2b.gameObject.SetActive(false);
 
             // Only layouts for one or two goals exist. Three goals only logs an error, leaving
-            // those Goals slots null, which would fail in the Dispose loop.
+            // those Goals slots null.
             switch (HudState.GoalCount)
             {
                 case 1:
@@ -164,7 +164,7 @@ namespace Mitosis.MatchThreeGame
             {
                 // Goals hold the same views disposed just above, so each view gets Dispose called
                 // twice.
-                foreach (HudGoalView goal in Goals) goal.Dispose();
+                foreach (HudGoalView goal in Goals) if (goal != null) goal.Dispose();
             }
 
             Parent = null;
@@ -261,6 +261,8 @@ namespace Mitosis.MatchThreeGame
                 return;
             }
             BoardButton.SetActive(false);
+            ShuffleDeactivateButton.gameObject.SetActive(false);
+            ShuffleButton.interactable = true;
             Parent.State.ExecuteBoostShuffle();
             BoostAnimator.SetTrigger("ExitBoost");
             SetInteractive(false);
