@@ -60,6 +60,16 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void AWinThatReachesOnlyTheBronzeScoreEarnsOneStar()
+        {
+            Match3Player player = Level.Start(M3.Board(Rows, 5, new[] { "CollectGems:Red:3" }, extra: "{\"Visuals\": {}, \"BronzeScore\": 10, \"SilverScore\": 100000, \"GoldScore\": 200000}"));
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.GetLoadedDialog("M3WinDialog") != null, 60));
+            Assert.Equal("Nice!", UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel").ReactionText.text);
+        }
+
+        [Fact]
         public void ASwipeThatMatchesNothingIsSwappedBackAndCostsNoMove()
         {
             Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));

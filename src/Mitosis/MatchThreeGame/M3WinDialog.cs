@@ -164,7 +164,7 @@ namespace Mitosis.MatchThreeGame
 
                 MatchThreeGame.Match3Player.Instance.OnGameOver();
 
-                if(BaseManager<WeekendPromoManager>.Instance.IsWeekendPromoActive())
+                if(BaseManager<WeekendPromoManager>.Instance != null && BaseManager<WeekendPromoManager>.Instance.IsWeekendPromoActive())
                     UIDialogManager.CloseDialog("WeekendPromoCakeDialog");
             }
         }
@@ -292,10 +292,9 @@ namespace Mitosis.MatchThreeGame
                 // If two thresholds were equal, this division would be by zero.
                 scorePerStar     = Mathf.Clamp01( (currScore - targetLevelScore)/(boardScores[star] - targetLevelScore) );
                 scorePerStarPrev = Mathf.Clamp01( (prevScore - targetLevelScore)/(boardScores[star] - targetLevelScore) );
-                // A score under this threshold sets the counts at this star; later, higher
-                // thresholds also pass this test, so the lowest failed star wins only when
-                // thresholds rise.
-                if( currScore < boardScores[star] )
+                // A score under this threshold sets the counts at this star; later stars that
+                // also fail leave them as they are, so the lowest failed star wins.
+                if( currScore < boardScores[star] && _starsEarned == 3 )
                 {
                     _starsToFill = star + 1;
                     _starsEarned = star;
