@@ -66,6 +66,12 @@ public static class LeanTween
         return tween;
     }
 
+    // Drops the object's running tweens without completing them.
+    public static void cancel(GameObject gameObject)
+    {
+        if (_runner != null) _runner.Tweens.RemoveAll(tween => tween.Target == gameObject);
+    }
+
     public static LTDescr value(float from, float to, float time)
     {
         return Add(null, time, (tween, ratio) => tween.Update(Mathf.Lerp(from, to, ratio)));

@@ -447,6 +447,7 @@ namespace Mitosis.MatchThreeGame
             if (Scrim != null)
             {
                 Scrim.gameObject.SetActive(true);
+                LeanTween.cancel(Scrim.gameObject);
 
                 // Fades from the current color, so a show interrupting a hide continues from the
                 // partial alpha.
