@@ -144,13 +144,14 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 			{
 				if (task != null && MigrationData.TaskSubtaskCount.ContainsKey(task.Key))
 				{
+					bool alreadyCompleted = player.CompletedTasks.ContainsKey(task.Key);
 					for (int i = 0; i < MigrationData.TaskSubtaskCount[task.Key]; i++)
 					{
 						string taskSubtaskKey = task.Key + "." + i;
 						int taskPosition = MigrationData.LinearizedTasks.IndexOf(taskSubtaskKey) + 1;
 						// A task already in the completed list is skipped, so its recorded
 						// progress is never overwritten.
-						if(taskPosition > 0 && taskPosition <= completedSublevel && !player.CompletedTasks.ContainsKey(task.Key))
+						if(taskPosition > 0 && taskPosition <= completedSublevel && !alreadyCompleted)
 						{
 							player.AddToCompletedTasks(task.Key, i);
 							MigrateScore(taskSubtaskKey, 3, 100);
@@ -173,7 +174,11 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 				foreach(string taskKey in player.CurrentTasks)
 				{
 					string subtaskKey = "";
-					// Throws if a current task has no subtask count in the migration data.
+					// A current task with no subtask count in the migration data is skipped.
+					if (!MigrationData.TaskSubtaskCount.ContainsKey(taskKey))
+					{
+						continue;
+					}
 					for (int i = 0; i < MigrationData.TaskSubtaskCount[taskKey]; i++)
 					{
 						subtaskKey = taskKey + "." + i;
@@ -192,6 +197,10 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 
 				foreach(string taskKey in player.CurrentTasks)
 				{
+					if (!MigrationData.TaskSubtaskCount.ContainsKey(taskKey))
+					{
+						continue;
+					}
 					for (int i = 0; i < MigrationData.TaskSubtaskCount[taskKey]; i++)
 					{
 						string taskSubtaskKey = taskKey + "." + i;
@@ -285,8 +294,8 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 				foreach (DecoratorMetaSubTaskModel subtaskModel in taskModel.SubTasks)
 				{
 					// Subtask costs are paid in order. Example: costs 10, 20, 30 with 35 spent
-					// pays 10 and 20, leaving 5; each later subtask that cannot be paid adds the
-					// leftover again, so 5 is added once here.
+					// pays 10 and 20, leaving 5; the first subtask that cannot be paid adds the
+					// leftover and stops, so 5 is added once here.
 					if(subtaskModel.Cost <= subtaskSum)
 					{
 						subtaskSum -= subtaskModel.Cost;
@@ -295,6 +304,7 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 					else
 					{
 						accumulatedGold += subtaskSum;
+						break;
 					}
 				}
 			}

@@ -21,17 +21,21 @@ namespace Game.Tests.Data
                 { ""TaskID"": { ""Key"": ""1.1"" }, ""SubTaskID"": { ""SubTask"": 0, ""Key"": ""0"" }, ""HighScore"": 300, ""Stars"": 3 } ]
         }";
 
-        [Fact]
-        public void AVersion04SaveMigratesThroughEveryStep()
+        static MiderelPlayerModel Load(string save)
         {
             Services.Start("http://127.0.0.1:" + Services.ClosedPort(), encrypt: false);
-            DataManager.SaveJsonToDevice(JObject.Parse(SaveV04), PlayerDataManager.FILENAME_PLAYER_DATA);
+            DataManager.SaveJsonToDevice(JObject.Parse(save), PlayerDataManager.FILENAME_PLAYER_DATA);
             PlayerDataManager.Instance.Load();
             GlobalGameDataManager.LoadMetaGlobalData();
             GlobalGameDataManager.LoadMatch3GlobalData();
             GlobalGameDataManager.LoadMetaTasksData();
+            return PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+        }
 
-            var player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+        [Fact]
+        public void AVersion04SaveMigratesThroughEveryStep()
+        {
+            var player = Load(SaveV04);
             Assert.Equal(new[] { "1.1" }, player.CurrentTasks);
             Assert.Equal(new[] { "1.3" }, player.PendingUnlockTaskUI);
             BaseManager<MiderelSaveDataMigrationManager>.Instance.MigratePlayerData(ref player);
@@ -45,6 +49,19 @@ namespace Game.Tests.Data
             Assert.Equal(new[] { "1.1" }, player.CurrentTasks);
             Assert.Equal("quest_1", player.CurrentActiveQuestGUID);
             Assert.Empty(player.PendingUnlockTaskUI);
+        }
+
+        [Fact]
+        public void ACurrentTaskSinceDeletedMigratesAndLeftoverGoldComesBackOnce()
+        {
+            var player = Load(SaveV04.Replace("\"Task\": 1, \"Key\": \"1.1\" }", "\"Task\": 3, \"Key\": \"1.3\" }").Replace("\"Key\": \"1.1\", \"Value\"", "\"Key\": \"1.3\", \"Value\""));
+            BaseManager<MiderelSaveDataMigrationManager>.Instance.MigratePlayerData(ref player);
+            Assert.Equal(new[] { "1.2" }, player.CurrentTasks);
+
+            // Version 0.5 kept the gold spent on each task: what pays for no further subtask comes back as crystals.
+            player = Load("{ \"ClientSaveDataVersion\": \"0.5\", \"PlayerID\": \"12\", \"CompletedTasks\": { \"1.0\": 1, \"1.1\": 1 } }");
+            BaseManager<MiderelSaveDataMigrationManager>.Instance.MigratePlayerData(ref player);
+            Assert.Equal(1ul, player.TotalAmount("Crystals"));
         }
 
         [Fact]
