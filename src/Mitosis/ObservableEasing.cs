@@ -16,14 +16,13 @@ namespace Mitosis {
         public bool IsEasing { get; private set; }
 
         private ObservableEasing(EasingUtil.Type type, double startValue, double endValue, double defaultDuration) {
-            // Value is still default here, so the envelope starts and ends at zero until a target
-            // is set.
-            Envelope = new EasingUtil.Envelope(type, Value, Value, defaultDuration);
+            // The envelope runs from startValue to endValue until a new target is set.
+            Envelope = new EasingUtil.Envelope(type, startValue, endValue, defaultDuration);
             CurrentTime = 0;
             DefaultDuration = defaultDuration;
             IsEasing = false;
 
-            // Sets the value directly; the envelope start stays at zero.
+            // Sets the value directly to the envelope start.
             ChangeValue(startValue);    // Start somewhere.
         }
 
@@ -37,8 +36,7 @@ namespace Mitosis {
 
         // Do a single easement from some value to another with customized duration.
         public ObservableEasing CreateOneOffEasment(EasingUtil.Type type, double startValue, double endValue, double duration, bool startImmdiately = false) {
-            // endValue is passed but the constructor does not use it, so the one-off holds at
-            // startValue until a target is set.
+            // The one-off eases from startValue to endValue once started.
             ObservableEasing accum = new ObservableEasing(type, startValue, endValue, duration);
             if (startImmdiately) {
                 accum.StartEasing();
@@ -58,9 +56,8 @@ namespace Mitosis {
                 StopEasing();
             }
 
-            // Starts from the previous target, not the current value, so an interrupted ease jumps
-            // to the old end value.
-            Envelope.StartValue = Envelope.EndValue; // End from the current value, whatever it is already.
+            // Starts from the current value, so an interrupted ease continues smoothly.
+            Envelope.StartValue = Value; // End from the current value, whatever it is already.
             CurrentTime = 0.0;
             Envelope.EndValue = endValue;
             // The sentinel -1 selects DefaultDuration; any other value is used as given.
@@ -96,8 +93,8 @@ namespace Mitosis {
             Reset();
 
             if (EasingCompleteEvent != null) {
-                // The completion event receives null, not this easing.
-                EasingCompleteEvent(null);
+                // The completion event receives this easing.
+                EasingCompleteEvent(this);
             }
 
         }
