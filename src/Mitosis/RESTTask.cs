@@ -232,7 +232,7 @@ namespace Mitosis
             {
                 // Didn't we get response data on err?
                 GetResponseData();
-                if(Response.error != null)
+                if(Response != null && Response.error != null)
                 {
                     DataManager.ProcessRawData(Response.error);
                     Fail(Response.error.ToString());
