@@ -49,6 +49,7 @@ public class SimpleTouchManager : BaseManager<SimpleTouchManager> {
 
     private GameObject _lastFocus;
     private float _lastTime = -1;
+    private bool _doubleTapped = false;
 
     private int _touchCount = 0;
     private int _firstTouchID = 0;
@@ -233,10 +234,12 @@ public class SimpleTouchManager : BaseManager<SimpleTouchManager> {
                     // firing a second double tap.
                     _lastFocus = null;
                     _lastTime = 0;
+                    _doubleTapped = true;
 
                     Debug.Log("# " + Focus.name);
                 }
                 else {
+                    _doubleTapped = false;
                     Debug.Log("^ " + Focus.name);
 
                     if (TouchBegan != null) {
@@ -266,8 +269,10 @@ public class SimpleTouchManager : BaseManager<SimpleTouchManager> {
                     TouchEnded(Focus, _delta);
                 }
                 
-                _lastFocus = Focus;
-                _lastTime = Time.time;
+                if (!_doubleTapped) {
+                    _lastFocus = Focus;
+                    _lastTime = Time.time;
+                }
                 
                 Focus = null;
             }
