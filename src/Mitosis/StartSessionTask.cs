@@ -288,7 +288,14 @@ namespace Mitosis
                 saveGameConflictDialog = UIDialogManager.ShowDialog("SaveGameConflictDialog", clientPlayerModel, serverPlayerModel);
                 // Session completion is deferred until the player closes the conflict dialog. The
                 // returned task is stored so it can be handed on then.
-                saveGameConflictDialog.OnDialogClosed += HandleOnSaveGameConflictResolved;
+                if (saveGameConflictDialog != null)
+                {
+                    saveGameConflictDialog.OnDialogClosed += HandleOnSaveGameConflictResolved;
+                }
+                else
+                {
+                    OnSessionTaskComplete(sessionTaskReturned);
+                }
 
             }
             else
