@@ -161,7 +161,7 @@ namespace Mitosis
                 //OK to write to the column count now that loop is done... there's a lot of room for tighter
                 //optimization here if it's ever needed, but for <20 products, no reason to bother.
 
-                currentCols[r] += width;
+                currentCols[r] = Math.Max(currentCols[r], col + width);
 
             }
         }
