@@ -82,7 +82,13 @@ namespace Mitosis
 
             // Execution is deferred one frame, so callers can subscribe to FinishedEvent after
             // Start returns without missing a finish that happens synchronously.
-            Updater.ExecuteNextFrame(CustomExecute);
+            Updater.ExecuteNextFrame(() =>
+            {
+                if (Status == TaskUtil.Status.Executing)
+                {
+                    CustomExecute();
+                }
+            });
         }
 
         //
