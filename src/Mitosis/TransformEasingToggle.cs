@@ -97,9 +97,9 @@ namespace Mitosis
 			if(_easeZBasedScale && (Target != null))
 			{
 				// Scale grows as the target moves toward lower z, e.g. moving z from 10 to 8 with
-				// 0.1 per unit multiplies by 1.2 each frame, compounding on the current scale.
+				// 0.1 per unit multiplies the start scale (or the eased scale) by 1.2.
 				float scaleFactor = 1f + (_oldPos.z - Target.position.z) * _deltaScalePerZ;
-				Target.localScale = Target.localScale * scaleFactor;
+				Target.localScale = (_easeScale ? Target.localScale : _zBaseScale) * scaleFactor;
 			}
 
 			if(_easeRotation && (Target != null))
@@ -140,6 +140,7 @@ namespace Mitosis
 
 		bool _easeZBasedScale = false;
 		float _deltaScalePerZ = 0f;
+		Vector3 _zBaseScale = new Vector3();
 
 		bool _easeFakePerspectiveShift = false;
 		float _deltaFakeShiftPerUnit = 0f;
@@ -176,6 +177,7 @@ namespace Mitosis
 		{
 			_easeZBasedScale = true;
 			_oldPos = Target.position;
+			_zBaseScale = Target.localScale;
 			_deltaScalePerZ = deltaScalePerZ;
 		}
 
