@@ -79,6 +79,7 @@ public class MoreLivesUIDialog : OverlayUIDialog
         {
             _endTime = DateTime.Now.AddMinutes(_interval);
         }
+        UpdateLivesTimer();
     }
 
     public void UpdateLivesTimer()
