@@ -21,13 +21,13 @@ public class PiggyBankManager
                 CampaignModel piggyBankCampaign = playerModel.piggybankCampaign;
                 if (piggyBankCampaign == null)
                 {
-                    // A new campaign never sets isDisabled, so the model default applies and
-                    // forceEnabled is ignored on first creation.
+                    // A new campaign takes isDisabled from forceEnabled on first creation.
                     piggyBankCampaign = new CampaignModel();
                     piggyBankCampaign.CampaignId = "Piggy_Bank_Campaign";
                     piggyBankCampaign.startDate = argServerData.startDate;
                     piggyBankCampaign.endDate = argServerData.endDate;
                     piggyBankCampaign.metaUIButtonPrefab = "PiggyBankButtonPrefab";
+                    piggyBankCampaign.isDisabled = !argServerData.forceEnabled;
                 }
                 else
                 {
@@ -39,7 +39,7 @@ public class PiggyBankManager
                         piggyBankCampaign.startDate = argServerData.startDate;
                         piggyBankCampaign.endDate = argServerData.endDate;
                         piggyBankCampaign.metaUIButtonPrefab = "PiggyBankButtonPrefab";
-                        // isDisabled follows forceEnabled only on this path.
+                        // isDisabled follows forceEnabled on this path too.
                         piggyBankCampaign.isDisabled = !argServerData.forceEnabled;
                     }
                 }

@@ -89,7 +89,7 @@ namespace Game.Tests.Views
         {
             Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));
             // The campaign as the session sets it from the server's store data.
-            PiggyBankManager.SetServerData(new Mitosis.PiggyBankServerData { startDate = System.DateTime.UtcNow.AddDays(-1), endDate = System.DateTime.UtcNow.AddDays(1), multiplier = 2, maxCoinCount = 10000 });
+            PiggyBankManager.SetServerData(new Mitosis.PiggyBankServerData { forceEnabled = true, startDate = System.DateTime.UtcNow.AddDays(-1), endDate = System.DateTime.UtcNow.AddDays(1), multiplier = 2, maxCoinCount = 10000 });
 
             Level.Swap(player, 2, 1, 1, 1);
             Level.Settle(player);
