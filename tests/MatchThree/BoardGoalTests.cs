@@ -54,9 +54,9 @@ namespace Game.Tests.MatchThree
         }
 
         // Its one move is the greens' line (tests/Monte plays it in the simulation too).
-        public static BoardModel ChainedBoxBoard(string[] goals = null)
+        public static BoardModel ChainedBoxBoard(string[] goals = null, string lastRow = "B O P G Y")
         {
-            BoardModel model = M3.Board(new[] { "B O P G O", "R Rb R Ycb B", "O G G B O", "B O P G Y" }, goals: goals);
+            BoardModel model = M3.Board(new[] { "B O P G O", "R Rb R Ycb B", "O G G B O", lastRow }, goals: goals);
             model.Cells[1, 1].Box.HP = 1;
             model.Cells[1, 3].Box.HP = 1;
             return model;

@@ -171,12 +171,15 @@ namespace Game.Tests.Views
             Level.AssertViewsFollowTheBoard(player);
         }
 
-        [Fact]
-        public void AChainedBoxSwipedOpenBreaksItsBoxThenItsChain()
+        [Theory]
+        [InlineData("B O P G Y")]
+        // The ice at (3, 1) breaks first, and its pooled fatigue effect is reused for the chain.
+        [InlineData("B Oi P G Y")]
+        public void AChainedBoxSwipedOpenBreaksItsBoxThenItsChain(string lastRow)
         {
             // The greens' line breaks both boxes; the freed reds' line hits (1, 3)'s chain while its
             // box still stands, and the chain's hit waits for the box to open.
-            BoardModel board = BoardGoalTests.ChainedBoxBoard();
+            BoardModel board = BoardGoalTests.ChainedBoxBoard(lastRow: lastRow);
             board.Visuals = new BoardVisualsModel();
             Match3Player player = Level.Start(board);
             GemElement chained = player.State.Board.Cells[1, 3].Gem;

@@ -24,6 +24,9 @@ namespace Mitosis.MatchThreeGame
 		{
 			_gem     = null;
 			_blocker = null;
+			_triggered = false;
+			_unboxed   = false;
+			_processed = false;
 			if( Parent != null )
 			{
 				Parent.RuidUnblockedEvent -= OnRuidTriggered;
@@ -106,8 +109,9 @@ namespace Mitosis.MatchThreeGame
 
 		private void CheckProcessDelayed()
 		{
-			if( _triggered && _unboxed )
+			if( _triggered && _unboxed && !_processed )
 			{
+				_processed = true;
 				Debug.LogFormat( "(T) GemFatigue [{0},{1}] {2}: HP {3}", Element.Row, Element.Col, Element.Blocker.Name, Element.Blocker.PendingHP );
 				// Subscribe before applying fatigue, so a completion raised synchronously is still
 				// caught.
@@ -131,6 +135,7 @@ namespace Mitosis.MatchThreeGame
 		protected BlockerView _blocker;
 		protected bool _triggered;
 		protected bool _unboxed;
+		private bool _processed;
 		
 		#endregion
 	}
