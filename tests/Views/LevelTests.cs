@@ -122,6 +122,13 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void ABoardWhoseChainedGemsCannotMoveEndsOutOfShuffles()
+        {
+            Match3Player player = Level.Start(Level.Board(new[] { "E E E E", "Rc Gc Bc Rc", "Gc Bc Rc Gc", "Bc Rc Gc Bc" }, 5, new[] { "CollectGems:Red:3" }));
+            Assert.Equal(Match3State.PlayPhase.EndLoseOutOfShuffles, player.State.Phase.Value);
+        }
+
+        [Fact]
         public void MovesBoughtAfterALossLetPlayGoOn()
         {
             Match3Player player = Level.Start(Level.Board(Rows, 1, new[] { "CollectGems:Purple:5" }));

@@ -167,13 +167,17 @@ namespace Mitosis.MatchThreeGame
             // The same shuffled gems come back in, so the in-count mirrors the out-count taken
             // before any out-animation finishes.
             _shuffInCount = _shuffOutCount;
+            if (_shuffOutCount == 0)
+            {
+                _shuffleCallback();
+            }
         }
 
         private void OnShuffleOutComplete(GemView ignored)
         {
             _shuffOutCount--;
-            // If no gem was shuffled the count stays at zero, nothing is scheduled, and the
-            // shuffle callback never runs.
+            // If no gem was shuffled, DelayedShuffleOut runs the shuffle callback directly
+            // instead.
             if (_shuffOutCount == 0)
             {
                 Updater.ExecuteDelayed(DelayedShuffleIn, Match3Data.Global.ShuffleInDelay);
