@@ -270,8 +270,11 @@ namespace Mitosis.MatchThreeGame
             LeanTween.rotateAround(ArrowRotation, Vector3.forward, -amountToRotate, lerpTime);
 
             int amount = Math.Min(this.AmountShowing, this.GoalAmount);
-            // Unlike UpdateHud, this dereferences CountdownText without a null check.
-            CountdownText.text = (this.GoalAmount - amount).ToString();
+            // As in UpdateHud, the countdown text is optional.
+            if (CountdownText != null)
+            {
+                CountdownText.text = (this.GoalAmount - amount).ToString();
+            }
         }
 
         public void NotifyCollectionStarted()
