@@ -47,6 +47,7 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
 
     private UnityWebRequest downloadBundleRequest; //request to download the bundle from the CDN
     private bool wasDownloadSuccessful = false;
+    private bool hasFinished = false;
 
     //Public Events
 
@@ -131,6 +132,7 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
 
         //CLEANUP: Whatever the outcome, dispose of the request.
         downloadBundleRequest.Dispose();
+        downloadBundleRequest = null;
 
         //RESULT: If we were able to find the bundle, start a coroutine to download it
         if (doesBundleExist)
@@ -152,8 +154,8 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
     }
 
     /// <summary>
-    /// Reads a disposed request between the HEAD and GET phases; once the HEAD is finished this
-    /// reports its progress.
+    /// Returns the active request's progress, 1 once the downloader has finished (found, missing or
+    /// failed), else 0.
     /// </summary>
     public float GetPercentDownloadFinished()
     {
@@ -161,6 +163,8 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
 
         if (downloadBundleRequest != null)
             percentageDownload = downloadBundleRequest.downloadProgress;
+        else if (hasFinished)
+            percentageDownload = 1f;
 
         return percentageDownload;
     }
@@ -256,6 +260,7 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
         //Dispose of the downloadBundleRequest var. This allows us to properly dispose of the UWR so when we re-request something it doesnt lock us up
         if (downloadBundleRequest != null)
             downloadBundleRequest.Dispose();
+        downloadBundleRequest = null;
 
         // Runs on success and on error alike; a failed download still counts toward stage
         // completion.
@@ -279,6 +284,7 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
 
     private void FireCompletionEvents()
     {
+        hasFinished = true;
         //Fire off the two delegates associated with completing up this file.
         if (OnTaskCompletedForFuture != null)
             OnTaskCompletedForFuture();
