@@ -137,6 +137,7 @@ public class SequenceAction : BaseAction
     {
         if (action != null)
         {
+            action.GetToggle().ChangedEvent -= Action_ChangedEvent;
             action.GetToggle().ChangedEvent += Action_ChangedEvent;
             action.PlayAction();
         }
