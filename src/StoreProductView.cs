@@ -44,8 +44,8 @@ public class StoreProductView : MonoBehaviour
 		Purchase.SetText(Product.DisplayName);
 		Cost.SetText(Product.GetBaseCostString());
 		Icon.sprite = StoreManager.GetProductIcon(layout);
-        // Cached before any sale art is applied, so Update restores the button's original sprite
-        // rather than a sale one when the tile becomes enabled again.
+        // Cached before any sale art is applied; sale button-up art replaces it, so Update restores
+        // the tile's current up sprite when the tile becomes enabled again.
         regularButtonSpriteCached = ProductButton.targetGraphic.GetComponent<Image>().sprite;
 		// overlay
 		if (!string.IsNullOrEmpty(layout.OverlayPrefabName))
@@ -284,6 +284,7 @@ public class StoreProductView : MonoBehaviour
 			if (ProductButton != null)
 			{
 				ProductButton.image.sprite = buttonUpSprite;
+				regularButtonSpriteCached = buttonUpSprite;
 				// spriteState is a struct, so it is changed on a copy and then assigned back to
 				// take effect.
 				var spriteState = ProductButton.spriteState;
