@@ -183,13 +183,13 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 
 	private void TriggerCelebrationAnimations()
 	{
-		int startAnimIndex = 0;
+		int startAnimIndex = -1;
 
-		if(this._completedMilestoneIndex >= 0)
+		if(this._completedMilestoneIndex > 0)
 		{
-			// MilestoneLayers holds the layer index for each milestone, and the celebration starts
-			// just above it. The lookup uses the milestone being completed.
-			startAnimIndex = BaseManager<WeekendPromoManager>.Instance.PromoData.MilestoneLayers[this._completedMilestoneIndex];
+			// MilestoneLayers holds the layer count reached at each milestone, so the celebration
+			// starts at the first layer above the previous milestone.
+			startAnimIndex = BaseManager<WeekendPromoManager>.Instance.PromoData.MilestoneLayers[this._completedMilestoneIndex - 1] - 1;
 		}
 		
 		//Trigger celebrations in all layers up to the newly completed layer
@@ -255,10 +255,10 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 			// Each layer starts a fresh coroutine after the delay instead of looping.
 			this.StartCoroutine(this.RemoveNextCakeLayer());
 		}
-		else if(this._lossAnimCompleteCallback != null)
+		else
 		{
-			// Completion is waited for only when a callback was given. Without one,
-			// OnRemoveComplete never runs and input re-enabling is left to other code.
+			// Completion is always waited for, so OnRemoveComplete calls any given callback and
+			// re-enables input.
 			OnStateChangeCallback.TryRegisterCallback(layerAnimator, this.RemoveCompleteCallback, this.OnRemoveComplete);
 		}
 	}
