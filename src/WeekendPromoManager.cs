@@ -66,6 +66,11 @@ public class WeekendPromoManager : BaseManager<WeekendPromoManager>
         {
             MiderelPlayerModel playerModel = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 
+            if (playerModel == null)
+            {
+                return;
+            }
+
             playerModel.WeekendPromoCampaign = null;
             playerModel.PromoProgress = 0;
             playerModel.PromoMilestoneProgress = 0;
