@@ -6,6 +6,8 @@ using System.Collections.Generic;
 /// </summary>
 public static class WeightedRandomization
 {
+    private static readonly Random SharedRandom = new Random();
+
     /// <summary>
     /// Returns default(T) for an empty list. If every weight is 0, Random.Next(0) gives 0, no range
     /// matches, and list[0] is returned. Example with weights 10 and 50: n from 0 to 9 gives the
@@ -15,9 +17,8 @@ public static class WeightedRandomization
     {
         if (list.Count == 0) { return default(T); }
         var sum = SumWeights(list);
-        // A new Random is seeded from the clock on each call, so calls made close together can
-        // return the same choice.
-        var rand = new Random();
+        // One Random is shared by all calls, so calls made close together give independent choices.
+        var rand = SharedRandom;
         int n = rand.Next(sum);
         int offset = 0;
         for (int i = 0; i < list.Count; ++i)
