@@ -61,11 +61,13 @@ public class SaveGameConflictDialog : OverlayUIDialog
 	{
 		TextMeshProUGUI[] textFields = new TextMeshProUGUI[5] { clientDataLevelsText, clientDataCoinsText, clientDataCrystalsText, clientDataNameText, clientDataSaveTimeText };
 		PopulateTextField(textFields, clientPlayerModel as MiderelPlayerModel);
-		// Listeners are added on every show and never removed, so each reopen adds another handler
-		// per button.
+		// Each show removes the listener an earlier show added, so a reopen keeps one handler per
+		// button.
+		chooseClientDataLeftBtn.onClick.RemoveListener(OnClientDataSelectedLeftBtn);
 		chooseClientDataLeftBtn.onClick.AddListener(OnClientDataSelectedLeftBtn);
 		TextMeshProUGUI[] textFields2 = new TextMeshProUGUI[5] { serverDataLevelsText, serverDataCoinsText, serverDataCrystalsText, serverDataNameText, serverDataSaveTimeText };
 		PopulateTextField(textFields2, serverPlayerModel as MiderelPlayerModel);
+		chooseServerDataRightBtn.onClick.RemoveListener(OnServerDataSelectedRightBtn);
 		chooseServerDataRightBtn.onClick.AddListener(OnServerDataSelectedRightBtn);
 	}
 
