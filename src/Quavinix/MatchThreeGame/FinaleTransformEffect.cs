@@ -21,6 +21,10 @@ namespace Mitosis.MatchThreeGame
 
 		protected override void OnReturnToFactory()
 		{
+			if( _target != null && _target.Gem != null )
+			{
+				_target.Gem.AllBlockersRemovedEvent -= OnBlockersRemoved;
+			}
 			_target = null;
 			_bomb = null;
 			
