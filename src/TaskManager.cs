@@ -279,7 +279,8 @@ public class TaskManager : BaseManager<TaskManager>
 
     public void StartCameraTransition()
     {
-        CameraController cameraController = DecoratorMetaPlayer.Instance.View.GameCamera.GetComponent<CameraController>();
+        Camera gameCamera = DecoratorMetaPlayer.Instance.View.GameCamera;
+        CameraController cameraController = gameCamera != null ? gameCamera.GetComponent<CameraController>() : null;
         // If there is no CameraController, no completion runs, so IsPlayingSequence stays true and
         // the meta UI is not restored.
         if (cameraController != null)
