@@ -22,8 +22,7 @@ namespace Mitosis
 
         public override void Construct( object[] data )
         {
-            // Only two goal slots exist; a board with more than two goals would index past this
-            // array.
+            // Only two goal slots exist; a board with more than two goals shows its first two.
             LevelEntryGoalView[]            Goals   = new LevelEntryGoalView[] { Goal1, Goal2 };
             // data[0] must be a HudState; any other type makes hudState null and the next line
             // throws.
@@ -32,7 +31,7 @@ namespace Mitosis
             _isHardLevel = GlobalGameDataManager.M3GlobalData.IsHardBoard(boardModel.GUID);
             // initialize goals
             int i;
-            for( i = 0; i < boardModel.Goals.Count; i++ )
+            for( i = 0; i < boardModel.Goals.Count && i < Goals.Length; i++ )
             {
                 Goals[i].gameObject.SetActive( true );
                 Goals[i].Initialize( boardModel.Goals[i] );
