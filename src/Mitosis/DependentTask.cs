@@ -110,8 +110,9 @@ namespace Mitosis {
             Profile.StartExecution();
             Status = TaskUtil.Status.Executing;
 
-            // Deferred a frame so completion callbacks finish before this task runs.
-            Updater.ExecuteNextFrame( CustomExecute ); // Call custom execute on next update.
+            // Deferred a frame so completion callbacks finish before this task runs; a task cancelled
+            // or failed in between does not run.
+            Updater.ExecuteNextFrame( () => { if( Status == TaskUtil.Status.Executing ) CustomExecute(); } ); // Call custom execute on next update.
         }
 
     }
