@@ -82,6 +82,8 @@ namespace Game.Tests.App
                     // The watch-to-earn offer comes first while an ad is ready.
                     Program.Typed("tap CloseButton");
                     Assert.Equal("2", UIDialogManager.GetLoadedDialog("LevelEntryDialog").transform.Find("LevelNumber").GetComponent<TMPro.TextMeshProUGUI>().text);
+                    // The won board is on the server before the next launch reads it there.
+                    Assert.True(launch.Until(() => server.PlayerData(1)?.SelectToken("CompletedBoards.zone01-level-001") != null, 300));
                     saved = launch.Persistent;
                 }
 
