@@ -60,6 +60,16 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void AWinThatReachesOnlyTheBronzeScoreEarnsOneStar()
+        {
+            Match3Player player = Level.Start(M3.Board(Rows, 5, new[] { "CollectGems:Red:3" }, extra: "{\"Visuals\": {}, \"BronzeScore\": 10, \"SilverScore\": 100000, \"GoldScore\": 200000}"));
+            Level.Swap(player, 2, 1, 1, 1);
+            Level.Settle(player);
+            Assert.True(StandInPlayer.RunUntil(() => UIDialogManager.GetLoadedDialog("M3WinDialog") != null, 60));
+            Assert.Equal("Nice!", UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel").ReactionText.text);
+        }
+
+        [Fact]
         public void ASwipeThatMatchesNothingIsSwappedBackAndCostsNoMove()
         {
             Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));
@@ -79,7 +89,7 @@ namespace Game.Tests.Views
         {
             Match3Player player = Level.Start(Level.Board(Rows, 5, new[] { "CollectGems:Red:3" }));
             // The campaign as the session sets it from the server's store data.
-            PiggyBankManager.SetServerData(new Mitosis.PiggyBankServerData { startDate = System.DateTime.UtcNow.AddDays(-1), endDate = System.DateTime.UtcNow.AddDays(1), multiplier = 2, maxCoinCount = 10000 });
+            PiggyBankManager.SetServerData(new Mitosis.PiggyBankServerData { forceEnabled = true, startDate = System.DateTime.UtcNow.AddDays(-1), endDate = System.DateTime.UtcNow.AddDays(1), multiplier = 2, maxCoinCount = 10000 });
 
             Level.Swap(player, 2, 1, 1, 1);
             Level.Settle(player);
@@ -109,6 +119,13 @@ namespace Game.Tests.Views
 
             Level.Press("M3LoseDialog", "CloseButton");
             Assert.Equal(Match3Constants.GameResults.ResultType.Loser, results.Value.Result);
+        }
+
+        [Fact]
+        public void ABoardWhoseChainedGemsCannotMoveEndsOutOfShuffles()
+        {
+            Match3Player player = Level.Start(Level.Board(new[] { "E E E E", "Rc Gc Bc Rc", "Gc Bc Rc Gc", "Bc Rc Gc Bc" }, 5, new[] { "CollectGems:Red:3" }));
+            Assert.Equal(Match3State.PlayPhase.EndLoseOutOfShuffles, player.State.Phase.Value);
         }
 
         [Fact]
@@ -161,12 +178,15 @@ namespace Game.Tests.Views
             Level.AssertViewsFollowTheBoard(player);
         }
 
-        [Fact]
-        public void AChainedBoxSwipedOpenBreaksItsBoxThenItsChain()
+        [Theory]
+        [InlineData("B O P G Y")]
+        // The ice at (3, 1) breaks first, and its pooled fatigue effect is reused for the chain.
+        [InlineData("B Oi P G Y")]
+        public void AChainedBoxSwipedOpenBreaksItsBoxThenItsChain(string lastRow)
         {
             // The greens' line breaks both boxes; the freed reds' line hits (1, 3)'s chain while its
             // box still stands, and the chain's hit waits for the box to open.
-            BoardModel board = BoardGoalTests.ChainedBoxBoard();
+            BoardModel board = BoardGoalTests.ChainedBoxBoard(lastRow: lastRow);
             board.Visuals = new BoardVisualsModel();
             Match3Player player = Level.Start(board);
             GemElement chained = player.State.Board.Cells[1, 3].Gem;
