@@ -2,152 +2,215 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Mitosis
-{
-    public abstract class BaseUpdatableAction<T> : DisposableObject, IUpdateable
-    {
-        public const int UPDATE_UNTIL_CANCELLED = -1;
+namespace Mitosis {
 
-        #region Global Fields
-        protected T _action;
-        protected int _count;
-        protected float _cycleTimeSec;
-        protected float _accumulatorSec;
-        #endregion
-
-        #region Protected Methods
-        protected BaseUpdatableAction(T action, int count, float cycleTimeSec, bool isLateUpdate = false)
-        {
-            Populate(action, count, cycleTimeSec, isLateUpdate);
-        }
-
-        protected abstract void Execute();
-        #endregion
-
-        #region Public Properties
-        public bool Enabled { get; set; }
-
-        public bool IsLateUpdate { get; set; }
-        #endregion
-
-        #region Public Methods
-        public void Populate(T action, int count, float cycleTimeSec, bool isLateUpdate)
-        {
-            _action = action;
-            _count = count;
-            _cycleTimeSec = cycleTimeSec;
-            _accumulatorSec = 0f;
-            Enabled = true;
-            IsLateUpdate = isLateUpdate;
-        }
-
-        // Update cpu sequence.
-        //
-        // @param deltaSec Time in seconds since last update cpu.
-        // @return 'true' if the update cpu sequence has been marked as complete.
-        public bool InternalUpdate(float deltaSec)
-        {
-            if (!Enabled)
-            {
-                return false;
-            }
-
-            _accumulatorSec += deltaSec;
-            if (_accumulatorSec >= _cycleTimeSec)
-            {
-                _accumulatorSec -= _cycleTimeSec;
-                Execute();
-                if (_count == UPDATE_UNTIL_CANCELLED)
-                {
-                    // _count == -1 means execute until cancelled
-                    return false;
-                }
-                _count--;
-                return _count == 0;
-            }
-            return false;
-        }
-
-        protected override void CustomDispose()
-        {
-        }
-        #endregion
-    }
-
-    // An action to be invoked a certain number of times at a specified cycle.
+    // Updater
     //
-    // @note: This is used by the update cpu manager which itself stands in for update cpu in the unity api.
-    public class UpdateableAction : BaseUpdatableAction<Action>
-    {
-        #region Object Pool
-        private static int STARTING_CAPACITY = 4;
-        private static int MAX_CAPACITY = 32;
-        private static Stack<UpdateableAction> _pool = new Stack<UpdateableAction>(STARTING_CAPACITY);
-        #endregion
+    // Updater manages the enabling and disabling of updates, and the update time.
+    // Many "updateable" components can add themselves to Updater's action lists. The options for action execution are:
+    // ExecuteNextFrame, ExecuteDelayed, ExecuteUntilRemoved, ExecuteCyclic, ExecuteCyclicUntilRemoved.
+    // Actions are executed once per frame in the order in which they were added.
+    //
+    public class Updater : MonoBehaviour {
+        public enum ChronoStyle { Unlimited, Limited, Fixed };   // Time management style
 
-        #region Protected Methods
-        protected UpdateableAction(Action action, int exectionCount, float cycleTime, bool isLateUpdate = false)
-            : base(action, exectionCount, cycleTime, isLateUpdate) { }
+        public static ChronoStyle TimeStyle { get; set; }        // How we deal with time.
+        public static float TimeThreshold { get; private set; }  // This is the threshold in seconds between successive updates, if the time since the last update is greater than this threshold then threshold will be used.
+        public static bool Enabled { get; set; }                 // Updater enable/disable
+        public static bool ProcesingAction { get; protected set; }
 
-        protected override void CustomDispose()
-        {
-            if (_pool.Count < MAX_CAPACITY)
-            {
-                _pool.Push(this);
+        public const float DEFAULT_TIME_THRESHOLD_SEC = 1f / 60f;
+        private static int STARTING_CAPACITY = 16;       // Start capacity for _actions and _lateActions
+        private static int MAX_ACTIONS_PER_FRAME = 128;  // Limit the # of actions updated per frame.
+        private static bool _initialized = false;        // If true _actions and _lateActions exist
+
+        private static List<IUpdateable> _actions;
+        private static List<IUpdateable> _lateActions;
+        private static List<IUpdateable> _actionsThisFrame;
+        private static List<IUpdateable> _finishedActions;
+
+        public void Initialize(ChronoStyle timeStyle = ChronoStyle.Unlimited, float timeThreshold = DEFAULT_TIME_THRESHOLD_SEC) {
+            Uninitialize();
+
+            _initialized = true;
+            _actions = new List<IUpdateable>(STARTING_CAPACITY);
+            _lateActions = new List<IUpdateable>(STARTING_CAPACITY);
+            _finishedActions = new List<IUpdateable>(STARTING_CAPACITY);
+            _actionsThisFrame = new List<IUpdateable>(MAX_ACTIONS_PER_FRAME);
+
+            TimeStyle = timeStyle;
+            TimeThreshold = timeThreshold;
+            Enabled = true;
+        }
+
+        // Uninitialize
+        // clean up the action lists and make sure we don't try to do any updates.
+        public void Uninitialize() {
+            if (_initialized) {
+                _actions.Clear();
+                _lateActions.Clear();
+                _finishedActions.Clear();
+
+                _initialized = false;
+            }
+
+            Enabled = false;
+        }
+
+        // Reset
+        // Nuke everything and start over.
+        public void Reset() {
+            Uninitialize();
+            Initialize(); // use defaults.
+        }
+
+        private void Update() {
+            ProcessActions(_actions);
+        }
+
+        private void LateUpdate() {
+            ProcessActions(_lateActions);
+        }
+
+        // Processes updatable actions from list.
+        // list     - list of actions to update (iterate).
+        protected void ProcessActions(List<IUpdateable> list) {
+            if (!Enabled || list.Count == 0) {
+                return;
+            }
+
+            ProcesingAction = true;
+
+            // At most MAX_ACTIONS_PER_FRAME (128) entries from the front of the list run each
+            // frame; with 200 queued, entries 128 to 199 wait until earlier ones are removed.
+            int actionCount = list.Count < MAX_ACTIONS_PER_FRAME ? list.Count : MAX_ACTIONS_PER_FRAME;
+
+            // Update the number of actions indicated.
+            for (int i = 0; i < actionCount; i++) {
+                // The snapshot lets callbacks add actions during this pass without changing the
+                // set being iterated; new ones first run next frame.
+                _actionsThisFrame.Add(list[i]);
+            }
+
+            // One delta is taken per pass so every action in the frame advances by the same time.
+            float delta = GetTimeDelta();
+            for (int i = 0; i < _actionsThisFrame.Count; i++) {
+                IUpdateable act = _actionsThisFrame[i];
+                if (act.InternalUpdate(delta)) {
+                    // Removal is deferred until after the loop so the snapshot is not disturbed by
+                    // list changes made mid-iteration.
+                    _finishedActions.Add(act); // Remove self when execute count reached and isn't persistent (negative).
+                }
+            }
+            _actionsThisFrame.Clear();
+
+            for (int i = 0; i < _finishedActions.Count; i++) {
+                // RemoveAction disposes only if the action was still in a list, so an action
+                // already removed by its own callback is not disposed twice.
+                RemoveAction(_finishedActions[i]); // Now Updater can remove them with a single foreach.
+            }
+            // Cleared each pass so a finished action is removed only once.
+            _finishedActions.Clear();
+            ProcesingAction = false;
+        }
+
+        // Returns delta time to use for updating actions for the current game frame.
+        private float GetTimeDelta() {
+            float delta = 0.0f;
+            switch (TimeStyle) {
+                case ChronoStyle.Unlimited:
+                    // Unlimited passes Time.deltaTime straight through, so a long hitch makes
+                    // timers jump forward by the whole gap.
+                    delta = Time.deltaTime; // Use real time.
+                    break;
+                case ChronoStyle.Limited:
+                    // Limited caps each step; with the default threshold of 1/60 s, a 0.1 s frame
+                    // advances actions by only about 0.0167 s.
+                    delta = Math.Min(Time.deltaTime, TimeThreshold); // Real time with limit.
+                    break;
+                case ChronoStyle.Fixed:
+                    // Fixed ignores real frame time; action timing then scales with frame rate.
+                    delta = TimeThreshold; // Fixed delta.
+                    break;
+            }
+            return delta;
+        }
+
+        //
+        // The "ExecuteXxxxxx" methods provide a convenient way to add UpdatableActions to Updater,
+        // these can be used in-place or stored in the persistent actions of Updatable.
+        //
+
+        // ExecuteNextFrame
+        // Wraps action in an UpdateableAction and adds it to the Updatable's ctions List, executes once, next frame.
+        public static UpdateableAction ExecuteNextFrame(System.Action action) {
+            // A count of 1 with a zero cycle runs once on the first processed frame.
+            UpdateableAction nfAction = UpdateableAction.Create(action, 1, 0f);
+            AddAction(nfAction);
+            return nfAction;
+        }
+
+        // ExecuteDelayed
+        // Wraps action in an UpdateableAction and adds it to the Updatable's ctions List, executes after delay.
+        public static UpdateableAction ExecuteDelayed(System.Action action, float delayTimeSec) {
+            UpdateableAction dlAction = UpdateableAction.Create(action, 1, delayTimeSec);
+            AddAction(dlAction);
+            return dlAction;
+        }
+
+        // ExecuteUntilRemoved
+        // Wraps action in an UpdateableAction and adds it to the Updatable's ctions List, executes continuously until removed.
+        public static UpdateableAction ExecuteUntilRemoved(System.Action action) {
+            // A negative count keeps the action running every frame until RemoveAction is called.
+            UpdateableAction urAction = UpdateableAction.Create(action, -1, 0f); // lateUpdate = false
+            AddAction(urAction);
+            return urAction;
+        }
+
+        // ExecuteCyclic
+        // Wraps action in an UpdateableAction and adds it to the Updatable's ctions List, executes at indicated intervals.
+        public static UpdateableAction ExecuteCyclic(System.Action action, int exectionCount, float cycleTimeSec) {
+            UpdateableAction cyAction = UpdateableAction.Create(action, exectionCount, cycleTimeSec);
+            AddAction(cyAction);
+            return cyAction;
+        }
+
+        // ExecuteCyclic
+        // Wraps action in an UpdateableAction and adds it to the Updatable's list, executes at indicated intervals until removed.
+        public static UpdateableAction ExecuteCyclicUntilRemoved(System.Action action, float cycleTimeSec) {
+            // Negative count with a cycle time fires every cycleTimeSec until removed.
+            UpdateableAction cuAction = UpdateableAction.Create(action, -1, cycleTimeSec);
+            AddAction(cuAction);
+            return cuAction;
+        }
+
+        // AddAction
+        // Adds arbitrary IUpdateable to appropriate actions list.
+        public static void AddAction(IUpdateable action) {
+            // The lists are created only by Initialize; calling this before then uses null lists.
+            if (action.IsLateUpdate) {
+                _lateActions.Add(action);
+            } else {
+                _actions.Add(action);
             }
         }
 
-        protected override void Execute()
-        {
-            if (_action != null)
-            {
-                _action();
+        // RemoveAction
+        // Removes arbitrary IUpdateable from the update lists
+        public static void RemoveAction(IUpdateable action) {
+            if (action.IsLateUpdate) {
+                // Enabled and Dispose apply only when the action was actually in the list, so
+                // removing an absent action is a no-op.
+                if (_lateActions.Remove(action)) {
+                    action.Enabled = false;
+                    action.Dispose();
+                }
+            } else {
+                if (_actions.Remove(action)) {
+                    action.Enabled = false;
+                    action.Dispose();
+                }
             }
         }
-        #endregion
-
-        #region Public Methods
-        public static UpdateableAction Create(Action action, int exectionCount, float cycleTime, bool isLateUpdate = false)
-        {
-            if (_pool.Count > 0 && !Updater.ProcesingAction)
-            {
-                UpdateableAction updatableAction = _pool.Pop();
-                updatableAction.Populate(action, exectionCount, cycleTime, isLateUpdate);
-                return updatableAction;
-            }
-            else
-            {
-                return new UpdateableAction(action, exectionCount, cycleTime, isLateUpdate);
-            }
-        }
-        #endregion
-    }
-
-    // An action to be invoked a certain number of times at a specified cycle.
-    public class UpdatableAction1<P1> : BaseUpdatableAction<Action<P1>>
-    {
-        #region Global Fields
-        protected P1 _param1;
-
-        #endregion
-
-        #region Protected Methods
-        protected UpdatableAction1(Action<P1> action, P1 param, int exectionCount, float cycleTime, bool isLateUpdate = false)
-            : base(action, exectionCount, cycleTime, isLateUpdate)
-        {
-            _param1 = param;
-        }
-
-        protected override void Execute()
-        {
-            _action(_param1);
-        }
-
-        public static UpdatableAction1<P1> Create(Action<P1> action, P1 param, int exectionCount,
-            float cycleTime, bool isLateUpdate = false)
-        {
-            return new UpdatableAction1<P1>(action, param, exectionCount, cycleTime, isLateUpdate);
-        }
-        #endregion
     }
 }
