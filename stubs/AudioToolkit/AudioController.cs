@@ -27,6 +27,5 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
     public static AudioObject PlayMusic(string audioID) { return null; }
     public static void Stop(string audioID) { }
 
-    // The clip is an AudioClip; taken as Object so this stand-in needs no audio types of the engine's.
     public void PlayOneShotOnGlobalAudio(AudioClip clip, bool ignoreListenerPause = false) { }
 }

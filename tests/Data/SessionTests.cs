@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Mitosis;
 using Xunit;
-using Coins = MiderelInventoryConstants.InventoryItemType;
+using Item = MiderelInventoryConstants.InventoryItemType;
 
 namespace Game.Tests.Data
 {
@@ -37,25 +37,25 @@ namespace Game.Tests.Data
         {
             Services.Start(_server);
             Services.StartSession();
-            Player.IncreaseAmount(Coins.Coins, 250);
+            Player.IncreaseAmount(Item.Coins, 250);
             PlayerDataManager.Instance.SaveData(false);
             Services.RunUntil(() => _server.PlayerData(1) != null);
 
             string file = File.ReadAllText(DataManager.GetFullDevicePath(PlayerDataManager.FILENAME_PLAYER_DATA));
             Assert.DoesNotContain("InventoryData", file);
-            ulong saved = Player.TotalAmount(Coins.Coins);
-            Player.IncreaseAmount(Coins.Coins, 1);
+            ulong saved = Player.TotalAmount(Item.Coins);
+            Player.IncreaseAmount(Item.Coins, 1);
             PlayerDataManager.Instance.Load();
-            Assert.Equal(saved, Player.TotalAmount(Coins.Coins));
+            Assert.Equal(saved, Player.TotalAmount(Item.Coins));
 
             // The next session brings the server's copy over a device copy that lost the coins.
-            Player.DecreaseAmount(Coins.Coins, saved);
+            Player.DecreaseAmount(Item.Coins, saved);
             PlayerDataManager.Instance.SaveToLocal();
             NetworkManager.SessionValid.SetValue(false);
             Services.StartSession();
             Assert.Equal(NetworkManager.SessionType.Online, NetworkManager.Session);
             Assert.Equal(2, _server.Sessions.Count);
-            Assert.Equal(saved, Player.TotalAmount(Coins.Coins));
+            Assert.Equal(saved, Player.TotalAmount(Item.Coins));
             Assert.Equal("1", Player.PlayerID);
         }
 

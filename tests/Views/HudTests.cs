@@ -127,8 +127,7 @@ namespace Game.Tests.Views
                         Program.Typed(context == "Shuffles" ? "tap ShuffleButton" : "tap SlingshotButton");
                         Engine.Frames(2);
                         Assert.Equal(Match3State.PlayPhase.WaitingForStaticMove, player.State.Phase.Value);
-                        // The boosts' store contexts ship with the store data of their own issue; until
-                        // then the store answers that it has none of that name.
+                        // A context the store data lacks is answered as none of that name.
                         if (StoreManager.TryGetContext(context) == null)
                             Assert.Contains("[StoreManager] Show: Context not found: " + context, logged);
                         else
