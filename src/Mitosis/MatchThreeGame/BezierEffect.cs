@@ -207,60 +207,60 @@ namespace Mitosis.MatchThreeGame
 					// Collect starts at the cell anchor, while ConsumeToHud starts at the piece's
 					// current position. That position may differ from the anchor if the piece has
 					// moved.
-					var v = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
-					P0 = new Vector3( v.x, v.y, -2f );
-					v = _hudGoal.CollectionWorldPostion;
-					P3 = new Vector3( v.x, v.y, -2f );
+					var collectPoint = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
+					P0 = new Vector3( collectPoint.x, collectPoint.y, -2f );
+					collectPoint = _hudGoal.CollectionWorldPostion;
+					P3 = new Vector3( collectPoint.x, collectPoint.y, -2f );
 					break;
 				
 				case EffectAction.ConsumeToHud:
-					var w = _gem.transform.position;
-					P0 = new Vector3( w.x, w.y, -2f );
-					w = _hudGoal.CollectionWorldPostion;
-					P3 = new Vector3( w.x, w.y, -2f );
+					var consumePoint = _gem.transform.position;
+					P0 = new Vector3( consumePoint.x, consumePoint.y, -2f );
+					consumePoint = _hudGoal.CollectionWorldPostion;
+					P3 = new Vector3( consumePoint.x, consumePoint.y, -2f );
 					break;
 				
 				case EffectAction.CollectToWidget:
-					var x = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
-					P0 = new Vector3( x.x, x.y, -2f );
-					x = _widgetView.CollectionWorldPostion;
-					P3 = new Vector3( x.x, x.y, -2f );
+					var widgetPoint = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
+					P0 = new Vector3( widgetPoint.x, widgetPoint.y, -2f );
+					widgetPoint = _widgetView.CollectionWorldPostion;
+					P3 = new Vector3( widgetPoint.x, widgetPoint.y, -2f );
 					break;
 
 				case EffectAction.CoinToHud:
-					var u = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
-					P0 = new Vector3( u.x, u.y, -2f );
-					u = _hud.HudGoal1a.CollectionWorldPostion;
-					P3 = new Vector3( u.x, u.y, -2f );
+					var coinPoint = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
+					P0 = new Vector3( coinPoint.x, coinPoint.y, -2f );
+					coinPoint = _hud.HudGoal1a.CollectionWorldPostion;
+					P3 = new Vector3( coinPoint.x, coinPoint.y, -2f );
 					break;
 
 				case EffectAction.OneUpToHud:
-					var t = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
-					P0 = new Vector3( t.x, t.y, -2f );
-					t = _hud.OneUpCollectionWorldPostion;
-					P3 = new Vector3( t.x, t.y, -2f );
+					var oneUpPoint = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
+					P0 = new Vector3( oneUpPoint.x, oneUpPoint.y, -2f );
+					oneUpPoint = _hud.OneUpCollectionWorldPostion;
+					P3 = new Vector3( oneUpPoint.x, oneUpPoint.y, -2f );
 					break;
 
 				case EffectAction.FinaleBomb:
-					var s = _hud.OneUpCollectionWorldPostion;
-					P0 = new Vector3( s.x, s.y, -2f );
-					s = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
-					P3 = new Vector3( s.x, s.y, -2f );
+					var bombPoint = _hud.OneUpCollectionWorldPostion;
+					P0 = new Vector3( bombPoint.x, bombPoint.y, -2f );
+					bombPoint = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
+					P3 = new Vector3( bombPoint.x, bombPoint.y, -2f );
 					break;
 
 				case EffectAction.WidgetSpawnGem:
-					var r = _widgetView.SpawnWorldPosition;
-					P0 = new Vector3( r.x, r.y, -2f );
-					r = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
-					P3 = new Vector3( r.x, r.y, -2f );
+					var spawnPoint = _widgetView.SpawnWorldPosition;
+					P0 = new Vector3( spawnPoint.x, spawnPoint.y, -2f );
+					spawnPoint = GemLayer.AnchorsWorldCoords[ Element.Row, Element.Col ];
+					P3 = new Vector3( spawnPoint.x, spawnPoint.y, -2f );
 					break;
 			}
 
 			// dist is the straight-line length from P0 to P3, measured at z = -2 before the z
 			// shift. It drives the depth offset, the arc height and the duration, with duration =
 			// dist / velocity.
-			Vector3 f = P3 - P0;
-			float dist = Vector3.Magnitude( f );
+			Vector3 chord = P3 - P0;
+			float dist = Vector3.Magnitude( chord );
 			switch( _action )
 			{
 				case EffectAction.CollectToHud:
@@ -270,8 +270,8 @@ namespace Mitosis.MatchThreeGame
 					P3.z -= dist;
 					// Control points at 45% and 55% of the chord, each lifted by the arc depth,
 					// make a symmetric hump toward the camera.
-					P1 = P0 + 0.45f * f;
-					P2 = P0 + 0.55f * f;
+					P1 = P0 + 0.45f * chord;
+					P2 = P0 + 0.55f * chord;
 					float arcZ = CalcCollectionArcZ( dist );
 					P1.z -= arcZ;
 					P2.z -= arcZ;
@@ -298,8 +298,8 @@ namespace Mitosis.MatchThreeGame
 				case EffectAction.CollectToWidget:
 					P0.z -= dist;
 					P3.z -= dist;
-					P1 = P0 + 0.45f * f;
-					P2 = P0 + 0.55f * f;
+					P1 = P0 + 0.45f * chord;
+					P2 = P0 + 0.55f * chord;
 					float widgetZ = CalcCollectionArcZ( dist );
 					P1.z -= widgetZ;
 					P2.z -= widgetZ;
@@ -357,8 +357,8 @@ namespace Mitosis.MatchThreeGame
 				case EffectAction.FinaleBomb:
 					P0.z -= dist;
 					P3.z -= dist;
-					P1 = P0 + 0.45f * f;
-					P2 = P0 + 0.55f * f;
+					P1 = P0 + 0.45f * chord;
+					P2 = P0 + 0.55f * chord;
 					float finaleBombZ = CalcCollectionArcZ( dist );
 					P1.z -= finaleBombZ;
 					P2.z -= finaleBombZ;
@@ -372,8 +372,8 @@ namespace Mitosis.MatchThreeGame
 				case EffectAction.WidgetSpawnGem:
 					P0.z -= dist;
 					P3.z -= dist;
-					P1 = P0 + 0.45f * f;
-					P2 = P0 + 0.55f * f;
+					P1 = P0 + 0.45f * chord;
+					P2 = P0 + 0.55f * chord;
 					float spawnZ = CalcCollectionArcZ( dist );
 					P1.z -= spawnZ;
 					P2.z -= spawnZ;

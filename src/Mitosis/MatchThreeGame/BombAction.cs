@@ -711,14 +711,14 @@ namespace Mitosis.MatchThreeGame
 
 			// The blast wave's ruid becomes the trigger for everything this cell produces, so
 			// effects play after the wave reaches it.
-			int dig = AddBlastWave(bomb.State, row, col, delay, triggerRuid);
+			int blastRuid = AddBlastWave(bomb.State, row, col, delay, triggerRuid);
 			GemElement gem = cell.Gem;
 			ActionElement element = null;
 
 			//do dig first, as this is visibility to the player is less useful visually
 			if (gem == null || gem.IsPendingDestruction)
 			{
-				TryAddDig(bomb.State, row, col, 0f, dig);
+				TryAddDig(bomb.State, row, col, 0f, blastRuid);
 				if (sourceHasCarpet)
 				{
 					TryAddCarpet(bomb.State, row, col, delay, bomb.Trigger);
@@ -735,7 +735,7 @@ namespace Mitosis.MatchThreeGame
 				BlockerElement fatiguable = gem.GetBlockerFatiguableByBomb();
 				if (fatiguable != null)
 				{
-					element = ActionElement.CreateFatigueBlocker(bomb.State, fatiguable, row, col, 0f, dig);
+					element = ActionElement.CreateFatigueBlocker(bomb.State, fatiguable, row, col, 0f, blastRuid);
 					AddElement(element);	
 				}
 				
@@ -750,7 +750,7 @@ namespace Mitosis.MatchThreeGame
 			
 			if (gem.Data.HasProperty(Match3.GemProperties.ImmuneToBombs))//specifically immune
 			{
-				TryAddDig(bomb.State, row, col, 0f, dig);
+				TryAddDig(bomb.State, row, col, 0f, blastRuid);
 				if (sourceHasCarpet)
 				{
 					TryAddCarpet(bomb.State, row, col, delay, bomb.Trigger);	
@@ -764,7 +764,7 @@ namespace Mitosis.MatchThreeGame
 			{
 				// Hit bombs are only recorded and marked pending; their own blast runs later
 				// through EvaluateChained.
-				element = ActionElement.CreateExplodeStandard(bomb.State, row, col, gem.Data.Points, 0f, dig);
+				element = ActionElement.CreateExplodeStandard(bomb.State, row, col, gem.Data.Points, 0f, blastRuid);
 				AddElement(element);
 				_chained.Add(element);
 				_chainedType.Add(element.Gem.Data.Effect);
@@ -779,11 +779,11 @@ namespace Mitosis.MatchThreeGame
 				}
 				else
 				{
-					element = ActionElement.CreateRemoveBombedGem(bomb.State, row, col, gem.Data.Points, dfx, 0f, dig);	
+					element = ActionElement.CreateRemoveBombedGem(bomb.State, row, col, gem.Data.Points, dfx, 0f, blastRuid);	
 				}
 				
 				AddElement(element);
-				TryAddDig(bomb.State, row, col, 0f, dig);
+				TryAddDig(bomb.State, row, col, 0f, blastRuid);
 			}
 			
 
@@ -814,7 +814,7 @@ namespace Mitosis.MatchThreeGame
 			
 			// Unlike ProcessBlast, this assumes the cell holds a gem; targets come from cells that
 			// had one when gathered.
-			int dig = AddBlastWave(bomb.State, row, col, 0f, triggerRuid);
+			int blastRuid = AddBlastWave(bomb.State, row, col, 0f, triggerRuid);
 
 			GemElement gem = cell.Gem;
 			ActionElement element = null;
@@ -824,7 +824,7 @@ namespace Mitosis.MatchThreeGame
 				blocker = gem.GetBlockerFatiguableByBomb();
 				if (blocker != null)
 				{
-					element = ActionElement.CreateFatigueBlocker(bomb.State, blocker, row, col, 0f, dig);
+					element = ActionElement.CreateFatigueBlocker(bomb.State, blocker, row, col, 0f, blastRuid);
 					AddElement(element);	
 				}
 				
@@ -838,7 +838,7 @@ namespace Mitosis.MatchThreeGame
 
 			// Converts the target into a bomb of the merged effect and detonates it at once,
 			// silently, from the new gem's ruid.
-			ActionElement rainbowElement = ActionElement.CreateRainbowTransformBomb(bomb.State, row, col, bomb.Effect, dig);
+			ActionElement rainbowElement = ActionElement.CreateRainbowTransformBomb(bomb.State, row, col, bomb.Effect, blastRuid);
 			rainbowElement.RainbowExplodeDelay = delay;
 			AddElement(rainbowElement);
 			

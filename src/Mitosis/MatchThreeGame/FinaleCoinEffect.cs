@@ -19,7 +19,7 @@ namespace Mitosis.MatchThreeGame
 
 		protected override void OnReturnToFactory()
 		{
-			_coin1 = null;
+			_coin = null;
 			_hud = null;
 			
 			transform.localScale = UnityEngine.Vector3.one;
@@ -33,7 +33,7 @@ namespace Mitosis.MatchThreeGame
 		public override void StartEffect(ElementalAction action, float delay)
 		{
 			_hud = Parent.Parent.Hud;
-			_coin1 = BezierEffect.CreateCoinToHud(
+			_coin = BezierEffect.CreateCoinToHud(
 				Parent, Element.Row, Element.Col, 0, OnComplete );
 			
 			if( Element.HasTrigger )
@@ -58,7 +58,7 @@ namespace Mitosis.MatchThreeGame
 
 		private void StartCollect()
 		{
-			Parent.StartVisualEffect(_coin1);
+			Parent.StartVisualEffect(_coin);
 		}
 
 		private void OnComplete(BezierEffect effect)
@@ -71,7 +71,7 @@ namespace Mitosis.MatchThreeGame
 
 		#region Data Members (private)
 
-		private BezierEffect _coin1;
+		private BezierEffect _coin;
 		private HudView _hud;
 
 		#endregion

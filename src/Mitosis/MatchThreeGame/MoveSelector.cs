@@ -444,8 +444,8 @@ namespace Mitosis.MatchThreeGame
             _swapDestCoord = CellCoord.Create(row2, col2);
             // A failed TryStartMove still animates, as a bad swap that OnSwapComplete plays back
             // in reverse.
-            bool aok = State.TryStartMove(CellCoord.Create(row1, col1), CellCoord.Create(row2, col2), false);
-            if (aok)
+            bool moveStarted = State.TryStartMove(CellCoord.Create(row1, col1), CellCoord.Create(row2, col2), false);
+            if (moveStarted)
             {
                 if (State.Move.Result.Type == Match3.MatchType.Merge)
                 {

@@ -14,11 +14,11 @@ namespace Mitosis.MatchThreeGame.Monte
         public MCPlayerModel(string boardFileName, string stratFilePath, Strat.StratLevel stratLevel, bool playUntilWin, GemList gemList, Match3Constants.Difficulty difficulty)
         {
             // Create Board
-            string asssetText = File.ReadAllText(boardFileName);
+            string boardText = File.ReadAllText(boardFileName);
 
             GemList = gemList;
 
-            ModelBoard = JsonConvert.DeserializeObject<BoardModel>(asssetText, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+            ModelBoard = JsonConvert.DeserializeObject<BoardModel>(boardText, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
             State = new MCState(ModelBoard, difficulty, gemList);
 
             // Create Strat

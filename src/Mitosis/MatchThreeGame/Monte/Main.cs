@@ -275,7 +275,7 @@ namespace Mitosis.MatchThreeGame.Monte
             Record.Inst.DeleteAll();
         }
 
-        public static void PrintStats(int numSims, Player player, string winRecord, string lossRecord, string moveWinRecord, string moveWinDistRecord, string scoreWinRecord, string goalWinPrefix, string goalWinSuffix, string goalsRemainingRecord)
+        public static void PrintStats(int numSims, Player player, string winRecord, string lossRecord, string moveWinRecord, string moveWinDistRecord, string scoreWinRecord, string goalsLostPrefix, string goalsLostSuffix, string goalsRemainingRecord)
         {
             Logger.Inst.Write("\n", FileInfo.Inst.ResultsLogHandle);
             Record.Inst.PrintRecord(winRecord, FileInfo.Inst.ResultsLogHandle, numSims, "P(Win)");
@@ -293,11 +293,11 @@ namespace Mitosis.MatchThreeGame.Monte
             foreach (KeyValuePair<int, int> pair in player.CurrState.Board.Hud.ColorToGoalIndex)
             {
                 // Goal-loss counts are printed as a proportion of losses, not of all games.
-                Record.Inst.PrintRecord(goalWinPrefix + ((Match3Constants.Color)pair.Key).ToString() + goalWinSuffix, FileInfo.Inst.ResultsLogHandle, Record.Inst.getRecord(lossRecord));
+                Record.Inst.PrintRecord(goalsLostPrefix + ((Match3Constants.Color)pair.Key).ToString() + goalsLostSuffix, FileInfo.Inst.ResultsLogHandle, Record.Inst.getRecord(lossRecord));
             }
             foreach (KeyValuePair<Match3Constants.GoalType, int> pair in player.CurrState.Board.Hud.TypeToGoalIndex)
             {
-                Record.Inst.PrintRecord(goalWinPrefix + pair.Key.ToString() + goalWinSuffix, FileInfo.Inst.ResultsLogHandle, Record.Inst.getRecord(lossRecord));
+                Record.Inst.PrintRecord(goalsLostPrefix + pair.Key.ToString() + goalsLostSuffix, FileInfo.Inst.ResultsLogHandle, Record.Inst.getRecord(lossRecord));
             }
             Record.Inst.PrintMapRecord(goalsRemainingRecord, FileInfo.Inst.ResultsLogHandle, 1);
             Logger.Inst.Write("\n\n", FileInfo.Inst.ResultsLogHandle);
