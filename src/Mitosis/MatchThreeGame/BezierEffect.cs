@@ -28,8 +28,7 @@ namespace Mitosis.MatchThreeGame
 		public static BezierEffect CreateCollectToHud(EffectsView view, int row, int col, CompletionCallback callback)
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, row, col, 0f);
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action   = EffectAction.CollectToHud;
 			effect._callback = callback;
 			return effect;
@@ -38,8 +37,7 @@ namespace Mitosis.MatchThreeGame
 		public static BezierEffect CreateConsumeToHud(EffectsView view, int row, int col, CompletionCallback callback)
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, row, col, 0f);
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action   = EffectAction.ConsumeToHud;
 			effect._callback = callback;
 			return effect;
@@ -48,8 +46,7 @@ namespace Mitosis.MatchThreeGame
 		public static BezierEffect CreateCollectToWidget(EffectsView view, int row, int col, CompletionCallback callback)
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, row, col, 0f);
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action   = EffectAction.CollectToWidget;
 			effect._callback = callback;
 			return effect;
@@ -58,8 +55,7 @@ namespace Mitosis.MatchThreeGame
 		public static BezierEffect CreateCoinToHud(EffectsView view, int row, int col, int coinIndex0or1, CompletionCallback callback)
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, row, col, 0f);
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action          = EffectAction.CoinToHud;
 			effect._coinIndex0or1 = coinIndex0or1;
 			effect._callback        = callback;
@@ -69,8 +65,7 @@ namespace Mitosis.MatchThreeGame
 		public static BezierEffect CreateOneUpToHud(EffectsView view, int row, int col, CompletionCallback callback)
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, row, col, 0f);
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action          = EffectAction.OneUpToHud;
 			effect._callback        = callback;
 			return effect;
@@ -83,8 +78,7 @@ namespace Mitosis.MatchThreeGame
 		public static BezierEffect CreateFinaleBomb(EffectsView view, GemElement element, CompletionCallback callback)
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, element.Row, element.Col, 0f);
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action   = EffectAction.FinaleBomb;
 			effect._gem      = effect.CreateGem(element);
 			effect._callback = callback;
@@ -95,8 +89,7 @@ namespace Mitosis.MatchThreeGame
 		{
 			var action = ActionElement.CreateVisualBezier(view.State.Board, element.Row, element.Col, 0f);
 			action.Widget = widget;
-			var obj = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action);
-			var effect = obj as BezierEffect;
+			var effect = view.Parent.Factory.RequestEffect(typeof(BezierEffect), view, action) as BezierEffect;
 			effect._action   = EffectAction.WidgetSpawnGem;
 			effect._gem      = effect.CreateGem(element);
 			effect._callback = callback;

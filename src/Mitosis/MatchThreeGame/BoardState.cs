@@ -284,7 +284,7 @@ namespace Mitosis.MatchThreeGame
 
             for (; !validColor && tries > 0; --tries)
             {
-                switch ((Match3Constants.Color) Match3Data.Gems[gemName].Color)
+                switch (Match3Data.Gems[gemName].Color)
                 {
                     case Match3Constants.Color.Random1: gemData = Factory.NextGemRandom1(); break;
                     case Match3Constants.Color.Random2: gemData = Factory.NextGemRandom2(); break;

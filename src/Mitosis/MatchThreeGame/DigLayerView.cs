@@ -97,8 +97,7 @@ namespace Mitosis.MatchThreeGame
 			// and view.
 			Relics = new RelicElementView[State.Relics.Length];
 			for (int idx = 0; idx < State.Relics.Length; idx++) {
-				var relicView = Parent.Parent.Factory.CreateRelic(Parent, State.Relics[idx], transform);
-				Relics[idx] = relicView;
+				Relics[idx] = Parent.Parent.Factory.CreateRelic(Parent, State.Relics[idx], transform);
 			}
         }
 	}

@@ -44,10 +44,9 @@ namespace Mitosis.MatchThreeGame
                 {
                     // Rows grow downward, so each cell is one local unit apart with row 0 at the
                     // top.
-                    Vector3 pos = new Vector3(col, -row, 0);
                     this.Anchors[row, col] = ObjectUtil.CreateEmptyObject(
                         "GemSpot [" + row + "," + col + "]", this.transform);
-                    this.Anchors[row, col].transform.localPosition = new Vector3(pos.x, pos.y, 0);
+                    this.Anchors[row, col].transform.localPosition = new Vector3(col, -row, 0);
                 }
             }
 

@@ -101,9 +101,8 @@ namespace Mitosis.MatchThreeGame
                 Moves_ChangedEvent(HudState.Moves.Value, 0);
             }
 
-            Vector3 CollectionWorldPostion = FinaleCoinIcon.GetComponent<RectTransform>().TransformPoint(Vector3.zero);
+            CoinCollectionWorldPostion = FinaleCoinIcon.GetComponent<RectTransform>().TransformPoint(Vector3.zero);
             CoinGemScale = FinaleCoinIcon.rectTransform.rect.width * Match3Data.Global.HudCoinScale;
-            CoinCollectionWorldPostion = CollectionWorldPostion;
             OneUpCollectionWorldPostion = MovesText.transform.TransformPoint(Vector3.zero);
             Goals = new HudGoalView[HudState.GoalCount];
             GoalByColor = new System.Collections.Generic.Dictionary<int, HudGoalView>();

@@ -403,9 +403,7 @@ namespace Mitosis.MatchThreeGame
 
         public static WeightedBombModel Create()
         {
-            var model = new WeightedBombModel();
-
-            return model;
+            return new WeightedBombModel();
         }
 
         public float GetWeight(BombType type)

@@ -273,9 +273,7 @@ namespace Mitosis.MatchThreeGame
 
                     // With a coin bonus the win dialog is deferred until the piggy bank dialog
                     // finishes; otherwise it is shown at once.
-                    bool IsPiggybankActive = IsPiggyBankActive();
-
-                    if (IsPiggybankActive)
+                    if (IsPiggyBankActive())
                     {
                         var coins = State.CoinsFromBombs + State.CoinsFromStars;
                         // The piggy bank event is static, so the handler unsubscribes itself as

@@ -48,7 +48,7 @@ namespace Mitosis.MatchThreeGame
 			// Row is shifted left by 8 and Col is added, so (1,2) hashes to 256 + 2 = 258.
 			// Coordinates with large or negative values can collide, which only affects hashing
 			// speed, not equality.
-			return (int)(Row.GetHashCode() << 8) + Col.GetHashCode();
+			return (Row.GetHashCode() << 8) + Col.GetHashCode();
 		}
 
 		public override string ToString()

@@ -56,8 +56,7 @@ namespace Mitosis.MatchThreeGame
                     effectStr = "I will remove";
                     break;
             }
-            string text = "If you collect";
-            InfoCollectText.text = text;
+            InfoCollectText.text = "If you collect";
             InfoEffectText.text = effectStr;
 
             // Set up the sprites

@@ -325,17 +325,11 @@ namespace Mitosis.MatchThreeGame.Monte
             // calculate expected value of moves given you won
             o.Add("ExpectedMoves", ((double)Record.Inst.getRecord(moveWinRecord)) / Record.Inst.getRecord(winRecord));
 
-            JObject moveWinDistObject = new JObject();
-            moveWinDistObject = Record.Inst.getMapRecordAsJObject(moveWinDistRecord, 1);
-            o.Add("MovesGivenWinDist", moveWinDistObject);
+            o.Add("MovesGivenWinDist", Record.Inst.getMapRecordAsJObject(moveWinDistRecord, 1));
             
-            JObject scoreWinDistObject = new JObject();
-            scoreWinDistObject = Record.Inst.getMapRecordAsJObject(scoreWinRecord, 1);
-            o.Add("ScoreGivenWinDist", scoreWinDistObject);
+            o.Add("ScoreGivenWinDist", Record.Inst.getMapRecordAsJObject(scoreWinRecord, 1));
 
-            JObject goalsRemainingDistObject = new JObject();
-            goalsRemainingDistObject = Record.Inst.getMapRecordAsJObject(goalsRemainingRecord, 1);
-            o.Add("GoalsRemainingDist", goalsRemainingDistObject);
+            o.Add("GoalsRemainingDist", Record.Inst.getMapRecordAsJObject(goalsRemainingRecord, 1));
 
             File.WriteAllText(Path.Combine(outputPath, stratLevel.ToString() + "Results.json"), o.ToString());
         }
@@ -391,8 +385,7 @@ namespace Mitosis.MatchThreeGame.Monte
             var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
             for (int i = 0; i < regressionFiles.Count; ++i) {
                 JObject o = JObject.Parse(File.ReadAllText(Path.Combine(Path.Combine(FileInfo.Inst.SimPath, FileInfo.Inst.RegressionFolder), regressionFiles[i])));
-                RegressionInfo ri = JsonConvert.DeserializeObject<RegressionInfo>(o.ToString(), settings);
-                regressions.Add(ri);
+                regressions.Add(JsonConvert.DeserializeObject<RegressionInfo>(o.ToString(), settings));
             }
 
             for (int i = 0; i < regressions.Count; ++i)
