@@ -13,7 +13,7 @@ namespace Mitosis.MatchThreeGame
             UpdateConnectivity
         }
 
-        private const int DROPPER_GOAL_COLOR = 2048;
+        private const int DROPPER_GOAL_COLOR = (int)Match3Constants.Color.Dropper;
 
         public event System.Action<StatePhase, StatePhase> PhaseChangedEvent;
         public event System.Action<MoveResult> DynamicMatchEvent;

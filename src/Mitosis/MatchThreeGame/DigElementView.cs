@@ -181,10 +181,10 @@ namespace Mitosis.MatchThreeGame
                 // UpstreamConnection is read as a bit mask: bit 0x1 drives the top marker, 0x2
                 // top-left, 0x4 top-right and 0x8 bottom; for example, a value of 5 shows top and
                 // top-right.
-                _Xu.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & 0x1) != 0);
-                _Xul.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & 0x2) != 0);
-                _Xur.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & 0x4) != 0);
-                _Xb.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & 0x8) != 0);
+                _Xu.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & (int)CellElement.UpstreamConnectionFlag.Up) != 0);
+                _Xul.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & (int)CellElement.UpstreamConnectionFlag.Left) != 0);
+                _Xur.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & (int)CellElement.UpstreamConnectionFlag.Right) != 0);
+                _Xb.SetActive((State.Cells[Dig.Row, Dig.Col].UpstreamConnection & (int)CellElement.UpstreamConnectionFlag.UpDirect) != 0);
             }
         }
 

@@ -281,9 +281,9 @@ namespace Mitosis.MatchThreeGame
         public void SetExtractionLayerZ(bool extracted)
         {
             if (extracted)
-                transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, -0.2f);
+                transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, Match3.Z_EXTRACTED);
             else
-                transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, 0f);
+                transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, Match3.Z_GEM);
         }
 
         #region Animation Event Handling
