@@ -214,9 +214,9 @@ namespace Mitosis
 
         void FireAnalyticsEventForCollectedAward(WatchToEarnModel.RewardPackage adReward)
         {
-            string tp = adReward.RewardKey;
-            string amt = adReward.RewardAmount.ToString();
-            AnalyticsHelper.LogGenericEvent("ads", "rewarded", tp, amt);
+            string rewardKey = adReward.RewardKey;
+            string rewardAmount = adReward.RewardAmount.ToString();
+            AnalyticsHelper.LogGenericEvent("ads", "rewarded", rewardKey, rewardAmount);
         }
 
         public void OnAdDismissed()

@@ -288,17 +288,17 @@ namespace Mitosis
 
         void LoadBundleStack(string bundleID)
         {
-            InternalManifest.BundleStack temp = Manifest.TryGetBundle(bundleID);
-            if (temp != null)
+            InternalManifest.BundleStack bundleStack = Manifest.TryGetBundle(bundleID);
+            if (bundleStack != null)
             {
-                LoadDependencies(temp.Dependencies);
+                LoadDependencies(bundleStack.Dependencies);
 
-                LoadedBundleStack loadedStack = new LoadedBundleStack(temp);
+                LoadedBundleStack loadedStack = new LoadedBundleStack(bundleStack);
 
                 // Each entry prefers the in-memory remote cache, then the on-disk remote cache for
                 // non-internal bundles (keyed by ID and hash), then StreamingAssets. A failed load
                 // adds null, which later lookups skip.
-                foreach (InternalManifest.BundleEntry bundle in temp.Stack)
+                foreach (InternalManifest.BundleEntry bundle in bundleStack.Stack)
                 {
                     if (!CampaignManager.CampaignData.IsBundleExpired(bundle.FullBundleID))
                     {
@@ -329,7 +329,7 @@ namespace Mitosis
 
                 // Keyed by the manifest's BundleID, so it must equal the requested ID or later
                 // lookups by that ID will miss.
-                Instance.LoadedStacks.Add(temp.BundleID, loadedStack);
+                Instance.LoadedStacks.Add(bundleStack.BundleID, loadedStack);
 
                 Debug.Log("BUNDLE LOADED >>> " + bundleID);
             }

@@ -27,18 +27,18 @@ public static partial class EasingUtil {
 
         public Vector3 Process(double time) {
             float t = (float)Easing.Process(time);
-            float d = 1f - t;
+            float u = 1f - t;
 
-            float c0 = t * t, a0 = d * d;
-            float m3 = a0 * d;
-            float c3 = c0 * t;
+            float tSquared = t * t, uSquared = u * u;
+            float uCubed = uSquared * u;
+            float tCubed = tSquared * t;
 
-            var n0 = m3 * P0;
-            n0 += 3f * a0 * t * P1;
-            n0 += 3f * d * c0 * P2;
-            n0 += c3 * P3;
+            var point = uCubed * P0;
+            point += 3f * uSquared * t * P1;
+            point += 3f * u * tSquared * P2;
+            point += tCubed * P3;
 
-            return n0;
+            return point;
         }
     }
 }

@@ -21,9 +21,9 @@ public static class CameraUtil {
     /// units, the half height is 6, and at 60° the distance is 6 / tan 30° ≈ 10.39.
     /// </summary>
     public static void ApplyPerspective (Camera camera, DesignParameters design) {
-        float CAMERA_DISTANCE = design.DesignHeight / (float)design.PPU * 0.5f;
+        float halfHeightInUnits = design.DesignHeight / (float)design.PPU * 0.5f;
         float HALF_FOV_RADIANS = Mathf.Deg2Rad * design.FovDegrees / 2;
-        float cameraDistance = (float)(CAMERA_DISTANCE / Math.Tan((double)HALF_FOV_RADIANS));
+        float cameraDistance = (float)(halfHeightInUnits / Math.Tan((double)HALF_FOV_RADIANS));
 
         camera.transform.position = new Vector3(0, 0, -cameraDistance);
         camera.transform.eulerAngles = Vector3.zero;

@@ -26,15 +26,15 @@ namespace Mitosis
 
         public List<string> ToStringList(int flags)
         {
-            var item = new List<string>();
+            var names = new List<string>();
             for (int i = 0; i < _names.Length; i++)
             {
                 if ((1 << i & flags) != 0)
                 {
-                    item.Add(_names[i]);
+                    names.Add(_names[i]);
                 }
             }
-            return item;
+            return names;
         }
 
         public int FromStringList(List<string> list)

@@ -467,8 +467,8 @@ namespace Mitosis
 					data._requestID = (string)e["id"];
 					data._messageString = (string)e["message"];
 					data._requestData = e.ContainsKey("data") ? (string)e["data"] : null;
-					Dictionary<string, object> outerMost = e.ContainsKey("from") ? (Dictionary<string, object>)e["from"] : null;
-					data._friendID = outerMost != null ? (string)outerMost["id"] : null;
+					Dictionary<string, object> sender = e.ContainsKey("from") ? (Dictionary<string, object>)e["from"] : null;
+					data._friendID = sender != null ? (string)sender["id"] : null;
 
 					this.AppRequests.Add(data);
 				}

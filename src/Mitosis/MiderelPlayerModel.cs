@@ -712,10 +712,10 @@ namespace Mitosis
 		/// </summary>
 		public Match3Constants.Difficulty GetDifficulty(int MaxLossStreak)
         {
-	        Match3Constants.Difficulty piece = Match3Constants.Difficulty.Normal;
+	        Match3Constants.Difficulty difficulty = Match3Constants.Difficulty.Normal;
 	        if (PersistentLossStreak >= MaxLossStreak && Paid)
-		        piece = Match3Constants.Difficulty.Easy;
-	        return piece;
+		        difficulty = Match3Constants.Difficulty.Easy;
+	        return difficulty;
         }
 
         #region PrivateMethods

@@ -107,7 +107,7 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 		if(!player.MigratedToLinear)
 		{
 			// Sort the task keys so they are in (index)(subIndex) order.
-			player.CurrentTasks.Sort(SortTaskValueDescending);
+			player.CurrentTasks.Sort(SortTaskValueAscending);
 
 			// Identify the "completion threshold" for the task tree up to which tasks should be completed.
 			int completedSublevel = 0;
@@ -228,7 +228,7 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 	/// Orders "task.subtask" keys numerically, so "2.10" comes after "2.9". Despite the name the
 	/// order is ascending. Both parts must parse as integers or Convert throws.
 	/// </summary>
-	private int SortTaskValueDescending(string v1, string v2)
+	private int SortTaskValueAscending(string v1, string v2)
 	{
 		string[] task1Split = v1.Split('.');
 		string[] task2Split = v2.Split('.');

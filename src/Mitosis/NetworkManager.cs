@@ -188,7 +188,7 @@ namespace Mitosis
 		/// The parameter is the pause state, so events are flushed both when pausing and when
 		/// resuming.
 		/// </summary>
-		private void OnApplicationPause(bool hasFocus)
+		private void OnApplicationPause(bool pauseStatus)
 		{
 			if (_eventSender != null)
 			{

@@ -410,21 +410,21 @@ public class SignalFoxManager : MonoBehaviour
 
         // Both Substring calls need at least 56 characters. The length check above guarantees
         // that.
-        string temp1 = lowerCase.Substring(0, 50);
-        string temp2 = lowerCase.Substring(6, 50);
+        string htmlWindow = lowerCase.Substring(0, 50);
+        string headWindow = lowerCase.Substring(6, 50);
 
-        if(!temp1.Contains("<html>"))
+        if(!htmlWindow.Contains("<html>"))
         {
             return false;
         }
 
-        if (!temp2.Contains("<head>"))
+        if (!headWindow.Contains("<head>"))
         {
             return false;
         }
 
         // HTML return responses never have { characters
-        if (temp1.Contains("{"))
+        if (htmlWindow.Contains("{"))
         {
             return false;
         }

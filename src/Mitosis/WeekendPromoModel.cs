@@ -35,11 +35,11 @@ namespace Mitosis
             {
                 MilestoneRewards.Clear();
 
-                foreach (List<RewardEntryModel> inrv in serverData.milestoneRewards)
+                foreach (List<RewardEntryModel> serverRewards in serverData.milestoneRewards)
                 {
                     List<Reward> outList = new List<Reward>();
 
-                    foreach (RewardEntryModel rewardEntry in inrv)
+                    foreach (RewardEntryModel rewardEntry in serverRewards)
                     {
                         // The server amount is cast to UInt32 before it is stored.
                         outList.Add(new Reward { Key = rewardEntry.key, Amount = (UInt32) rewardEntry.amount });

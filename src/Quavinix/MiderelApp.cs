@@ -777,13 +777,13 @@ namespace Quavinix
         {
             var playerModel = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 
-            var indp = GlobalGameDataManager.M3GlobalData.FindBoardIndex(playerModel.CurrentActiveBoardGUID);
+            var boardIndex = GlobalGameDataManager.M3GlobalData.FindBoardIndex(playerModel.CurrentActiveBoardGUID);
 
             if (playerModel.PendingUnlockTaskUI.Count > 0)
             {
                 if (string.IsNullOrEmpty(playerModel.CurrentActiveBoardGUID) ||
                     (!string.IsNullOrEmpty(playerModel.CurrentActiveBoardGUID)
-                    && !playerModel.HasCompletedBoard(playerModel.CurrentActiveBoardGUID) && indp == 0))
+                    && !playerModel.HasCompletedBoard(playerModel.CurrentActiveBoardGUID) && boardIndex == 0))
                 {
                     return true;
                 }

@@ -162,7 +162,7 @@ namespace Mitosis.DecoratorMetaGame
             // matched.
             Dictionary<string, string> animStates = new Dictionary<string, string>();
 
-            ITaskDataProvider man = PlayerDataManager.GetPlayerDataProvider<ITaskDataProvider>();
+            ITaskDataProvider taskData = PlayerDataManager.GetPlayerDataProvider<ITaskDataProvider>();
             bool animAdded = false;
             // Entries whose task key is not in CompletedTasks are skipped.
             foreach (DecoratorMetaObjectTaskInfoModel taskInfo in ObjectTaskStates)
@@ -178,9 +178,9 @@ namespace Mitosis.DecoratorMetaGame
                 int subTaskIdx = 0;
                 // The completed-task value is used as a subtask count. Example: a value of 3 means
                 // subtasks below 3 are done and subtask 2 is the latest.
-                if (man.CompletedTasks.TryGetValue(taskInfo.TaskValue.Key, out subTaskIdx))
+                if (taskData.CompletedTasks.TryGetValue(taskInfo.TaskValue.Key, out subTaskIdx))
                 {
-                    bool isPendingComplete = man.PendingCompletedTaskSequences.Contains(taskInfo.TaskValue.Key);
+                    bool isPendingComplete = taskData.PendingCompletedTaskSequences.Contains(taskInfo.TaskValue.Key);
                     // True only for the most recently completed subtask, whose completion sequence
                     // may still be waiting to play.
                     bool isPendingSubTask = taskInfo.SubTaskValue.SubTask == (subTaskIdx - 1);
@@ -214,25 +214,25 @@ namespace Mitosis.DecoratorMetaGame
 
             // Returns the first entry in list order that is active or completed, so the sort order
             // decides priority.
-            ITaskDataProvider man = PlayerDataManager.GetPlayerDataProvider<ITaskDataProvider>();
+            ITaskDataProvider taskData = PlayerDataManager.GetPlayerDataProvider<ITaskDataProvider>();
             foreach (DecoratorMetaObjectTaskInfoModel taskInfo in ObjectTaskStates)
             {
                 // An entry whose task is current counts only if its unlock sequence is no longer
                 // pending.
-                if (man.CurrentTasks.Exists(taskKey => taskKey.Equals(taskInfo.TaskValue.Key))
-                    && !man.PendingUnlockTaskSequences.Exists(taskKey => taskKey.Equals(taskInfo.TaskValue.Key)))
+                if (taskData.CurrentTasks.Exists(taskKey => taskKey.Equals(taskInfo.TaskValue.Key))
+                    && !taskData.PendingUnlockTaskSequences.Exists(taskKey => taskKey.Equals(taskInfo.TaskValue.Key)))
                 {
                     return taskInfo.IdleStateName;
                 }
 
                 int subTaskIdx = 0;
-                if (man.CompletedTasks.TryGetValue(taskInfo.TaskValue.Key, out subTaskIdx))
+                if (taskData.CompletedTasks.TryGetValue(taskInfo.TaskValue.Key, out subTaskIdx))
                 {                 
                     // Example: with a completed value of 3, subtasks 0 to 2 qualify, but subtask 2
                     // is skipped while its task's completion sequence is still pending.
                     if (taskInfo.SubTaskValue.SubTask < subTaskIdx)
                     {
-                        bool isPendingComplete = man.PendingCompletedTaskSequences.Contains(taskInfo.TaskValue.Key);
+                        bool isPendingComplete = taskData.PendingCompletedTaskSequences.Contains(taskInfo.TaskValue.Key);
                         bool isPendingSubTask = taskInfo.SubTaskValue.SubTask == (subTaskIdx - 1);
                         if (!(isPendingComplete && isPendingSubTask))
                         {
@@ -258,16 +258,16 @@ namespace Mitosis.DecoratorMetaGame
 
             // Same scan as the idle lookup, but pending unlock or complete sequences are ignored,
             // so the anchor can change before the idle does.
-            ITaskDataProvider man = PlayerDataManager.GetPlayerDataProvider<ITaskDataProvider>();
+            ITaskDataProvider taskData = PlayerDataManager.GetPlayerDataProvider<ITaskDataProvider>();
             foreach (DecoratorMetaObjectTaskInfoModel taskInfo in ObjectTaskStates)
             {
-                if (man.CurrentTasks.Exists(taskKey => taskKey.Equals(taskInfo.TaskValue.Key)))
+                if (taskData.CurrentTasks.Exists(taskKey => taskKey.Equals(taskInfo.TaskValue.Key)))
                 {
                     return taskInfo.AnchorName;
                 }
 
                 int subTaskIdx = 0;
-                if (man.CompletedTasks.TryGetValue(taskInfo.TaskValue.Key, out subTaskIdx))
+                if (taskData.CompletedTasks.TryGetValue(taskInfo.TaskValue.Key, out subTaskIdx))
                 {
                     if (taskInfo.SubTaskValue.SubTask < subTaskIdx)
                     {
