@@ -399,8 +399,7 @@ namespace Mitosis
 
             if (atlas != null)
             {
-                Sprite sprite = atlas.GetSprite(assetID);
-                requestedSprite = sprite;
+                requestedSprite = atlas.GetSprite(assetID);
             }
             return requestedSprite;
         }

@@ -111,10 +111,7 @@ namespace Mitosis
     /// </summary>
     public string GetMitosisAccessToken()
     {
-      string token = string.Empty;
-      token = PlayerPrefs.GetString(PLAYER_PREF_KEY_MITOSIS_ACCESS_TOKEN, string.Empty);
-
-      return token;
+      return PlayerPrefs.GetString(PLAYER_PREF_KEY_MITOSIS_ACCESS_TOKEN, string.Empty);
     }
 
     public void SetMitosisAccessToken(string str)
@@ -125,10 +122,7 @@ namespace Mitosis
 
     public static string GetFacebookAccessToken()
     {
-      string token = string.Empty;
-      token = PlayerPrefs.GetString(PLAYER_PREF_KEY_FACEBOOK_ACCESS_TOKEN, string.Empty);
-
-      return token;
+      return PlayerPrefs.GetString(PLAYER_PREF_KEY_FACEBOOK_ACCESS_TOKEN, string.Empty);
     }
 
     public static void SetFacebookAccessToken(string str)
@@ -176,10 +170,7 @@ namespace Mitosis
 
     public string GetAmazonArnToken()
     {
-      string token = string.Empty;
-      token = PlayerPrefs.GetString(PLAYER_PREF_KEY_AMAZON_ARN_TOKEN, string.Empty);
-
-      return token;
+      return PlayerPrefs.GetString(PLAYER_PREF_KEY_AMAZON_ARN_TOKEN, string.Empty);
     }
 
     public void ToggleNotifsEnabled() {

@@ -155,7 +155,7 @@ namespace Mitosis
             GlobalGameDataManager.MarkFTUEComplete(_model.Key);
 
             _objAnimator.GetBehaviour<AnimationCallback>().OnAnimationComplete += OnOutroDone;
-            _objAnimator.SetTrigger(string.Format("Outro"));
+            _objAnimator.SetTrigger("Outro");
           }
         }
         return true;

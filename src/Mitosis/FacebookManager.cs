@@ -291,7 +291,7 @@ namespace Mitosis
 					if(friendSummary != null && friendSummary.ContainsKey("summary"))
 					{
 						Dictionary<string, object> summaryDict = friendSummary["summary"] as Dictionary<string, object>;
-						if(summaryDict != null && summaryDict.ContainsKey("total_count") && (summaryDict["total_count"] as object is int))
+						if(summaryDict != null && summaryDict.ContainsKey("total_count") && (summaryDict["total_count"] is int))
 						{
 							totalFriends = (int)summaryDict["total_count"];
 						}

@@ -388,7 +388,7 @@ namespace Mitosis
 			// Hearts and infinite lives get timed entries, keyed by the same enum names used for
 			// InventoryData.
 			TimedInventoryData.EntryMap.Add(MiderelInventoryConstants.InventoryItemType.Lives.ToString(), new TimedInventoryDataEntry(MiderelInventoryConstants.InventoryItemType.Lives.ToString()));
-			TimedInventoryData.EntryMap.Add(MiderelInventoryConstants.INFINITE_LIVES_KEY.ToString(), new TimedInventoryDataEntry(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost.ToString()));
+			TimedInventoryData.EntryMap.Add(MiderelInventoryConstants.INFINITE_LIVES_KEY, new TimedInventoryDataEntry(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost.ToString()));
 		}
 		
 		/// <summary>

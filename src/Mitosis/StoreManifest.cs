@@ -27,7 +27,7 @@ public class SaleProductEntryModel
         {
             if (string.IsNullOrEmpty(ReplacementProductId) || ignoreReplacementCost)
             {
-                int loFinalCost = argProductmodel.Cost - (int)(UnityEngine.Mathf.RoundToInt(argProductmodel.Cost * PercentDiscount));
+                int loFinalCost = argProductmodel.Cost - UnityEngine.Mathf.RoundToInt(argProductmodel.Cost * PercentDiscount);
                 if (argProductmodel.Currency.Equals("Cash"))
                 {
                     loResultString = "$" + (loFinalCost / 100.0f).ToString("F2");

@@ -124,7 +124,7 @@ namespace Mitosis
 				return false;
 			}
 
-			return (Value == ((Toggle)obj).Value);
+			return (Value == toggle.Value);
 		}
 
 		public override int GetHashCode()

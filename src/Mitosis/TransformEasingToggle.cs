@@ -82,7 +82,7 @@ namespace Mitosis
 		{
 			// The envelope output is capped at 1 so overshooting easing cannot go past the target;
 			// values below 0 are kept.
-			float portion = (float)Math.Min(1, (float)Envelope.Process(_currentTime));
+			float portion = Math.Min(1, (float)Envelope.Process(_currentTime));
 
 			if (_easePosition && (Target != null))
 			{
