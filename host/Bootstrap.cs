@@ -45,6 +45,6 @@ public static class Bootstrap
     {
         GameObject scene = Resources.Load<GameObject>("Bootstrap/" + type.Name);
         GameObject go = scene != null ? UnityEngine.Object.Instantiate(scene) : new GameObject(type.Name);
-        go.AddComponent<Updater>().Initialize(Updater.ChronoStyle.Unlimited, 0.01666666666f);
+        go.AddComponent<Updater>().Initialize(Updater.ChronoStyle.Unlimited, Updater.DEFAULT_TIME_THRESHOLD_SEC);
     }
 }

@@ -46,8 +46,8 @@ namespace Mitosis
         /// The two wait limits are in seconds, one day and two days. Their defaults equal the
         /// constants below.
         /// </summary>
-        public double DailyBonusMinWaitTimeForReward = 86400; // This is the time that must be waited before we will give another reward
-        public double DailyBonusMaxWaitTimeForReward = 172800;
+        public double DailyBonusMinWaitTimeForReward = ONE_DAY_IN_SECONDS; // This is the time that must be waited before we will give another reward
+        public double DailyBonusMaxWaitTimeForReward = TWO_DAYS_IN_SECONDS;
         public const double ONE_DAY_IN_SECONDS = 24 * 60 * 60;
         public const double TWO_DAYS_IN_SECONDS = 48 * 60 * 60;
 

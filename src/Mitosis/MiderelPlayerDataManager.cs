@@ -42,7 +42,7 @@ public class MiderelPlayerDataManager : PlayerDataManager
 
         // Lives refill one at a time every 30 minutes (1800 s), up to 5; the boost drains one unit
         // after its duration, capped at 1.
-        int livesDurationSeconds = 30 * 60;
+        int livesDurationSeconds = BasePlayerModel.LIFE_REFRESH_SECONDS;
         // Fallback of 7200 s (two hours) is used only when the common data has not loaded.
         float infiniteLivesDurationSeconds = 7200f;
         if(GlobalGameDataManager.GlobalCommonData != null) {
@@ -52,7 +52,7 @@ public class MiderelPlayerDataManager : PlayerDataManager
         // The configured duration is a float; FloorToInt drops fractions, so 7199.9 becomes 7199
         // seconds.
         infiniteLivesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Infinite_Lives_Boost.ToString(), -1, Mathf.FloorToInt(infiniteLivesDurationSeconds), 1, 0);
-        livesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Lives.ToString(), 1, livesDurationSeconds, 5, 0);
+        livesTimer = new TimedInventoryModifier(MiderelInventoryConstants.InventoryItemType.Lives.ToString(), 1, livesDurationSeconds, BasePlayerModel.NUM_MAX_LIVES, 0);
     }
 
     public void SubtractLives(ulong numLives) {
@@ -85,11 +85,11 @@ public class MiderelPlayerDataManager : PlayerDataManager
         DateTime timestampNow = DateTime.UtcNow;
         DateTime timestampFuture = GetConcretePlayerModelInstance<MiderelPlayerModel>().RateUsCooldownTimestamp;
         int remainingSeconds = TimeUtil.GetTotalSecondsRemaining(timestampNow, timestampFuture);
-        if (remainingSeconds <= 0 && level > 10) {
+        if (remainingSeconds <= 0 && level > MiderelPlayerModel.RATE_US_LEVEL_REQUIREMENT) {
             if (numStars == 3) {
                 return true;
             }
-            if (numCoins >= 100) {
+            if (numCoins >= MiderelPlayerModel.RATE_US_COIN_REQUIREMENT) {
                 return true;
             }
         }

@@ -115,7 +115,7 @@ namespace Mitosis
         }
         _updater = gameObject.GetComponent<Updater>();
         // A step of about 1/60 second.
-        _updater.Initialize( Updater.ChronoStyle.Unlimited, 0.01666666666f);
+        _updater.Initialize( Updater.ChronoStyle.Unlimited, Updater.DEFAULT_TIME_THRESHOLD_SEC);
 
         this.BundleConfigModel = JsonConvert.DeserializeObject<BundleConfigModel>(BundleConfigFile.text);
 

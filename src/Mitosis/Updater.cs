@@ -162,7 +162,7 @@ namespace Mitosis {
         // Wraps action in an UpdateableAction and adds it to the Updatable's ctions List, executes continuously until removed.
         public static UpdateableAction ExecuteUntilRemoved(System.Action action) {
             // A negative count keeps the action running every frame until RemoveAction is called.
-            UpdateableAction urAction = UpdateableAction.Create(action, -1, 0f); // lateUpdate = false
+            UpdateableAction urAction = UpdateableAction.Create(action, UpdateableAction.UPDATE_UNTIL_CANCELLED, 0f); // lateUpdate = false
             AddAction(urAction);
             return urAction;
         }
@@ -179,7 +179,7 @@ namespace Mitosis {
         // Wraps action in an UpdateableAction and adds it to the Updatable's list, executes at indicated intervals until removed.
         public static UpdateableAction ExecuteCyclicUntilRemoved(System.Action action, float cycleTimeSec) {
             // Negative count with a cycle time fires every cycleTimeSec until removed.
-            UpdateableAction cuAction = UpdateableAction.Create(action, -1, cycleTimeSec);
+            UpdateableAction cuAction = UpdateableAction.Create(action, UpdateableAction.UPDATE_UNTIL_CANCELLED, cycleTimeSec);
             AddAction(cuAction);
             return cuAction;
         }

@@ -13,7 +13,7 @@ namespace Mitosis
         /// <summary>
         /// The default is 48 hours.
         /// </summary>
-        public double CooldownSeconds = 172800d;
+        public double CooldownSeconds = CommonDataModel.TWO_DAYS_IN_SECONDS;
         public Int32 LayerCount = 0;
 
         public List<Int32> MilestoneLayers = new List<Int32>();

@@ -19,7 +19,7 @@ namespace Quavinix
 
                 // Caps accepted heart gifts at a total of 5: with 3 hearts held, 2 are accepted.
                 // At 5 or more the count is zero or negative.
-                count = 5 - (int)playerCurHearts;
+                count = BasePlayerModel.NUM_MAX_LIVES - (int)playerCurHearts;
             }
 
             return count;
