@@ -225,8 +225,8 @@ public class MiderelSaveDataMigrationManager : BaseManager<MiderelSaveDataMigrat
 	}
 
 	/// <summary>
-	/// Orders "task.subtask" keys numerically, so "2.10" comes after "2.9". Despite the name the
-	/// order is ascending. Both parts must parse as integers or Convert throws.
+	/// Orders "task.subtask" keys numerically, so "2.10" comes after "2.9". The order is
+	/// ascending. Both parts must parse as integers or Convert throws.
 	/// </summary>
 	private int SortTaskValueAscending(string v1, string v2)
 	{
