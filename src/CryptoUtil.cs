@@ -1,7 +1,7 @@
 using System.Text;
 using Newtonsoft.Json;
 
-using md5 = System.Security.Cryptography.MD5;
+using System.Security.Cryptography;
 
 
 public class CryptoUtil
@@ -17,7 +17,7 @@ public class CryptoUtil
     public static string CalculateMD5Hash(string inputStr)
     {
         // step 1, calculate MD5 hash from input
-        md5 md5 = md5.Create();
+        MD5 md5 = MD5.Create();
         // ASCII turns non-ASCII characters into '?', so different strings can produce the same
         // hash.
         byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(inputStr);

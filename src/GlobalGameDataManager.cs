@@ -376,13 +376,13 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
 
 			tasks.Add(updateMetaSequenceTask);
 
-			ActionTask meatSceneLoadedTask = new ActionTask("Meta Scene Loaded", (obj) =>
+			ActionTask metaSceneLoadedTask = new ActionTask("Meta Scene Loaded", (obj) =>
 			{
 				OnMetaSceneLoaded();
 				obj.ExecutionComplete(true, string.Empty);
 			}, true);
 
-			tasks.Add(meatSceneLoadedTask);
+			tasks.Add(metaSceneLoadedTask);
 
 			ActionTask playMetaSceneTask = new ActionTask("Play Meta Scene", (obj) =>
 			{

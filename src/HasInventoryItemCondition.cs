@@ -9,15 +9,15 @@ public class HasInventoryItemCondition : MonoBehaviour
 	// - Condition fails when player doesn't have any of the item
 	public bool ConditionHasInventoryItem()
 	{
-		bool totalConditionCheckout = false;
+		bool hasItem = false;
 
 		// If cached player model and data exist
 		if(PlayerDataManager.BasePlayerModel != null && PlayerDataManager.BasePlayerModel.InventoryData.ContainsKey(InventoryIdKey))
 		{
 			// We will turn disable the condition if the value of the item is 0. This is used for fake inventory items we have for UI purpose only.
-			totalConditionCheckout = PlayerDataManager.BasePlayerModel.InventoryData[InventoryIdKey].TotalAmount() != 0;
+			hasItem = PlayerDataManager.BasePlayerModel.InventoryData[InventoryIdKey].TotalAmount() != 0;
 		}
 
-		return totalConditionCheckout;
+		return hasItem;
 	}
 }

@@ -107,10 +107,10 @@ public class LevelEntryDialogView : OverlayUIDialog
 			}
 			else if(_context == Context.Match3)
 			{	
-				var M3FinaleMiderel = UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel");
-				if (M3FinaleMiderel != null)
+				var finale = UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel");
+				if (finale != null)
 				{
-					M3FinaleMiderel.PlayOutro();
+					finale.PlayOutro();
 				}
 
 				AudioController.Instance.PlayOneShotOnGlobalAudio(PlayButtonSound);
@@ -397,10 +397,10 @@ public class LevelEntryDialogView : OverlayUIDialog
         GenericAudioPlayer.PlaySFX("SFX_ui_generic_x_to_close");
 		if(_context == Context.Match3)
 		{
-			var M3FinaleMiderel = UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel");
-			if (M3FinaleMiderel != null)
+			var finale = UIDialogManager.GetLoadedDialog<M3FinaleMiderel>("M3FinaleMiderel");
+			if (finale != null)
 			{
-				M3FinaleMiderel.PlayOutro();
+				finale.PlayOutro();
 			}
 			// In Match3, closing exits the game, but only after the close finishes. Meta closes
 			// with no exit event.

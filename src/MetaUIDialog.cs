@@ -260,22 +260,22 @@ public class MetaUIDialog : OverlayUIDialog
                     AssetManager.LoadAsset<GameObject>(
                         "meta",
                         model.metaUIButtonPrefab);
-                CampaignPromoButton cpb = gO.GetComponent<CampaignPromoButton>();
-                if(cpb != null)
+                CampaignPromoButton promoButtonPrefab = gO.GetComponent<CampaignPromoButton>();
+                if(promoButtonPrefab != null)
                 {
                     // The loaded asset is only a prefab; the instance is what is initialised,
                     // parented and added to the input lock list.
-                    var cpb2= GameObject.Instantiate(cpb);
+                    var promoButton= GameObject.Instantiate(promoButtonPrefab);
 
-                    cpb2.Initialize(model);
+                    promoButton.Initialize(model);
 
                     // Local position and scale are reset after reparenting so the button sits at
                     // the layout origin at unit size.
-                    cpb2.transform.SetParent( _topButtonPanel.rightVerticalLayoutGroup.transform);
-                    cpb2.transform.localPosition = Vector3.zero;
-                    cpb2.transform.localScale = Vector3.one;
+                    promoButton.transform.SetParent( _topButtonPanel.rightVerticalLayoutGroup.transform);
+                    promoButton.transform.localPosition = Vector3.zero;
+                    promoButton.transform.localScale = Vector3.one;
 
-                    MetaUIButtonsSpawned.Add(cpb2.button);
+                    MetaUIButtonsSpawned.Add(promoButton.button);
                 }
                 else
                 {

@@ -41,10 +41,10 @@ public class TaskSubtaskConverter : Newtonsoft.Json.JsonConverter
 			{
 				var el = element as JObject;
 				var innerEl = el["Value"];
-				var t = innerEl["TaskID"];
+				var taskId = innerEl["TaskID"];
 				// Format turns the JSON token into its text; a missing Key gives an empty string
 				// rather than an error.
-				var outputStr = string.Format("{0}", t["Key"]);
+				var outputStr = string.Format("{0}", taskId["Key"]);
 				ret.Add(outputStr);
 			}
 		}
@@ -100,8 +100,8 @@ public class PendingCompletedTaskUIModelConverter : Newtonsoft.Json.JsonConverte
 			{
 				var el = element as JObject;
 				var innerEl = el["Key"];
-				var t = innerEl["TaskID"];
-				var outputStr = string.Format("{0}", t["Key"]);
+				var taskId = innerEl["TaskID"];
+				var outputStr = string.Format("{0}", taskId["Key"]);
 				ret.Add(outputStr);
 			}
 		}
@@ -154,8 +154,8 @@ public class TaskModelConverter : Newtonsoft.Json.JsonConverter
 			else
 			{
 				var el = element as JObject;
-				var t = el["TaskID"];
-				var outputStr = string.Format("{0}", t["Key"]);
+				var taskId = el["TaskID"];
+				var outputStr = string.Format("{0}", taskId["Key"]);
 				ret.Add(outputStr);
 			}
 		}

@@ -88,8 +88,8 @@ public class MoreLivesUIDialog : OverlayUIDialog
         {
             TimeSpan timeLeft = _endTime.Subtract(DateTime.Now);
             // Minutes and seconds are not zero-padded, so 4 minutes 5 seconds shows as "4:5".
-            string seconds = string.Format("{0}:{1}", timeLeft.Minutes, timeLeft.Seconds);
-            string toShow = string.Format("Time to next life:D {0}", seconds);
+            string countdownText = string.Format("{0}:{1}", timeLeft.Minutes, timeLeft.Seconds);
+            string toShow = string.Format("Time to next life:D {0}", countdownText);
             _subtext1.SetText(toShow);
         }
     }

@@ -93,8 +93,8 @@ public class RemoteAssetBundleCache
         {
             for (int iBundle = 0; iBundle < bundleConfigModel.Entries.Length; iBundle++)
             {
-                BundleConfigModel.BundleEntry bundleConfig = bundleConfigModel.Entries[iBundle];
-                DeviceManifestModel.BundleEntry deviceBundleEntry = deviceManifestToUpdate.FindEntry(bundleConfig.BundleId);
+                BundleConfigModel.BundleEntry bundleEntry = bundleConfigModel.Entries[iBundle];
+                DeviceManifestModel.BundleEntry deviceBundleEntry = deviceManifestToUpdate.FindEntry(bundleEntry.BundleId);
                 bool hasBundleInDevice = false;
                 if (deviceBundleEntry != null)
                 {
@@ -102,9 +102,9 @@ public class RemoteAssetBundleCache
                         hasBundleInDevice = true;
                 }
                 // An entry with an empty hash counts as not present on the device.
-                if (!bundleConfig.IsInternal && !hasBundleInDevice)
+                if (!bundleEntry.IsInternal && !hasBundleInDevice)
                 {
-                    IncrementDownloadStageCount(bundleConfig.DownloadStage, bundleConfig.BundleId);
+                    IncrementDownloadStageCount(bundleEntry.DownloadStage, bundleEntry.BundleId);
                 }
 
             }

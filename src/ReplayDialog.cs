@@ -42,16 +42,16 @@ public class ReplayDialog : OverlayUIDialog
 		}
 		// Row of the active level minus one, so one row above it stays visible; index 9 gives row
 		// 2, minus 1 is 1.
-		int num = Mathf.FloorToInt((float)_activeLevelIndex / 4f) - 1;
+		int targetRow = Mathf.FloorToInt((float)_activeLevelIndex / 4f) - 1;
 		// Scrollable row span, assuming three rows fit in view; 20 levels give 5 rows minus 3 is
 		// 2.
-		int num2 = Mathf.CeilToInt((float)_levelChunks.Count / 4f) - 3;
+		int scrollableRows = Mathf.CeilToInt((float)_levelChunks.Count / 4f) - 3;
 		// Layout must be rebuilt before setting the normalized position, or the new content height
 		// is not yet known.
 		Canvas.ForceUpdateCanvases();
 		// Position 1 is the top; 1/2 of the span scrolls halfway down. When the span is zero or
 		// negative the division gives infinity or NaN, which Clamp01 maps into 0..1.
-		LevelScrollRect.verticalNormalizedPosition = 1f - Mathf.Clamp01((float)num / (float)num2);
+		LevelScrollRect.verticalNormalizedPosition = 1f - Mathf.Clamp01((float)targetRow / (float)scrollableRows);
 		if (GlobalGameDataManager.PlayNextStepFTUEDialog("Replay", TryFlipFTUEMiderel))
 		{
 			FTUEStepDialog loadedDialog = UIDialogManager.GetLoadedDialog<FTUEStepDialog>("FTUEStepDialog");

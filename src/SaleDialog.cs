@@ -33,55 +33,55 @@ public class SaleDialog : OverlayUIDialog
 		{
 			// The best percent restarts at zero for each sale id, and each id that finds one
 			// overwrites the text, so the last qualifying id wins, not the largest overall.
-			float num = 0f;
+			float bestPercent = 0f;
 			string key = saleIdsToCheckForDisplay[i];
 			if (StoreManager.SalesContainer.Sales.ContainsKey(key))
 			{
 				SaleModel saleModel = StoreManager.SalesContainer.Sales[key];
 				if (saleModel.IsActiveBasedOnServerTime())
 				{
-					foreach (SaleProductEntryModel value in saleModel.ProductsOnSale.Values)
+					foreach (SaleProductEntryModel saleEntry in saleModel.ProductsOnSale.Values)
 					{
-						if (!StoreManager.Products.ContainsKey(value.TargetProductId))
+						if (!StoreManager.Products.ContainsKey(saleEntry.TargetProductId))
 						{
 							continue;
 						}
-						StoreProductModel storeProductModel = StoreManager.Products[value.TargetProductId];
+						StoreProductModel storeProductModel = StoreManager.Products[saleEntry.TargetProductId];
 						int cost = storeProductModel.Cost;
-						int num2 = (int)BaseManager<StoreManager>.Instance.GetFinalCostIncludingSale(storeProductModel);
-						int num3 = cost - num2;
+						int finalCost = (int)BaseManager<StoreManager>.Instance.GetFinalCostIncludingSale(storeProductModel);
+						int discountAmount = cost - finalCost;
 						// Fractional discount; cost 100 and final 80 give 0.2. A cost of zero
 						// divides by zero.
-						float num4 = (float)num3 / (float)cost;
+						float discountFraction = (float)discountAmount / (float)cost;
 						// A payout bonus counts as a discount when it is larger.
-						num4 = Mathf.Max(num4, value.PayoutIncreasePercent);
-						float num5 = num4 * 100f;
-						if (num5 > num)
+						discountFraction = Mathf.Max(discountFraction, saleEntry.PayoutIncreasePercent);
+						float discountPercent = discountFraction * 100f;
+						if (discountPercent > bestPercent)
 						{
-							num = num5;
+							bestPercent = discountPercent;
 						}
-						if (!string.IsNullOrEmpty(value.FlagText))
+						if (!string.IsNullOrEmpty(saleEntry.FlagText))
 						{
 							// Takes the first digit run in the flag text, so "SAVE 40% NOW" offers
 							// 40 as a candidate.
 							Regex regex = new Regex("[0-9]+");
-							Match match = regex.Match(value.FlagText);
+							Match match = regex.Match(saleEntry.FlagText);
 							if (match.Success)
 							{
-								string value2 = match.Value;
-								float result = -1f;
-								if (float.TryParse(value2, out result) && result > num)
+								string flagDigits = match.Value;
+								float flagPercent = -1f;
+								if (float.TryParse(flagDigits, out flagPercent) && flagPercent > bestPercent)
 								{
-									num = result;
+									bestPercent = flagPercent;
 								}
 							}
 						}
 					}
 				}
 			}
-			if (num > 0f)
+			if (bestPercent > 0f)
 			{
-				PercentText.text = num.ToString("N0") + "%";
+				PercentText.text = bestPercent.ToString("N0") + "%";
 			}
 		}
 	}

@@ -59,14 +59,14 @@ public class SaveGameConflictDialog : OverlayUIDialog
 
 	protected override void InternalShowDialog()
 	{
-		TextMeshProUGUI[] textFields = new TextMeshProUGUI[5] { clientDataLevelsText, clientDataCoinsText, clientDataCrystalsText, clientDataNameText, clientDataSaveTimeText };
-		PopulateTextField(textFields, clientPlayerModel as MiderelPlayerModel);
+		TextMeshProUGUI[] clientFields = new TextMeshProUGUI[5] { clientDataLevelsText, clientDataCoinsText, clientDataCrystalsText, clientDataNameText, clientDataSaveTimeText };
+		PopulateTextField(clientFields, clientPlayerModel as MiderelPlayerModel);
 		// Each show removes the listener an earlier show added, so a reopen keeps one handler per
 		// button.
 		chooseClientDataLeftBtn.onClick.RemoveListener(OnClientDataSelectedLeftBtn);
 		chooseClientDataLeftBtn.onClick.AddListener(OnClientDataSelectedLeftBtn);
-		TextMeshProUGUI[] textFields2 = new TextMeshProUGUI[5] { serverDataLevelsText, serverDataCoinsText, serverDataCrystalsText, serverDataNameText, serverDataSaveTimeText };
-		PopulateTextField(textFields2, serverPlayerModel as MiderelPlayerModel);
+		TextMeshProUGUI[] serverFields = new TextMeshProUGUI[5] { serverDataLevelsText, serverDataCoinsText, serverDataCrystalsText, serverDataNameText, serverDataSaveTimeText };
+		PopulateTextField(serverFields, serverPlayerModel as MiderelPlayerModel);
 		chooseServerDataRightBtn.onClick.RemoveListener(OnServerDataSelectedRightBtn);
 		chooseServerDataRightBtn.onClick.AddListener(OnServerDataSelectedRightBtn);
 	}
@@ -88,8 +88,8 @@ public class SaveGameConflictDialog : OverlayUIDialog
 			// for the board model to be built and is unloaded right after.
 			if (miderelApp.ShouldPlayQuickplay())
 			{
-				string text = GlobalGameDataManager.M3GlobalData.GetPlayableBoards()[0];
-				BoardInfo boardInfo = GlobalGameDataManager.M3GlobalData.FindBoardInfo(text);
+				string boardGuid = GlobalGameDataManager.M3GlobalData.GetPlayableBoards()[0];
+				BoardInfo boardInfo = GlobalGameDataManager.M3GlobalData.FindBoardInfo(boardGuid);
 				AssetManager.LoadBundle(boardInfo.Bundle);
 				IBoardModel model = MitosisApp.Instance.gameFactory.CreateOrLoadBoardModel(boardInfo.Bundle, boardInfo.Name);
 				GlobalGameDataManager.LoadBoard(model, new System.Collections.Generic.List<Match3Constants.Color>(), false, 0);

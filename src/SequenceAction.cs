@@ -147,15 +147,15 @@ public class SequenceAction : BaseAction
     {
         base.Dispose();
 
-        foreach (BaseAction item in m_actions)
+        foreach (BaseAction action in m_actions)
         {
-            item.Dispose();
+            action.Dispose();
         }
         m_actions.Clear();
 
-        foreach (BaseAction item2 in m_workingActions)
+        foreach (BaseAction action in m_workingActions)
         {
-            item2.Dispose();
+            action.Dispose();
         }
         m_workingActions.Clear();
     }

@@ -32,9 +32,9 @@ public class SettingsButton : DisposableBehaviour
 	/// </summary>
 	public SettingsButtonEvent InitEvent = new SettingsButtonEvent();
 
-	private Sprite _button;
+	private Sprite _normalSprite;
 
-	private Sprite _buttonPressed;
+	private Sprite _pressedSprite;
 
 	private string _EnabledText = string.Empty;
 
@@ -46,13 +46,13 @@ public class SettingsButton : DisposableBehaviour
 	/// </summary>
 	public void Init()
 	{
-		if (!_button)
+		if (!_normalSprite)
 		{
-			_button = Button.gameObject.GetComponent<Image>().sprite;
+			_normalSprite = Button.gameObject.GetComponent<Image>().sprite;
 		}
-		if (!_buttonPressed)
+		if (!_pressedSprite)
 		{
-			_buttonPressed = Button.spriteState.pressedSprite;
+			_pressedSprite = Button.spriteState.pressedSprite;
 		}
 	}
 
@@ -71,7 +71,7 @@ public class SettingsButton : DisposableBehaviour
 		if (IsToggle)
 		{
 			// Toggles show the pressed sprite while off, so the off state looks held down.
-			Button.gameObject.GetComponent<Image>().sprite = (enabled ? _button : _buttonPressed);
+			Button.gameObject.GetComponent<Image>().sprite = (enabled ? _normalSprite : _pressedSprite);
 		}
 		if ((bool)DisabledImg)
 		{

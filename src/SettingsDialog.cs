@@ -54,17 +54,17 @@ public class SettingsDialog : OverlayUIDialog
 		}
 		if (appVersion != null)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int major = 0;
+			int minor = 0;
+			int build = 0;
 			// Version stays 0.0.0 when no data manager exists.
 			if (BaseManager<DataManager>.Instance != null)
 			{
-				num = DataManager.CodeMajorVersion;
-				num2 = DataManager.CodeMinorVersion;
-				num3 = DataManager.CodeBuildNumber;
+				major = DataManager.CodeMajorVersion;
+				minor = DataManager.CodeMinorVersion;
+				build = DataManager.CodeBuildNumber;
 			}
-			appVersion.text = $"Version: {num}.{num2}.{num3}";
+			appVersion.text = $"Version: {major}.{minor}.{build}";
 		}
 	}
 
@@ -184,8 +184,8 @@ public class SettingsDialog : OverlayUIDialog
 			BaseManager<PushNotificationManager>.Instance.Register(concretePlayerModel);
 			return;
 		}
-		IPushNotificationBridge localPushNotificationProvider2 = MitosisApp.Instance.localPushNotificationProvider;
-		localPushNotificationProvider2.CancelAllNotifications();
+		IPushNotificationBridge pushProvider = MitosisApp.Instance.localPushNotificationProvider;
+		pushProvider.CancelAllNotifications();
 		BaseManager<PushNotificationManager>.Instance.Unregister(concretePlayerModel);
 	}
 

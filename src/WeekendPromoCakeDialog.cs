@@ -52,17 +52,17 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 
 	protected override void InternalShowDialog()
 	{
-		MiderelPlayerModel hpm = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+		MiderelPlayerModel player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 
-		this.InitTiers(hpm);
-		this.InitMilestones(hpm);
+		this.InitTiers(player);
+		this.InitMilestones(player);
 
 		// A pending win takes priority over a pending loss on the same open.
-		if (hpm.PendingPromoWin)
+		if (player.PendingPromoWin)
 		{
 			this.StartCoroutine(this.ConfirmWin());
 		}
-		else if (this._warning == false && hpm.PendingPromoLoss > 0)
+		else if (this._warning == false && player.PendingPromoLoss > 0)
 		{
 			this.ConfirmLoss(null);
 		}
@@ -79,11 +79,11 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 	/// </summary>
 	public void ConfirmLoss(Action animationsComplete)
 	{
-		MiderelPlayerModel hpm = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
-		if (hpm.PendingPromoLoss > 0)
+		MiderelPlayerModel player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+		if (player.PendingPromoLoss > 0)
 		{
 			this._lossAnimCompleteCallback = animationsComplete;
-			this.StartLayerRemoval(hpm);
+			this.StartLayerRemoval(player);
 			// Confirmation happens right after removal starts, using values StartLayerRemoval has
 			// already copied.
 			WeekendPromoManager.Instance.ConfirmLoss();
@@ -95,14 +95,14 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 		}
 	}
 
-    private void InitTiers(MiderelPlayerModel hpm)
+    private void InitTiers(MiderelPlayerModel player)
     {
-		int uncompletedIndex = hpm.PromoProgress;
+		int uncompletedIndex = player.PromoProgress;
 		// Example: progress 5 with pending loss 2 gives 3, so layers 3 and 4 show as warning and
 		// layers 0 to 2 as visible.
-		int visibleLayerIndex = hpm.PromoProgress - hpm.PendingPromoLoss;
+		int visibleLayerIndex = player.PromoProgress - player.PendingPromoLoss;
 		
-		if(hpm.PendingPromoWin)
+		if(player.PendingPromoWin)
 		{
 			// With a pending win, the newest layer starts hidden so that StartLayerAdd can animate
 			// it in.
@@ -131,11 +131,11 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
         }
     }
 
-	private void InitMilestones(MiderelPlayerModel hpm)
+	private void InitMilestones(MiderelPlayerModel player)
 	{
-		int milestoneProgress = hpm.PromoMilestoneProgress;
+		int milestoneProgress = player.PromoMilestoneProgress;
 
-		if(hpm.PendingPromoMilestone)
+		if(player.PendingPromoMilestone)
 		{
 			// With a pending milestone, the newest checkmark stays a number until the celebration
 			// plays.
@@ -159,24 +159,24 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 
 	private void StartLayerAdd()
 	{
-		MiderelPlayerModel hpm = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+		MiderelPlayerModel player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 		
 		// The newest layer is PromoProgress - 1; progress 0 would index -1 and throw.
-		_completedLayerIndex = hpm.PromoProgress - 1;
+		_completedLayerIndex = player.PromoProgress - 1;
 		
 		Animator completedLayer = this.AllLayers[_completedLayerIndex];
 		completedLayer.SetTrigger(this.LayerAddTrigger);
 		
-		if (hpm.PendingPromoMilestone)
+		if (player.PendingPromoMilestone)
 		{
-			this._completedMilestoneIndex = hpm.PromoMilestoneProgress - 1;
+			this._completedMilestoneIndex = player.PromoMilestoneProgress - 1;
 			this.DisableDialogInput();
 			// Input stays disabled until the reward flow ends in OnRewardComplete.
 			OnStateChangeCallback.TryRegisterCallback(completedLayer, AddCompleteCallback, TriggerCelebrationAnimations);
 		}
 		else
 		{
-			hpm.PendingPromoWin = false;
+			player.PendingPromoWin = false;
 			this.EnableDialogInput();
 		}
 	}
@@ -217,9 +217,9 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 
 	private void OnRewardComplete()
 	{
-		MiderelPlayerModel hpm = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
-		hpm.PendingPromoWin = false;
-		hpm.PendingPromoMilestone = false;
+		MiderelPlayerModel player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+		player.PendingPromoWin = false;
+		player.PendingPromoMilestone = false;
 		BaseManager<PlayerDataManager>.Instance.SaveData(true);
 		
 		BaseManager<WeekendPromoManager>.Instance.ProcessMilestoneRewards();
@@ -234,12 +234,12 @@ public class WeekendPromoCakeDialog : OverlayUIDialog
 		this.StartLayerAdd();
 	}
 
-	private void StartLayerRemoval(MiderelPlayerModel hpm)
+	private void StartLayerRemoval(MiderelPlayerModel player)
 	{
 		// Layers are removed from the top down: progress 5 with pending loss 2 removes indices 4
 		// and then 3.
-		this._layerToRemove = hpm.PromoProgress;
-		this._lastLayerRemoveIndex = hpm.PromoProgress - hpm.PendingPromoLoss;
+		this._layerToRemove = player.PromoProgress;
+		this._lastLayerRemoveIndex = player.PromoProgress - player.PendingPromoLoss;
 		this.StartCoroutine(this.RemoveNextCakeLayer());
 	}
 

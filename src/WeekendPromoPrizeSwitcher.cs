@@ -25,11 +25,11 @@ public class WeekendPromoPrizeSwitcher : MonoBehaviour
 
     private void InitRewards()
     {
-		MiderelPlayerModel hpm = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+		MiderelPlayerModel player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
         // Zero milestone progress leaves every group uninitialised.
-        if (hpm.PromoMilestoneProgress > 0)
+        if (player.PromoMilestoneProgress > 0)
         {
-            List<WeekendPromoModel.Reward> rewardPackage = BaseManager<WeekendPromoManager>.Instance.PromoData.GetMilestoneRewards(hpm.PromoMilestoneProgress);
+            List<WeekendPromoModel.Reward> rewardPackage = BaseManager<WeekendPromoManager>.Instance.PromoData.GetMilestoneRewards(player.PromoMilestoneProgress);
 
             if (rewardPackage != null)
             {

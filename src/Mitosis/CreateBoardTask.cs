@@ -75,11 +75,11 @@ namespace Mitosis
 			
 			//We need to rehydrate our game sprites for this board, since they're reset after restoring state
 			MitosisApp.Instance.gameFactory.InitializeGameData(GlobalGameDataManager.M3GlobalData);
-			var hpm = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
+			var player = PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>();
 			// With no Miderel player model, Normal difficulty is used.
-			var diff = hpm == null
+			var diff = player == null
 				? Match3Constants.Difficulty.Normal
-				: hpm.GetDifficulty(_pendingBoardModel.GetMaxLossStreak());
+				: player.GetDifficulty(_pendingBoardModel.GetMaxLossStreak());
 			MitosisApp.Instance.gameFactory.CreatePlayer(_pendingBoardModel, diff);
 			
 			//Because we're cashing our match3 player, we need to make sure it doesn't get destroyed when loading up a scene
