@@ -19,9 +19,7 @@ public class DailyBonusRewardModel
     /// </summary>
     public static DailyBonusRewardModel BuildRewardsFromData()
     {
-        DailyBonusRewardModel ret_val = AssetManager.LoadJson<DailyBonusRewardModel>("commondata", "DailyBonusData");
-
-        return ret_val;
+        return AssetManager.LoadJson<DailyBonusRewardModel>("commondata", "DailyBonusData");
     }
 
     /// <summary>

@@ -159,8 +159,8 @@ public static class MiderelCUDLRCommands
     {
         if (args.Length > 1)
         {
-            bundleID = Convert.ToString(args[0]);
-            boardKey = Convert.ToString(args[1]);
+            bundleID = args[0];
+            boardKey = args[1];
 
             // The bundle and board are checked before any teardown, so a bad name leaves the
             // current game running. The board's bundle is loaded for the check only.

@@ -44,8 +44,6 @@ public class PushNotificationScheduler
     {
         DateTime futureDate = DateTime.Now + TimeSpan.FromDays(numDaysInFuture);
 
-        DateTime spawnedLimitDateTime = futureDate.Date.AddHours(10);
-
-        return spawnedLimitDateTime;
+        return futureDate.Date.AddHours(10);
     }
 }

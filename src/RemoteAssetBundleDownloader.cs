@@ -149,8 +149,7 @@ public class RemoteAssetBundleDownloader : IFutureCompletable
 
     public float GetProgress()
     {
-        float totalProgress = GetPercentDownloadFinished();
-        return totalProgress;
+        return GetPercentDownloadFinished();
     }
 
     /// <summary>

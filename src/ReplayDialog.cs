@@ -93,8 +93,7 @@ public class ReplayDialog : OverlayUIDialog
 		{
 			// Columns 0 and 1 of a four-wide row face the helper figure the other way, mirrored on
 			// X.
-			bool flag = (_activeLevelIndex - 1) % 4 < 2;
-			if (flag)
+			if ((_activeLevelIndex - 1) % 4 < 2)
 			{
 				loadedDialog.SetDynamicObjectScale(new Vector3(-1f, 1f, 1f));
 			}

@@ -23,7 +23,7 @@ public class SequenceAction : BaseAction
         // Create all the actions.. 
         foreach (string key in data.actionKeys)
         {
-            BaseAction action = (BaseAction)handler.CreateAction(key);
+            BaseAction action = handler.CreateAction(key);
             if (action != null)
             {
                 m_actions.Add(action);

@@ -35,8 +35,7 @@ public class SettingsDialog : OverlayUIDialog
 		// Inactive children are included so hidden buttons are still initialized and can be shown
 		// later.
 		_buttons = GetComponentsInChildren<SettingsButton>(includeInactive: true);
-		SettingsButton[] buttons = _buttons;
-		foreach (SettingsButton settingsButton in buttons)
+		foreach (SettingsButton settingsButton in _buttons)
 		{
 			settingsButton.Init();
 			// Each button's InitEvent calls one of the Init methods below with the button object.

@@ -24,9 +24,7 @@ public class SingleButtonCloseDialog : OverlayUIDialog
     {  
         GenericAudioPlayer.PlaySFX("SFX_ui_generic_x_to_close");
 
-        int num = BaseManager<UIDialogManager>.numInstances;
-
-        Debug.Log(num);
+        Debug.Log(BaseManager<UIDialogManager>.numInstances);
         // Closes by the inspector key, not by the DialogKey the manager assigned.
         UIDialogManager.CloseDialog(this.dialogKey);
     }

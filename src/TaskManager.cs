@@ -84,7 +84,6 @@ public class TaskManager : BaseManager<TaskManager>
 
     public void OnStartGame()
     {
-        var pm = BaseManager<PlayerDataManager>.Instance;
         BasePlayerModel basePlayerModel = PlayerDataManager.BasePlayerModel;
         // The coin reward dialog is flagged only when a reward exists and the save came from a
         // different app version; it is shown later, in OnFinalSequenceComplete.
