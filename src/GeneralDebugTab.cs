@@ -246,7 +246,7 @@ public class GeneralDebugTab : DebugMenuTab
     void OnLivesResetClicked()
     {
         // Sets the lives refresh timestamp to 30 minutes from now in UTC.
-        PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>().LivesRefreshTimestamp = System.DateTime.UtcNow.AddMinutes(30);
+        PlayerDataManager.GetConcretePlayerModel<MiderelPlayerModel>().LivesRefreshTimestamp = System.DateTime.UtcNow.AddMinutes(BasePlayerModel.LIFE_REFRESH_MINUTES);
     }
 
     void OnRateUsResetClicked()

@@ -970,7 +970,7 @@ public class GlobalGameDataManager : BaseManager<GlobalGameDataManager>
 						// into the 1000 range and clamped to 1001..1999; for example "Zone_3"
 						// gives 1003, "Zone_0" gives 1000 before clamping and so 1001, and
 						// "Zone_1500" clamps to 1999.
-						loadStage = 1000 + currentStage;
+						loadStage = RemoteDownloadStage.ZONE_LOAD_START_COUNT + currentStage;
 						loadStage = Mathf.Clamp(loadStage, 1001, 1999);
 					}
 				}

@@ -344,7 +344,7 @@ public class MetaUIDialog : OverlayUIDialog
             {
                 ulong currLivesCount = model.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives.ToString());
                 // Five or more lives shows "Full" instead of a countdown.
-                if (currLivesCount >= 5)
+                if (currLivesCount >= BasePlayerModel.NUM_MAX_LIVES)
                     _livesTimer.SetText("Full");
                 else
                 {

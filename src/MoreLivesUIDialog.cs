@@ -56,7 +56,7 @@ public class MoreLivesUIDialog : OverlayUIDialog
         int livesToday = (int)Mitosis.PlayerDataManager.BasePlayerModel.TotalAmount(MiderelInventoryConstants.InventoryItemType.Lives.ToString());
         // The full-lives cap. With more than 5 lives, neither panel is active, but the header
         // still says refilled.
-        int totalLives = 5;
+        int totalLives = Mitosis.BasePlayerModel.NUM_MAX_LIVES;
 
         _livesNeededObject.SetActive(livesToday < totalLives);
         _fullLivesObject.SetActive(livesToday == totalLives);
