@@ -5,7 +5,6 @@ using Mitosis;
 using Mitosis.DecoratorMetaGame;
 using Quavinix;
 
-// Task/FTUE Rewrite
 public class TaskManager : BaseManager<TaskManager>
 {
     static string _tasksFTUEStep = "Tasks";
