@@ -4,7 +4,8 @@ using UnityEngine.UI;
 public class GenericDialog : OverlayUIDialog
 {
   /// <summary>
-  /// Both buttons are optional; either press removes both listeners, so reopening does not stack
+  /// Both buttons are optional; each removes its own listener when pressed, and each show removes
+  /// any listener left from an earlier show before adding its own, so reopening does not stack
   /// handlers.
   /// </summary>
   public Button _closeButton;
@@ -23,11 +24,13 @@ public class GenericDialog : OverlayUIDialog
   {
     if (_closeButton)
     {
+      _closeButton.onClick.RemoveListener(OnClosePressed);
       _closeButton.onClick.AddListener(OnClosePressed);
     }
 
     if (_confirmButton)
     {
+      _confirmButton.onClick.RemoveListener(OnConfirmPressed);
       _confirmButton.onClick.AddListener(OnConfirmPressed);
     }
   }
@@ -40,11 +43,6 @@ public class GenericDialog : OverlayUIDialog
       _closeButton.onClick.RemoveListener(OnClosePressed);
     }
 
-    if (_confirmButton)
-    {
-      _confirmButton.onClick.RemoveListener(OnConfirmPressed);
-    }
-
     // Closes without any result callback, so close and confirm differ only in sound.
     UIDialogManager.CloseDialog(DialogKey);
   }
@@ -52,11 +50,6 @@ public class GenericDialog : OverlayUIDialog
   public void OnConfirmPressed()
   {
     GenericAudioPlayer.PlaySFX("SFX_ui_generic_confirmation");
-    if (_closeButton)
-    {
-      _closeButton.onClick.RemoveListener(OnClosePressed);
-    }
-
     if (_confirmButton)
     {
       _confirmButton.onClick.RemoveListener(OnConfirmPressed);
