@@ -89,14 +89,14 @@ public class TimedInventoryModifier
             // Make sure we're within bounds for the modification type before we do anything
             if ((currentAmount > (ulong) minCounterAmount && deltaModification < 0) || (currentAmount < (ulong) maxCounterAmount && deltaModification > 0))
             {
-                // Grab the number of intervals that have past.  
-                int totalIntervals = (int) deltaTime.TotalSeconds / modificationIntervalSeconds;
+                // Grab the number of whole intervals that have past after the current one runs out.
+                int totalIntervals = (int) (deltaTime - remainingTime).TotalSeconds / modificationIntervalSeconds;
 
                 // Grab the number of seconds that are left over after we take into account the totalIntervals.
-                int leftoverSeconds = (int) deltaTime.TotalSeconds % modificationIntervalSeconds;
+                int leftoverSeconds = (int) (deltaTime - remainingTime).TotalSeconds % modificationIntervalSeconds;
 
-                // Apply the delta to the player's inventory (less 1 interval modification since we know we're about to apply that one manually below).
-                ApplyDeltaToInventory(deltaModification * Mathf.Max((totalIntervals - 1), 0), InventoryEntryToModify);
+                // Apply the delta to the player's inventory (less the current interval's modification since we know we're about to apply that one manually below).
+                ApplyDeltaToInventory(deltaModification * Mathf.Max(totalIntervals, 0), InventoryEntryToModify);
 
                 remainingTime = remainingTime.Subtract(deltaTime);
 

@@ -32,6 +32,15 @@ namespace Game.Tests.Dialogs
             StandInPlayer.SetFocus(true);
             Assert.Equal(5UL, Dlg.Player.TotalAmount(Lives));
 
+            // Away past the running interval and ten seconds into the next: two lives, and the
+            // next one is due in the rest of that interval.
+            MiderelPlayerDataManager.GetOverrideInstance().SubtractLives(2);
+            StandInPlayer.SetFocus(false);
+            Dlg.Player.TimedInventoryData.lastAppMinimizeOrCloseTimestamp = DateTime.UtcNow - Remaining(Lives) - TimeSpan.FromSeconds(1810);
+            StandInPlayer.SetFocus(true);
+            Assert.Equal(5UL, Dlg.Player.TotalAmount(Lives));
+            Assert.Equal(TimeSpan.FromSeconds(1790), Remaining(Lives));
+
             // While infinite lives are on, a loss takes no life; the boost runs out after its
             // duration (7200 s in the common data).
             Dlg.Player.EnableInfiniteLives();
