@@ -416,7 +416,7 @@ namespace Mitosis.MatchThreeGame
             _swapDest = null;
             _touchFocus = null;
 
-            if (State.Board.Cells[row1, col1].IsLocked || State.Board.Cells[row2, col2].IsLocked)
+            if (State.Board.Cells[row1, col1].IsLocked || (State.Board.IsOnBoard(row2, col2) && State.Board.Cells[row2, col2].IsLocked))
             {
                 SetMovePhase(MovePhase.WaitingForTouch);
                 CheckEnableHint();
