@@ -101,13 +101,12 @@ namespace Quavinix
 
         private void RemoteAssetBundleCache_OnAllBundlesInLoadStageDownloaded(int obj)
         {
-            // Unsubscribes first so the handler runs at most once, even when later stages finish
-            // too.
-            remoteAssetBundleCache.OnAllBundlesInLoadStageDownloaded -= RemoteAssetBundleCache_OnAllBundlesInLoadStageDownloaded;
-            // Only stage 0 starts the second stage. Other stages finishing here are ignored, but
-            // the handler has already detached.
+            // Only stage 0 starts the second stage. Other stages finishing here are ignored, and
+            // the handler stays attached until stage 0 finishes; it then unsubscribes so it runs
+            // at most once.
             if (obj == 0)
             {
+                remoteAssetBundleCache.OnAllBundlesInLoadStageDownloaded -= RemoteAssetBundleCache_OnAllBundlesInLoadStageDownloaded;
                 StartSecondStageLoading();
             }
         }
