@@ -89,6 +89,10 @@ namespace Quavinix
 					OnMaskIntroComplete();
 				}
 			}
+			else
+			{
+				OnMaskIntroComplete();
+			}
 		}
 
 		private void OnMaskIntroComplete()
