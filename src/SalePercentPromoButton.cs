@@ -1,4 +1,5 @@
 using Mitosis;
+using UnityEngine;
 
 /// <summary>
 /// Promo button for one store product, hidden whenever buying it would exceed an inventory cap.
@@ -15,24 +16,26 @@ public class SalePercentPromoButton : CampaignPromoButton
 	{
 		base.Initialize(argCampaignModel);
 		_bundleProduct = BaseManager<StoreManager>.Instance.GetProductFromId(StoreProductKey);
-		if (CanPurchase())
+		base.gameObject.SetActive(value: true);
+		_saleProduct = StoreManager.SalesContainer.GetSaleDataForProduct(_bundleProduct);
+		// With no active sale for the product (or no server time yet) the flag text stays as it is.
+		if (_saleProduct != null)
 		{
-			base.gameObject.SetActive(value: true);
-			_saleProduct = StoreManager.SalesContainer.GetSaleDataForProduct(_bundleProduct);
-			// Reads the sale entry without a null check, so the product must be on sale whenever
-			// it can be bought.
 			campaignTimerText.text = _saleProduct.FlagText;
 		}
-		else
-		{
-			base.gameObject.SetActive(value: false);
-		}
+		Update();
 	}
 
 	private void Update()
 	{
-		// Checked every frame so the button hides as soon as a payout would go over its cap.
-		base.gameObject.SetActive(CanPurchase());
+		// Checked every frame so the button's content hides as soon as a payout would go over its
+		// cap and shows again once it is back under. The object itself stays active, so this keeps
+		// running.
+		bool canPurchase = CanPurchase();
+		foreach (Transform child in base.transform)
+		{
+			child.gameObject.SetActive(canPurchase);
+		}
 	}
 
 	private bool CanPurchase()
